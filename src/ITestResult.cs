@@ -1,0 +1,22 @@
+using UnityTest;
+
+/// <summary>
+/// Read-only view of one test's outcome; Executed, IsSuccess and IsIgnored sit alongside
+/// ResultState.
+/// </summary>
+public interface ITestResult
+{
+    TestResultState ResultState { get; }
+    string Message { get; }
+    string Logs { get; }
+    bool Executed { get; }
+    string Name { get; }
+
+    string FullName { get; }
+    string Id { get; }
+    bool IsSuccess { get; }
+    double Duration { get; }
+    string StackTrace { get; }
+
+    bool IsIgnored { get; }
+}

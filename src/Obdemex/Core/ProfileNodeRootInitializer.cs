@@ -1,0 +1,13 @@
+namespace Obdemex.Core
+{
+	public static class ProfileNodeRootInitializer
+	{
+		/// <summary>
+		/// Run this on the thread that should own the root made by MakeThreadRoot.
+		/// </summary>
+		public static void Initialize()
+		{
+			var root = ProfileNode.MakeThreadRoot();
+		}
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Carries no data; the counterpart of OnResumeEventHandler.
+/// </summary>
+public delegate void OnPauseEventHandler();

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// Carries no data; the counterpart of OnPauseEventHandler.
+/// </summary>
+public delegate void OnResumeEventHandler();

@@ -1,0 +1,58 @@
+using Obdemex.Core;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// Writes only "type" and no braces. Subclasses open and close the object around this call.
+/// </summary>
+public abstract class SceneComponent : JsonCustomizedSerializer {
+    public string type;
+    protected SceneComponent() {}
+
+
+    static Dictionary<string, int> sk;
+    public virtual string ToJson(JsonWriter writer) {
+        if (type != null) {
+            writer.WritePropertyName("type");
+            writer.WriteValue(type);
+        }
+
+        return writer.ToString();
+    }
+
+    /// <summary>
+    /// Reads one value, which must be an object with a "type" key. A non-object or an unknown type
+    /// returns null.
+    /// </summary>
+    public static SceneComponent CreateInstance(JsonReader reader) {
+        SceneComponent ct = null;
+        reader.Read();
+        if (reader.TokenType == JsonToken.StartObject) {
+            var jObject = JObject.Load(reader);
+            String type = jObject["type"].ToString();
+            switch (type) {
+                case "evdelia":
+                    ct = new EvdeliaComponent().FromJObject(jObject);
+                    break;
+                case "obj":
+                    ct = new ObjComponent().FromJObject(jObject);
+                    break;
+                case "audio":
+                    ct = new AudioComponent().FromJObject(jObject);
+                    break;
+                default:
+                    // JObject.Load has already consumed the whole object.
+                    reader.Skip();
+                    break;
+            }
+
+            if (ct != null) {
+                // Set here because none of the FromJObject methods read "type".
+                ct.type = type;
+            }
+        }
+        return ct;
+    }
+}
