@@ -105,7 +105,7 @@ public class AssetButton : MonoBehaviour {
 	/// Returns the current texture unless forceNew is set. If the file is absent, the texture stays
 	/// blank and the colour is not changed.
 	/// </summary>
-	public UnityEngine.UI.RawImage GetThumbnail(bool forceNew) {
+	public UnityEngine.UI.RawImage GetThumbnail(bool forceNew = false) {
 		if (this.thumbnail.texture != null & forceNew == false) {
 			return this.thumbnail;
 		}

@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using Obdemex.AR;
-using EVDELIA.Extensions;
 
 /// <summary>
 /// Resizes the box collider to the actor's bounds every frame, so hits match the animated

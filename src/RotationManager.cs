@@ -137,8 +137,8 @@ public class RotationManager : MonoBehaviour
 
     void SwitchOrientation()
     {
-        // Looked up by name on every call. The camera transform is changed only when Tango is
-        // NOT_RUNNING.
+        // Looked up by name on every call. The camera transform is changed only when Tango is not
+        // Present.
         GameObject mainCamera = GameObject.Find("Obdemex_MainCamera_NoTango");
         switch (_orientation)
         {
@@ -147,7 +147,7 @@ public class RotationManager : MonoBehaviour
                 ResolutionUtility.VerifyResolution();
                 
                 //If the system is detected to be cursor mode, handle some exceptions.
-                if (TangoPresentController.GetTangoState() == TangoPresent.TangoState.NOT_RUNNING)
+                if (TangoPresentController.GetTangoState() != TangoPresentController.TangoState.Present)
                 {
                     // Without Tango the camera roll follows the screen: 0 for LandscapeLeft, 180
                     // for LandscapeRight and 90 for Portrait.
@@ -162,7 +162,7 @@ public class RotationManager : MonoBehaviour
                 ResolutionUtility.VerifyResolution();
                 
                 //If the system is detected to be cursor mode, handle some exceptions.
-                if (TangoPresentController.GetTangoState() == TangoPresent.TangoState.NOT_RUNNING)
+                if (TangoPresentController.GetTangoState() != TangoPresentController.TangoState.Present)
                 {
                     mainCamera.transform.localEulerAngles = new Vector3(0f, 0f, 180f);
                 }
@@ -175,7 +175,7 @@ public class RotationManager : MonoBehaviour
                 ResolutionUtility.VerifyResolution();
 
                 //If the system is detected to be cursor mode, handle some exceptions.
-                if (TangoPresentController.GetTangoState() == TangoPresent.TangoState.NOT_RUNNING)
+                if (TangoPresentController.GetTangoState() != TangoPresentController.TangoState.Present)
                 {
                     mainCamera.transform.localEulerAngles = new Vector3(0f, 0f, 90f);
                 }

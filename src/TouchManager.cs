@@ -5,15 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-[System.Serializable]
-public class Vector2Event : UnityEvent<Vector2> { }
-
-[System.Serializable]
-public class FloatEvent : UnityEvent<float> { }
-
-[System.Serializable]
-public class TouchEvent : UnityEvent<Touch> { }
-
 /// <summary>
 /// Turns pointer events into click, double click, long press, drag, two-finger drag and pinch zoom.
 /// Times use unscaled time, so these gestures work while the game is paused.

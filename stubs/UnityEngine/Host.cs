@@ -1,7 +1,12 @@
 // The host's side of the engine stand-in: the device settings and what the phone does (screen, touches,
 // keys, pause). example/ and the tests drive the player through it.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -53,5 +58,162 @@ namespace UnityEngine
 			Screen.h = landscape ? small : big;
 			Screen.actual = o;
 		}
+	
+		#region the player
+		public const float FrameTime = 1f / 30;
+		static bool paused;
+
+		/// <summary>Starts the player on scene 0 of the build settings.</summary>
+		public static void Boot() { SceneManager.LoadScene(0); }
+
+		/// <summary>One frame; touches and keys fed for it last that frame.</summary>
+		public static void Step()
+		{
+			if (paused) { System.Threading.Thread.Sleep((int)(FrameTime * 1000)); return; }
+			Player.Frame();
+			Input._touches = new Touch[0];
+			Input.keysDown.Clear();
+		}
+
+		/// <summary>Runs frames in real time for the given seconds.</summary>
+		public static void Run(float seconds)
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+			while (DateTime.UtcNow < end)
+			{
+				DateTime next = DateTime.UtcNow.AddSeconds(FrameTime);
+				Step();
+				TimeSpan rest = next - DateTime.UtcNow;
+				if (rest > TimeSpan.Zero) System.Threading.Thread.Sleep(rest);
+			}
+		}
+
+		/// <summary>Runs frames until the condition holds or the time is up; true when it held.</summary>
+		public static bool RunUntil(Func<bool> condition, float seconds)
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+			while (!condition())
+			{
+				if (DateTime.UtcNow > end) return false;
+				Run(FrameTime);
+			}
+			return true;
+		}
+
+		public static void Pause() { if (paused) return; Player.Broadcast("OnApplicationPause", true); paused = true; }
+		public static void Resume() { if (!paused) return; paused = false; Player.Broadcast("OnApplicationPause", false); }
+		public static bool Paused { get { return paused; } }
+		#endregion
+
+		#region looking at the screen
+		/// <summary>The active hierarchy: one line per object, with texts, images and inactive children marked; then the GUI.</summary>
+		public static string Look()
+		{
+			StringBuilder b = new StringBuilder();
+			foreach (GameObject g in Player.objects.Where(o => o && o.transform.parent == null && !Player.IsPrefab(o) && o.activeSelf).ToList())
+				Describe(g.transform, 0, b);
+			GUI.lines = new List<string>();
+			Player.Broadcast("OnGUI");
+			foreach (string l in GUI.lines) b.AppendLine("[gui] " + l);
+			GUI.lines = null;
+			return b.ToString();
+		}
+
+		static void Describe(Transform t, int depth, StringBuilder b)
+		{
+			b.Append(new string(' ', depth * 2)).Append(t.name);
+			if (!t.gameObject.activeSelf) { b.AppendLine(" (inactive)"); return; }
+			foreach (Component c in t.gameObject.components)
+			{
+				if (c is UI.Text) b.Append(" \"").Append(((UI.Text)c).text).Append('"');
+				else if (c is UI.Button) b.Append(" [button]");
+				else if (c is UI.Slider) b.Append(" [slider ").Append(((UI.Slider)c).value.ToString("0.00")).Append(']');
+				else if (c is UI.RawImage) b.Append(" [image ").Append(((UI.RawImage)c).texture == null ? "-" : ((UI.RawImage)c).texture.name).Append(']');
+				else if (c is UI.Image) b.Append(" [image]");
+				else if (c is CanvasGroup && ((CanvasGroup)c).alpha < 0.01f) b.Append(" (transparent)");
+			}
+			b.AppendLine();
+			foreach (Transform child in t.children.ToList()) Describe(child, depth + 1, b);
+		}
+
+		/// <summary>An active object by path from a root ("Canvas/Login/Button") or by name.</summary>
+		public static GameObject Find(string path)
+		{
+			GameObject g = Player.Find(path);
+			if (g != null) return g;
+			return Player.objects.Where(o => o && o.activeInHierarchy && !Player.IsPrefab(o)).FirstOrDefault(o => PathOf(o.transform).EndsWith("/" + path) || PathOf(o.transform) == path);
+		}
+		static string PathOf(Transform t) { return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name; }
+		#endregion
+
+		#region input
+		static void Pointer<T>(GameObject target, PointerEventData e, Action<T, PointerEventData> call) where T : class
+		{
+			for (Transform t = target.transform; t != null; t = t.parent)
+			{
+				List<T> handlers = t.gameObject.components.Where(c => c is T && c is Behaviour && ((Behaviour)c).isActiveAndEnabled).Cast<T>().ToList();
+				if (handlers.Count == 0) continue;
+				foreach (T h in handlers) call(h, e);
+				return;
+			}
+		}
+
+		/// <summary>A pointer click on an object: down, up and click, each to the nearest handler up the hierarchy.</summary>
+		public static bool Click(string path)
+		{
+			GameObject g = Find(path);
+			if (g == null) return false;
+			PointerEventData e = new PointerEventData { pointerCurrentRaycast = g, pointerPress = g, clickTime = Time.unscaledTime };
+			Pointer<IPointerDownHandler>(g, e, (h, d) => h.OnPointerDown(d));
+			Pointer<IPointerUpHandler>(g, e, (h, d) => h.OnPointerUp(d));
+			Pointer<IPointerClickHandler>(g, e, (h, d) => h.OnPointerClick(d));
+			return true;
+		}
+
+		/// <summary>Touches over several frames: each step gives every finger's position.</summary>
+		static void Touches(Vector2[] from, Vector2[] to, int frames)
+		{
+			Vector2[] last = from;
+			for (int f = 0; f <= frames + 1; f++)
+			{
+				TouchPhase phase = f == 0 ? TouchPhase.Began : f > frames ? TouchPhase.Ended : TouchPhase.Moved;
+				float k = Math.Min(f, frames) / (float)Math.Max(frames, 1);
+				Touch[] ts = new Touch[from.Length];
+				for (int i = 0; i < from.Length; i++)
+				{
+					Vector2 p = Vector2.Lerp(from[i], to[i], k);
+					ts[i] = new Touch { fingerId = i, position = p, deltaPosition = p - last[i], phase = phase, tapCount = 1 };
+				}
+				last = ts.Select(t => t.position).ToArray();
+				Input._touches = ts;
+				Player.Frame();
+				System.Threading.Thread.Sleep((int)(FrameTime * 1000));
+			}
+			Input._touches = new Touch[0];
+		}
+		public static void Tap(float x, float y) { Touches(new[] { new Vector2(x, y) }, new[] { new Vector2(x, y) }, 0); }
+		public static void Drag(float x1, float y1, float x2, float y2) { Touches(new[] { new Vector2(x1, y1) }, new[] { new Vector2(x2, y2) }, 10); }
+		/// <summary>Two fingers about the screen's centre moving apart (positive) or together.</summary>
+		public static void Pinch(float amount)
+		{
+			Vector2 c = new Vector2(Screen.width / 2, Screen.height / 2), d = new Vector2(100, 0), e = new Vector2(100 + amount / 2, 0);
+			Touches(new[] { c - d, c + d }, new[] { c - e, c + e }, 10);
+		}
+		/// <summary>Two fingers moving together vertically.</summary>
+		public static void TwoFinger(float dy)
+		{
+			Vector2 c = new Vector2(Screen.width / 2, Screen.height / 2), d = new Vector2(100, 0), up = new Vector2(0, dy);
+			Touches(new[] { c - d, c + d }, new[] { c - d + up, c + d + up }, 10);
+		}
+		public static void Key(KeyCode key) { Input.keysDown.Add(key); Step(); }
+
+		/// <summary>The device turns: the sensor reports it, and the screen follows when it auto-rotates.</summary>
+		public static void Rotate(DeviceOrientation o)
+		{
+			Input.deviceOrientation = o;
+			if (Screen.orientation == ScreenOrientation.AutoRotation && o >= DeviceOrientation.Portrait && o <= DeviceOrientation.LandscapeRight)
+				Turn((ScreenOrientation)(int)o);
+		}
+		#endregion
 	}
 }

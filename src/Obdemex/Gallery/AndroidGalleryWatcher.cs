@@ -40,7 +40,7 @@ namespace Obdemex.Gallery
 			_instance = this;
 			// Java-side change callbacks run AfterFileUpdate on Unity's main thread.
 			AndroidJavaRunnable afterFileUpdate = MainThreadDispatcher.GetAndroidRunnable(AfterFileUpdate);
-			_galleryPath = AndroidFileUtils.GetExternalPublicDirectory(CaptureUtility.DIRECTORY_NAME);
+			_galleryPath = AndroidFileUtils.GetExternalPublicDirectory(Capture.CaptureUtility.DIRECTORY_NAME);
 			_directoryWatcher = new AndroidJavaObject("com.cydafen.androidutils.files.DirectoryWatcher", _galleryPath, afterFileUpdate);
 			if (!_directoryWatcher.Call<bool>("isValid"))
 				Debug.LogError("Directory Watcher was not created correctly.");

@@ -1,9 +1,7 @@
 using Obdemex.Android;
-using Obdemex.Android.Analytics;
 using Obdemex.Capture;
 using Obdemex.Core;
 using Obdemex.Core.Modules;
-using Obdemex.Core.UI;
 using Obdemex.General;
 using Obdemex.UI;
 using EVDELIA.Android;
@@ -81,7 +79,7 @@ namespace Obdemex.Gallery
 				_galleryCanvasGroup = galleryScroll.GetComponentInParent<CanvasGroup>();
 			});
 
-			NotificationManager.Register(CaptureManager.VIDEO_ASYNC_SAVING_STARTED, delegate ()
+			NotificationManager.Register(Capture.CaptureManager.VIDEO_ASYNC_SAVING_STARTED, delegate ()
 			{
 				// Start time read by _HideAsyncVideoOverlay to keep the overlay up for a minimum
 				// time.
@@ -90,7 +88,7 @@ namespace Obdemex.Gallery
 				_ShowAsyncLoadingOverlay();
 			});
 
-			NotificationManager.Register(CaptureManager.VIDEO_ASYNC_SAVING_SUCCEEDED, delegate ()
+			NotificationManager.Register(Capture.CaptureManager.VIDEO_ASYNC_SAVING_SUCCEEDED, delegate ()
 			{
 				HideAsyncVideoOverlay();
 				galleryScroll.ReloadChildren(_provider.GetFileCount());
@@ -100,19 +98,19 @@ namespace Obdemex.Gallery
 				_nextDeleteClosesGallery = true;
 			});
 
-			NotificationManager.Register(CaptureManager.VIDEO_ASYNC_SAVING_FAILED, delegate ()
+			NotificationManager.Register(Capture.CaptureManager.VIDEO_ASYNC_SAVING_FAILED, delegate ()
 			{
 				// Saving failed, so the gallery opened when saving started is closed again.
 				CloseGallery();
 				_HideAsyncLoadingOverlay();
 			});
 
-			NotificationManager.Register(CaptureManager.RECORDING_STARTED, delegate ()
+			NotificationManager.Register(Capture.CaptureManager.RECORDING_STARTED, delegate ()
 		   {
 			   // The gallery button stays hidden while recording.
 			   this.openGalleryButton.gameObject.SetActive(false);
 		   });
-			NotificationManager.Register(CaptureManager.RECORDING_STOPPED, delegate ()
+			NotificationManager.Register(Capture.CaptureManager.RECORDING_STOPPED, delegate ()
 		   {
 			   this.openGalleryButton.gameObject.SetActive(true);
 		   });

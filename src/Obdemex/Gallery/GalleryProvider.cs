@@ -1,5 +1,4 @@
 using Obdemex.Android;
-using Obdemex.Android.Analytics;
 using Obdemex.Core;
 using Obdemex.Core.Modules;
 using System;

@@ -1,5 +1,4 @@
 using Obdemex.Android;
-using Obdemex.Android.Analytics;
 using Obdemex.Capture;
 using Obdemex.Core;
 using Obdemex.Core.Modules;
@@ -31,11 +30,11 @@ namespace Obdemex.General
                     .SetEventValue(0L));
             });
 
-            NotificationManager.Register(CaptureManager.RECORDING_STARTED, delegate ()
+            NotificationManager.Register(Capture.CaptureManager.RECORDING_STARTED, delegate ()
             {
                 this.helpTipsButton.gameObject.SetActive(false);
             });
-            NotificationManager.Register(CaptureManager.RECORDING_STOPPED, delegate ()
+            NotificationManager.Register(Capture.CaptureManager.RECORDING_STOPPED, delegate ()
             {
                 this.helpTipsButton.gameObject.SetActive(true);
             });

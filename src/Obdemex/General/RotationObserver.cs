@@ -30,12 +30,12 @@ namespace Obdemex.General
                 Screen.orientation = ScreenOrientation.AutoRotation;
             });
 
-            NotificationManager.Register(CaptureManager.RECORDING_STARTED, delegate ()
+            NotificationManager.Register(Capture.CaptureManager.RECORDING_STARTED, delegate ()
             {
                 LockRotation();
             });
 
-            NotificationManager.Register(CaptureManager.RECORDING_STOPPED, delegate ()
+            NotificationManager.Register(Capture.CaptureManager.RECORDING_STOPPED, delegate ()
             {
                 UnlockRotation();
             });

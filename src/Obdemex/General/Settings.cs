@@ -1,5 +1,4 @@
 using Obdemex.Android;
-using Obdemex.Android.Analytics;
 using Obdemex.Capture;
 using Obdemex.Core;
 using Obdemex.Core.Modules;
@@ -48,11 +47,11 @@ namespace Obdemex.General
             this.versionInfo.text = version.obdemex_versionName;
 
             this.settingsButton.SetActive(true);
-            NotificationManager.Register(CaptureManager.RECORDING_STARTED, delegate ()
+            NotificationManager.Register(Capture.CaptureManager.RECORDING_STARTED, delegate ()
             {
                 this.settingsButton.gameObject.SetActive(false);
             });
-            NotificationManager.Register(CaptureManager.RECORDING_STOPPED, delegate ()
+            NotificationManager.Register(Capture.CaptureManager.RECORDING_STOPPED, delegate ()
             {
                 this.settingsButton.gameObject.SetActive(true);
             });

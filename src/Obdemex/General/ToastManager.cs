@@ -1,6 +1,5 @@
 using Obdemex.Core;
 using Obdemex.Core.Modules;
-using Obdemex.Core.UI;
 using Obdemex.Gallery;
 using Obdemex.Hologram;
 using System;

@@ -126,17 +126,17 @@ namespace Obdemex.Hologram {
 		/// or notifications would still reach a destroyed marker.
 		/// </summary>
 		protected void Awake() {
-			NotificationManager.Register(CaptureManager.RECORDING_STARTED, HideSelection);
-			NotificationManager.Register(CaptureManager.RECORDING_STOPPED, ShowSelection);
-			NotificationManager.Register(CaptureManager.IMAGE_CAPTURE_STARTED, HideSelection);
-			NotificationManager.Register(CaptureManager.IMAGE_CAPTURE_STOPPED, ShowSelection);
+			NotificationManager.Register(Capture.CaptureManager.RECORDING_STARTED, HideSelection);
+			NotificationManager.Register(Capture.CaptureManager.RECORDING_STOPPED, ShowSelection);
+			NotificationManager.Register(Capture.CaptureManager.IMAGE_CAPTURE_STARTED, HideSelection);
+			NotificationManager.Register(Capture.CaptureManager.IMAGE_CAPTURE_STOPPED, ShowSelection);
 		}
 
 		protected void OnDestroy() {
-			NotificationManager.Deregister(CaptureManager.RECORDING_STARTED, HideSelection);
-			NotificationManager.Deregister(CaptureManager.RECORDING_STOPPED, ShowSelection);
-			NotificationManager.Deregister(CaptureManager.IMAGE_CAPTURE_STARTED, HideSelection);
-			NotificationManager.Deregister(CaptureManager.IMAGE_CAPTURE_STOPPED, ShowSelection);
+			NotificationManager.Deregister(Capture.CaptureManager.RECORDING_STARTED, HideSelection);
+			NotificationManager.Deregister(Capture.CaptureManager.RECORDING_STOPPED, ShowSelection);
+			NotificationManager.Deregister(Capture.CaptureManager.IMAGE_CAPTURE_STARTED, HideSelection);
+			NotificationManager.Deregister(Capture.CaptureManager.IMAGE_CAPTURE_STOPPED, ShowSelection);
 		}
 
 		/// <summary>

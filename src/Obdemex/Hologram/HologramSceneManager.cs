@@ -12,7 +12,6 @@ using Obdemex.Gallery;
 using Obdemex.General;
 using Obdemex.Hologram;
 using Obdemex.Hologram.Evdelia;
-using Obdemex.Prototype;
 using Obdemex.UI;
 
 namespace Obdemex.Hologram {

@@ -6,8 +6,6 @@ using System.Threading;
 using Obdemex.Core;
 using Obdemex.Core.Modules;
 using EVDELIA.Android;
-using EVDELIA.Util;
-using MyDataTypes;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Facebook.Unity;
 using EVDELIA.Android;
 using UnityEngine;
 using UnityEngine.SceneManagement;

@@ -1,6 +1,5 @@
 using Obdemex.Core;
 using Obdemex.Core.Modules;
-using EVDELIA.Util;
 using UnityEngine;
 using UnityEngine.UI;
 

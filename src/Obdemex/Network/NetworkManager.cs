@@ -6,12 +6,9 @@ using System;
 using UnityEngine;
 using Obdemex.Core;
 using Obdemex.Core.Modules;
-using Facebook.Unity;
-using EVDELIA.Util;
 using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Random = System.Random;
-using Kakera;
 
 namespace Obdemex.Network
 {

@@ -120,13 +120,13 @@ namespace Obdemex.Network
             {
                 float progress = GetTotalProgress();
                 progress = Mathf.Clamp(progress, 0f, 1f);
-                onProgressUpdate(progress);
+                onProgressUpdate.Invoke(progress);
 
                 // A megabyte here is 1,000,000 bytes, and both figures are truncated to whole
                 // numbers.
                 float totalSize = totalExpectedSize / 1000000;
                 string progressString = (int)(totalSize * progress) + "/" + (int)totalSize + " mb";
-                onProgressStringUpdate(progressString);
+                onProgressStringUpdate.Invoke(progressString);
             }
 
             // STARTING becomes STARTED only once every file reports an active native download.
@@ -232,7 +232,7 @@ namespace Obdemex.Network
             }
             else if (anyDownloadsStarted)
             {
-                onStartDownloading();
+                onStartDownloading.Invoke();
                 currentOverallState = OverallDownloadState.STARTING;
 
                 totalExpectedSize = 0;
@@ -364,7 +364,7 @@ namespace Obdemex.Network
 
             if (isDownloadRequired)
             {
-                onStartDownloading();
+                onStartDownloading.Invoke();
                 currentOverallState = OverallDownloadState.STARTING;
 
                 foreach (var file in filesBeingDownloaded)
@@ -480,7 +480,7 @@ namespace Obdemex.Network
 
                 if (!fileInfo.Exists)
                 {
-                    onDownloadFail();
+                    onDownloadFail.Invoke();
 
                     CancelAll(userInteraction: false);
                     yield break;
@@ -501,7 +501,7 @@ namespace Obdemex.Network
             }
             else
             {
-                onDownloadFail();
+                onDownloadFail.Invoke();
 
                 CancelAll(userInteraction: false);
             }
@@ -536,8 +536,8 @@ namespace Obdemex.Network
         {
             currentOverallState = OverallDownloadState.FINISHED;
 
-            onStopDownloading();
-            onFinishDownloading();
+            onStopDownloading.Invoke();
+            onFinishDownloading.Invoke();
 
             NotificationManager.Invoke(DOWNLOAD_COMPLETED);
             if (!cachedDownload)
@@ -567,7 +567,7 @@ namespace Obdemex.Network
                 LogDownloadFailed();
             }
 
-            onStopDownloading();
+            onStopDownloading.Invoke();
 
             currentOverallState = OverallDownloadState.CANCELLING;
 

@@ -1,0 +1,44 @@
+// The host: starts the player on scene 0 and reads commands from standard input, one a line.
+using System;
+using System.Collections.Concurrent;
+using System.Globalization;
+using System.Threading;
+using UnityEngine;
+
+static class Program
+{
+	static float F(string s) { return float.Parse(s, CultureInfo.InvariantCulture); }
+
+	static void Main()
+	{
+		Obdemex.Scenes.BuildSettings.Register();
+		Host.Boot();
+		BlockingCollection<string> lines = new BlockingCollection<string>();
+		new Thread(() => { string l; while ((l = Console.ReadLine()) != null) lines.Add(l); lines.CompleteAdding(); }) { IsBackground = true }.Start();
+		while (!lines.IsCompleted)
+		{
+			string line;
+			if (!lines.TryTake(out line)) { Host.Run(Host.FrameTime); continue; }
+			string[] a = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+			if (a.Length == 0) continue;
+			Console.WriteLine("> " + line.Trim());
+			switch (a[0])
+			{
+				case "wait": Host.Run(F(a[1])); break;
+				case "screen": Console.Write(Host.Look()); break;
+				case "click": if (!Host.Click(line.Trim().Substring(6))) Console.WriteLine("no such object"); break;
+				case "tap": Host.Tap(F(a[1]), F(a[2])); break;
+				case "drag": Host.Drag(F(a[1]), F(a[2]), F(a[3]), F(a[4])); break;
+				case "pinch": Host.Pinch(F(a[1])); break;
+				case "twofinger": Host.TwoFinger(F(a[1])); break;
+				case "key": Host.Key((KeyCode)Enum.Parse(typeof(KeyCode), a[1])); break;
+				case "pause": Host.Pause(); break;
+				case "resume": Host.Resume(); break;
+				case "rotate": Host.Rotate((DeviceOrientation)Enum.Parse(typeof(DeviceOrientation), a[1], true)); break;
+				case "dialog": EVDELIA.Android.AndroidDialog.Answer(a[1] == "positive"); break;
+				case "quit": return;
+				default: Console.WriteLine("unknown command"); break;
+			}
+		}
+	}
+}

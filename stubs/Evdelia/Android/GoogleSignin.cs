@@ -1,0 +1,92 @@
+// Stand-in for the EVDELIA SDK's GoogleSignin: Google sign-in, with the device's account taken from the setting OBDEMEX_ACCOUNT (an email).
+using System;
+using System.Text;
+using Newtonsoft.Json;
+using UnityEngine;
+
+namespace EVDELIA.Android
+{
+	/// <summary>
+	/// Silent sign-in succeeds when the device has an account, is online (OBDEMEX_ONLINE) and the
+	/// user has not signed out; the login activity signs that account in. Callbacks run at once, on
+	/// the caller's thread.
+	/// </summary>
+	public static class GoogleSignin
+	{
+		private static bool connected;
+
+		private static bool signedOut;
+
+		private static string email;
+
+		public static bool IsAPIClientConnected()
+		{
+			return connected;
+		}
+
+		public static void CreateAPIClient(AndroidJavaRunnable onConnected, AndroidJavaRunnable onFailed)
+		{
+			connected = true;
+			onConnected();
+		}
+
+		public static void TrySilentLogin(AndroidJavaRunnable onSuccess, AndroidJavaRunnable onFailure, AndroidJavaRunnable onNetworkError)
+		{
+			if (!Host.Online)
+			{
+				onNetworkError();
+				return;
+			}
+			email = signedOut ? null : DeviceAccount();
+			(email != null ? onSuccess : onFailure)();
+		}
+
+		public static void LaunchLoginActivity(AndroidJavaRunnable onSuccess, AndroidJavaRunnable onFailure, AndroidJavaRunnable onCancel)
+		{
+			email = DeviceAccount();
+			signedOut = email == null;
+			(email != null ? onSuccess : onFailure)();
+		}
+
+		public static void Logout(AndroidJavaRunnable onDone)
+		{
+			email = null;
+			signedOut = true;
+			onDone();
+		}
+
+		public static string GetEmail()
+		{
+			return email ?? string.Empty;
+		}
+
+		public static string GetDisplayName()
+		{
+			return email == null ? string.Empty : email.Split('@')[0];
+		}
+
+		/// <summary>
+		/// An unsigned JWT naming the account, or empty when signed out.
+		/// </summary>
+		public static string GetIdToken()
+		{
+			if (email == null)
+			{
+				return string.Empty;
+			}
+			string claims = "{\"email\":" + JsonConvert.ToString(email) + ",\"name\":" + JsonConvert.ToString(GetDisplayName()) + "}";
+			return Base64Url("{\"alg\":\"none\",\"typ\":\"JWT\"}") + "." + Base64Url(claims) + ".";
+		}
+
+		private static string DeviceAccount()
+		{
+			string account = Environment.GetEnvironmentVariable("OBDEMEX_ACCOUNT");
+			return string.IsNullOrEmpty(account) ? null : account;
+		}
+
+		private static string Base64Url(string text)
+		{
+			return Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+		}
+	}
+}
