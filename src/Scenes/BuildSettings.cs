@@ -9,6 +9,12 @@ namespace Obdemex.Scenes
 	{
 		public static void Register()
 		{
+			SceneManager.AddToBuild("Main", Main.Build);
+			SceneManager.AddToBuild("BackButton", Modules.BackButton);
+			SceneManager.AddToBuild("Network", Modules.Network);
+			SceneManager.AddToBuild("Camera", Modules.Camera);
+			SceneManager.AddToBuild("CameraTango", Modules.CameraTango);
+			SceneManager.AddToBuild("Login", Modules.Login);
 		}
 	}
 }

@@ -17,8 +17,8 @@ namespace UnityEngine
 		public static string DataFolder { get { return Path.GetFullPath(Setting("OBDEMEX_DATA", "device")); } }
 		/// <summary>OBDEMEX_PERMISSIONS=denied: the user refuses the app's permissions.</summary>
 		public static bool PermissionsGranted { get { return Setting("OBDEMEX_PERMISSIONS", "granted") != "denied"; } }
-		/// <summary>OBDEMEX_ONLINE=0: the device has no connectivity.</summary>
-		public static bool Online { get { return Setting("OBDEMEX_ONLINE", "1") != "0"; } }
+		/// <summary>OBDEMEX_ONLINE=0: the device starts with no connectivity; the device stand-in changes it.</summary>
+		public static volatile bool Online = Setting("OBDEMEX_ONLINE", "1") != "0";
 		internal static bool quitRequested;
 		static readonly System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<AsyncOperation, Action>> later = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<AsyncOperation, Action>>();
 
@@ -100,6 +100,21 @@ namespace UnityEngine
 			return true;
 		}
 
+		/// <summary>For tests: ends the running app as if the process stopped, so the next Boot starts afresh.</summary>
+		public static void Reset()
+		{
+			foreach (GameObject g in Player.objects.ToList()) if (g && g.transform.parent == null) Player.DestroyNow(g);
+			Player.Clear();
+			SceneManager.Clear();
+			later.Clear();
+			paused = false;
+			Input._touches = new Touch[0];
+			Input.keysDown.Clear();
+			Input.deviceOrientation = DeviceOrientation.Portrait;
+			Screen.orientation = ScreenOrientation.Portrait;
+			PlayerPrefs.Reload();
+		}
+
 		public static void Pause() { if (paused) return; Player.Broadcast("OnApplicationPause", true); paused = true; }
 		public static void Resume() { if (!paused) return; paused = false; Player.Broadcast("OnApplicationPause", false); }
 		public static bool Paused { get { return paused; } }
@@ -128,7 +143,7 @@ namespace UnityEngine
 				if (c is UI.Text) b.Append(" \"").Append(((UI.Text)c).text).Append('"');
 				else if (c is UI.Button) b.Append(" [button]");
 				else if (c is UI.Slider) b.Append(" [slider ").Append(((UI.Slider)c).value.ToString("0.00")).Append(']');
-				else if (c is UI.RawImage) b.Append(" [image ").Append(((UI.RawImage)c).texture == null ? "-" : ((UI.RawImage)c).texture.name).Append(']');
+				else if (c is UI.RawImage) b.Append(((UI.RawImage)c).texture == null ? " [image]" : " [image " + ((UI.RawImage)c).texture.name + "]");
 				else if (c is UI.Image) b.Append(" [image]");
 				else if (c is CanvasGroup && ((CanvasGroup)c).alpha < 0.01f) b.Append(" (transparent)");
 			}

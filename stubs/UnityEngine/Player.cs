@@ -24,6 +24,13 @@ namespace UnityEngine
 
 		class Invocation { public MonoBehaviour target; public string method; public float time, repeat; }
 
+		internal static void Clear()
+		{
+			objects.Clear(); coroutines.Clear(); toDestroy.Clear(); invocations.Clear();
+			awoken.Clear(); enabledCalled.Clear(); started.Clear(); prefabs.Clear(); kept.Clear();
+			building = 0;
+		}
+
 		internal static bool IsPrefab(GameObject g) { for (Transform t = g.transform; t != null; t = t.parent) if (prefabs.Contains(t.gameObject)) return true; return false; }
 		static bool Live(GameObject g) { return g && !IsPrefab(g) && building == 0; }
 

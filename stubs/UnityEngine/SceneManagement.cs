@@ -33,7 +33,15 @@ namespace UnityEngine.SceneManagement
 		public static event UnityEngine.Events.UnityAction<Scene> sceneUnloaded;
 
 		/// <summary>Adds a scene to the build settings (what Unity's build settings list holds).</summary>
-		public static void AddToBuild(string name, Action builder) { build.Add(new KeyValuePair<string, Action>(name, builder)); }
+		public static void AddToBuild(string name, Action builder) { build.RemoveAll(b => b.Key == name); build.Add(new KeyValuePair<string, Action>(name, builder)); }
+		/// <summary>Marks a built object as a prefab asset: never woken or found, only cloned by Instantiate.</summary>
+		public static T MarkAsPrefab<T>(T root) where T : Object
+		{
+			GameObject g = root is Component ? ((Component)(Object)root).gameObject : root as GameObject;
+			Player.prefabs.Add(g);
+			return root;
+		}
+		internal static void Clear() { loaded.Clear(); active = new Scene(); }
 		public static int sceneCount { get { return loaded.Count; } }
 		public static int sceneCountInBuildSettings { get { return build.Count; } }
 		public static Scene GetActiveScene() { return active; }
@@ -66,7 +74,7 @@ namespace UnityEngine.SceneManagement
 
 		static void Unload(Scene s)
 		{
-			foreach (GameObject g in s.GetRootGameObjects())
+			foreach (GameObject g in Player.objects.Where(g => g && g.transform.parent == null && g._scene.handle == s.handle).ToList())
 				if (!Player.kept.Contains(g)) Player.DestroyNow(g);
 			loaded.Remove(s);
 			if (active == s) active = loaded.LastOrDefault();

@@ -14,6 +14,7 @@ namespace Obdemex.Camera
         protected void Start()
         {
             NatCamU.NatCam.OnPreviewStart += OnPreviewStart;
+            NatCamU.NatCam.Play();
 
             NotificationManager.Register(General.RotationObserver.ROTATION_CHANGED_LANDSCAPE, UpdateFOV);
             NotificationManager.Register(General.RotationObserver.ROTATION_CHANGED_PORTRAIT, UpdateFOV);

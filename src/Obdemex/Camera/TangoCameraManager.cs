@@ -6,8 +6,17 @@ using UnityEngine.UI;
 
 namespace Obdemex.Camera
 {
-    public class TangoCameraManager : CameraManager
+    public class TangoCameraManager : CameraManager, ITangoLifecycle
     {
+        protected void Start()
+        {
+            FindObjectOfType<TangoApplication>().Register(this);
+        }
+
+        public void OnTangoPermissions(bool permissionsGranted) { }
+        public void OnTangoServiceConnected() { TangoConnected(); }
+        public void OnTangoServiceDisconnected() { }
+
         /// <summary>
         /// Announces the camera as ready and turns depth off. TangoDepthSensor turns it back on for
         /// each query.

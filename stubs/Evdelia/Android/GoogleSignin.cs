@@ -1,5 +1,6 @@
 // Stand-in for the EVDELIA SDK's GoogleSignin: Google sign-in, with the device's account taken from the setting OBDEMEX_ACCOUNT (an email).
 using System;
+using System.IO;
 using System.Text;
 using Newtonsoft.Json;
 using UnityEngine;
@@ -7,15 +8,14 @@ using UnityEngine;
 namespace EVDELIA.Android
 {
 	/// <summary>
-	/// Silent sign-in succeeds when the device has an account, is online (OBDEMEX_ONLINE) and the
-	/// user has not signed out; the login activity signs that account in. Callbacks run at once, on
-	/// the caller's thread.
+	/// The login activity signs the device's account in and remembers it in a file in the device's
+	/// data folder; silent sign-in signs the remembered account in, and reports a network failure
+	/// while the device is offline (Host.Online). Logout forgets the account. Callbacks run
+	/// at once, on the caller's thread.
 	/// </summary>
 	public static class GoogleSignin
 	{
 		private static bool connected;
-
-		private static bool signedOut;
 
 		private static string email;
 
@@ -37,21 +37,32 @@ namespace EVDELIA.Android
 				onNetworkError();
 				return;
 			}
-			email = signedOut ? null : DeviceAccount();
+			email = File.Exists(RememberedFile) ? File.ReadAllText(RememberedFile).Trim() : string.Empty;
+			if (email.Length == 0)
+			{
+				email = null;
+			}
 			(email != null ? onSuccess : onFailure)();
 		}
 
 		public static void LaunchLoginActivity(AndroidJavaRunnable onSuccess, AndroidJavaRunnable onFailure, AndroidJavaRunnable onCancel)
 		{
 			email = DeviceAccount();
-			signedOut = email == null;
+			if (email != null)
+			{
+				Directory.CreateDirectory(Host.DataFolder);
+				File.WriteAllText(RememberedFile, email);
+			}
 			(email != null ? onSuccess : onFailure)();
 		}
 
 		public static void Logout(AndroidJavaRunnable onDone)
 		{
 			email = null;
-			signedOut = true;
+			if (File.Exists(RememberedFile))
+			{
+				File.Delete(RememberedFile);
+			}
 			onDone();
 		}
 
@@ -76,6 +87,14 @@ namespace EVDELIA.Android
 			}
 			string claims = "{\"email\":" + JsonConvert.ToString(email) + ",\"name\":" + JsonConvert.ToString(GetDisplayName()) + "}";
 			return Base64Url("{\"alg\":\"none\",\"typ\":\"JWT\"}") + "." + Base64Url(claims) + ".";
+		}
+
+		/// <summary>
+		/// The remembered account's email.
+		/// </summary>
+		private static string RememberedFile
+		{
+			get { return Path.Combine(Host.DataFolder, "google_account.txt"); }
 		}
 
 		private static string DeviceAccount()

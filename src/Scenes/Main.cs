@@ -1,0 +1,56 @@
+using System;
+using Obdemex.Core;
+using Obdemex.Core.Modules;
+using Obdemex.General;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Obdemex.Scenes
+{
+	/// <summary>
+	/// Scene 0: the bootstrapper with its splash, the module list, notifications and rotation.
+	/// </summary>
+	internal static class Main
+	{
+		/// <summary>
+		/// Module scenes, first fit wins: Tango variants come before the plain Android ones.
+		/// </summary>
+		static readonly object[][] modules =
+		{
+			new object[] { "BackButton", typeof(Obdemex.Android.BackButtonManager), Platform.Android, (Platform)0 },
+			new object[] { "Network", typeof(Obdemex.Network.AndroidNetworkManager), Platform.Android, (Platform)0 },
+			new object[] { "CameraTango", typeof(Obdemex.Camera.TangoCameraManager), Platform.Android | Platform.Tango, (Platform)0 },
+			new object[] { "Camera", typeof(Obdemex.Camera.AndroidCamera), Platform.Android, Platform.Tango },
+			new object[] { "Login", typeof(Obdemex.Login.AndroidLoginManager), Platform.Android, (Platform)0 },
+			new object[] { "HologramMenu", typeof(Obdemex.Hologram.HologramMenuManager), Platform.Android, (Platform)0 },
+		};
+
+		public static void Build()
+		{
+			GameObject root = SceneKit.Go("Bootstrapper", null);
+			root.AddComponent<NotificationManager>();
+			root.AddComponent<GoogleAnalyticsV3>();
+			ModuleManager moduleManager = root.AddComponent<ModuleManager>();
+			moduleManager.availableModules = new System.Collections.Generic.List<ModuleDescription>();
+			foreach (object[] m in modules)
+			{
+				ModuleDescription d = ScriptableObject.CreateInstance<ModuleDescription>();
+				d.scene = new SceneField();
+				SceneKit.Set(d.scene, "m_SceneName", m[0]);
+				d.moduleType = new TypeReferences.ClassTypeReference((Type)m[1]);
+				d.platformBitsMustHave = (Platform)m[2];
+				d.platformBitsMustNotHave = (Platform)m[3];
+				moduleManager.availableModules.Add(d);
+			}
+			root.AddComponent<RotationObserver>();
+
+			GameObject splash = SceneKit.UI("Splash", SceneKit.Go<Canvas>("SplashCanvas", null).transform);
+			SceneKit.Label("Logo", splash.transform, "Obdemex");
+			Bootstrapper bootstrapper = root.AddComponent<Bootstrapper>();
+			bootstrapper.showSplashScreen = new UnityEngine.Events.UnityEvent();
+			bootstrapper.showSplashScreen.AddPersistentListener(splash, "SetActive", true);
+			bootstrapper.hideSplashScreen = new UnityEngine.Events.UnityEvent();
+			bootstrapper.hideSplashScreen.AddPersistentListener(splash, "SetActive", false);
+		}
+	}
+}
