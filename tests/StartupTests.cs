@@ -1,4 +1,6 @@
+using System.IO;
 using System.Threading;
+using Obdemex.Core;
 using UnityEngine;
 using Xunit;
 
@@ -7,14 +9,133 @@ public class StartupTests
 	[Fact]
 	public void DispatcherRunsWorkFromOtherThreadsOnTheMainThreadInALaterFrame()
 	{
-		MainThreadDispatcher.Initialize();
-		int main = Thread.CurrentThread.ManagedThreadId, ranOn = 0;
-		Thread worker = new Thread(() => MainThreadDispatcher.instance.Enqueue(() => ranOn = Thread.CurrentThread.ManagedThreadId));
-		worker.Start();
-		worker.Join();
-		Assert.Equal(0, ranOn);
-		Host.Step();
-		Host.Step();
-		Assert.Equal(main, ranOn);
+		using (new App())
+		{
+			MainThreadDispatcher.Initialize();
+			int main = Thread.CurrentThread.ManagedThreadId, ranOn = 0;
+			Thread worker = new Thread(() => MainThreadDispatcher.instance.Enqueue(() => ranOn = Thread.CurrentThread.ManagedThreadId));
+			worker.Start();
+			worker.Join();
+			Assert.Equal(0, ranOn);
+			Host.Step();
+			Host.Step();
+			Assert.Equal(main, ranOn);
+		}
+	}
+
+	[Fact]
+	public void StartUpGoesFromTheSplashThroughLoginToTheMenu()
+	{
+		using (App app = new App().Boot())
+		{
+			Assert.True(app.Shows("Splash"));
+			Assert.True(app.WaitFor(() => app.Shows("SignInButton") && !app.Shows("Splash")));
+			Assert.NotNull(Object.FindObjectOfType<Obdemex.Camera.AndroidCamera>());
+			app.SignIn();
+			Assert.True(app.WaitFor(() => app.Packs().Length == 2 && app.Shows("DrawerButton")));
+		}
+	}
+
+	/// <summary>The device's Tango check is cached per process; a new device starts unchecked.</summary>
+	static void NewDevice(string tango)
+	{
+		System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", tango);
+		typeof(Obdemex.Tango.TangoStateUtility).GetField("tangoStateChecked", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
+	}
+
+	[Fact]
+	public void WithATangoDeviceTheTangoCameraIsLoadedAndReportsIn()
+	{
+		NewDevice("1");
+		try
+		{
+			using (App app = new App().Boot())
+			{
+				Assert.True(app.WaitFor(() => app.Shows("SignInButton")));
+				Assert.NotNull(Object.FindObjectOfType<Obdemex.Camera.TangoCameraManager>());
+				Assert.Null(Object.FindObjectOfType<Obdemex.Camera.AndroidCamera>());
+			}
+		}
+		finally { NewDevice(null); }
+	}
+}
+
+public class SignInTests
+{
+	[Fact]
+	public void TheSignedInUserIsRememberedAndSignedInSilentlyNextTime()
+	{
+		using (App app = new App("ann@example.com").Boot())
+		{
+			app.SignIn();
+			Assert.True(app.WaitFor(() => app.Packs().Length == 2));
+			Assert.Equal("ann@example.com", Preferences.GetString("__USER_LOGGED_IN"));
+			app.Boot();
+			Assert.True(app.WaitFor(() => app.Packs().Length == 2));
+		}
+	}
+
+	[Fact]
+	public void OfflineAtStartTheSignInIsSkippedAndTheCachedPacksShow()
+	{
+		using (App app = new App().Boot())
+		{
+			app.SignIn();
+			Assert.True(app.WaitFor(() => app.Packs().Length == 2));
+			Host.Online = false;
+			app.Boot();
+			Assert.True(app.WaitFor(() => app.Packs().Length == 2));
+			Assert.Equal(1, Preferences.GetInt("__NETWORK_ERROR_LOGIN_SKIPPED"));
+		}
+	}
+
+	[Fact]
+	public void ThePrivatePackStaysOnlyForTheStudioDomain()
+	{
+		using (App app = new App("bob@studio.example").Boot())
+		{
+			app.SignIn();
+			Assert.True(app.WaitFor(() => app.Packs().Length == 2));
+			Assert.NotNull(GameObject.Find("HologramMenu/Canvas/Drawer/MainMenu/PrivatePack"));
+		}
+		using (App app = new App("ann@example.com").Boot())
+		{
+			app.SignIn();
+			Assert.True(app.WaitFor(() => app.Packs().Length == 2));
+			Assert.Null(GameObject.Find("HologramMenu/Canvas/Drawer/MainMenu/PrivatePack"));
+		}
+	}
+}
+
+public class CatalogueTests
+{
+	[Fact]
+	public void PacksAreListedByDescendingIdWithTheirTitles()
+	{
+		using (App app = new App().Boot())
+		{
+			app.SignIn();
+			Assert.True(app.WaitFor(() => app.Packs().Length == 2));
+			Assert.Equal(new[] { "Shapes", "Dancers" }, app.Packs());
+		}
+	}
+
+	[Fact]
+	public void APackThatTheServerDropsDisappearsFromTheMenu()
+	{
+		string pack = Path.Combine(App.ServerData, "packs", "2.json"), kept = pack + ".dropped";
+		using (App app = new App().Boot())
+		{
+			app.SignIn();
+			Assert.True(app.WaitFor(() => app.Packs().Length == 2));
+			File.Move(pack, kept);
+			try
+			{
+				app.Boot();
+				Assert.True(app.WaitFor(() => app.Packs().Length == 1));
+				Assert.Equal(new[] { "Dancers" }, app.Packs());
+			}
+			finally { File.Move(kept, pack); }
+		}
 	}
 }

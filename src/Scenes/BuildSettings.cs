@@ -15,6 +15,7 @@ namespace Obdemex.Scenes
 			SceneManager.AddToBuild("Camera", Modules.Camera);
 			SceneManager.AddToBuild("CameraTango", Modules.CameraTango);
 			SceneManager.AddToBuild("Login", Modules.Login);
+			SceneManager.AddToBuild("HologramMenu", HologramMenu.Build);
 		}
 	}
 }

@@ -47,9 +47,7 @@ namespace Obdemex.Scenes
 			GameObject splash = SceneKit.UI("Splash", SceneKit.Go<Canvas>("SplashCanvas", null).transform);
 			SceneKit.Label("Logo", splash.transform, "Obdemex");
 			Bootstrapper bootstrapper = root.AddComponent<Bootstrapper>();
-			bootstrapper.showSplashScreen = new UnityEngine.Events.UnityEvent();
 			bootstrapper.showSplashScreen.AddPersistentListener(splash, "SetActive", true);
-			bootstrapper.hideSplashScreen = new UnityEngine.Events.UnityEvent();
 			bootstrapper.hideSplashScreen.AddPersistentListener(splash, "SetActive", false);
 		}
 	}

@@ -75,6 +75,25 @@ namespace UnityEngine
 			return g;
 		}
 
+		/// <summary>
+		/// What Unity's serializer gives a new component: serialized events, lists, arrays, strings and
+		/// plain serializable classes are never null.
+		/// </summary>
+		internal static void SerializedDefaults(object o)
+		{
+			for (Type t = o.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (!Serialized(f) || f.GetValue(o) != null) continue;
+					Type ft = f.FieldType;
+					if (ft == typeof(string)) f.SetValue(o, "");
+					else if (ft.IsArray) f.SetValue(o, Array.CreateInstance(ft.GetElementType(), 0));
+					else if (typeof(Object).IsAssignableFrom(ft) || ft.IsAbstract || ft.IsInterface || typeof(Delegate).IsAssignableFrom(ft)) continue;
+					else if (typeof(UnityEventBase).IsAssignableFrom(ft) || (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) || (ft.IsSerializable && ft.GetConstructor(Type.EmptyTypes) != null))
+						f.SetValue(o, Activator.CreateInstance(ft));
+				}
+		}
+
 		static bool Serialized(FieldInfo f)
 		{
 			if (f.IsNotSerialized || f.IsInitOnly) return false;

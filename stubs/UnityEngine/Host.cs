@@ -143,7 +143,7 @@ namespace UnityEngine
 				if (c is UI.Text) b.Append(" \"").Append(((UI.Text)c).text).Append('"');
 				else if (c is UI.Button) b.Append(" [button]");
 				else if (c is UI.Slider) b.Append(" [slider ").Append(((UI.Slider)c).value.ToString("0.00")).Append(']');
-				else if (c is UI.RawImage) b.Append(((UI.RawImage)c).texture == null ? " [image]" : " [image " + ((UI.RawImage)c).texture.name + "]");
+				else if (c is UI.RawImage) b.Append(((UI.RawImage)c).texture == null ? " [image]" : " [image " + ((UI.RawImage)c).texture.width + "x" + ((UI.RawImage)c).texture.height + "]");
 				else if (c is UI.Image) b.Append(" [image]");
 				else if (c is CanvasGroup && ((CanvasGroup)c).alpha < 0.01f) b.Append(" (transparent)");
 			}

@@ -36,7 +36,7 @@ namespace UnityEngine
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
 		/// <summary>Copy of this object; GameObjects and components are cloned with their hierarchy.</summary>
-		internal Object CloneObject() { Object o = (Object)MemberwiseClone(); o.id = System.Threading.Interlocked.Increment(ref nextId); return o; }
+		internal virtual Object CloneObject() { Object o = (Object)MemberwiseClone(); o.id = System.Threading.Interlocked.Increment(ref nextId); return o; }
 
 		public static Object Instantiate(Object original) { return Cloner.Clone(original, null, false); }
 		public static Object Instantiate(Object original, Transform parent) { return Cloner.Clone(original, parent, false); }
@@ -113,6 +113,7 @@ namespace UnityEngine
 		public Component AddComponent(Type type)
 		{
 			Component c = (Component)Activator.CreateInstance(type, true);
+			Cloner.SerializedDefaults(c);
 			Attach(c);
 			foreach (object a in type.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type req in ((RequireComponent)a).types)

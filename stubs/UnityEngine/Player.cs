@@ -144,7 +144,7 @@ namespace UnityEngine
 			if (g != null)
 			{
 				foreach (Transform child in g.transform.children.ToList()) DestroyNow(child.gameObject);
-				foreach (Component comp in g.components.ToList()) DestroyNow(comp);
+				foreach (Component comp in g.components.ToList()) if (comp is Transform) comp.OnDestroyed(); else DestroyNow(comp);
 				if (g.transform._parent != null) g.transform._parent.children.Remove(g.transform);
 				objects.Remove(g);
 				prefabs.Remove(g);

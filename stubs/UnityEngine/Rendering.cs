@@ -77,6 +77,7 @@ namespace UnityEngine
 		public Material(Material source) { shader = source.shader; properties = new Dictionary<string, object>(source.properties); color = source.color; mainTexture = source.mainTexture; }
 		public Color color { get; set; } = Color.white;
 		public Texture mainTexture { get; set; }
+		internal override Object CloneObject() { return new Material(this) { name = name }; }
 		public void SetColor(string name, Color value) { properties[name] = value; if (name == "_Color") color = value; }
 		public Color GetColor(string name) { object v; return properties.TryGetValue(name, out v) ? (Color)v : name == "_Color" ? color : Color.black; }
 		public void SetFloat(string name, float value) { properties[name] = value; }
