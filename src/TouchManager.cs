@@ -57,7 +57,7 @@ public class TouchManager : MonoBehaviour, IPointerUpHandler, IDragHandler, IPoi
 
                 if (dragged)
                 {
-                    var t = Input.GetTouch(touches[0]);
+                    var t = GetTouch(touches[0]);
                     onDrag.Invoke(t);
                 }
                 else if ((!longClicked))
@@ -76,7 +76,7 @@ public class TouchManager : MonoBehaviour, IPointerUpHandler, IDragHandler, IPoi
                     {
                         try
                         {
-                            var t = Input.GetTouch(touches[0]);
+                            var t = GetTouch(touches[0]);
                             overallMovement += t.deltaPosition;
                         }
                         catch

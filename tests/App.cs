@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
@@ -14,7 +16,8 @@ using Xunit;
 public class App : IDisposable
 {
 	public static readonly string ServerData = Path.Combine(Path.GetTempPath(), "obdemex-server-" + Guid.NewGuid().ToString("N"));
-	public readonly string device = Path.Combine(Path.GetTempPath(), "obdemex-device-" + Guid.NewGuid().ToString("N"));
+	/// <summary>One device for the run, as the app caches its folders per process; each App starts it afresh.</summary>
+	public static readonly string Device = Path.Combine(Path.GetTempPath(), "obdemex-device-" + Guid.NewGuid().ToString("N"));
 
 	static App()
 	{
@@ -25,7 +28,42 @@ public class App : IDisposable
 		probe.Stop();
 		new Thread(() => Obdemex.ContentServer.Program.Main(new[] { port.ToString(), ServerData })) { IsBackground = true }.Start();
 		Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
+		Environment.SetEnvironmentVariable("OBDEMEX_DATA", Device);
 		Obdemex.Scenes.BuildSettings.Register();
+		TakeStatics();
+	}
+
+	/// <summary>
+	/// The app's and the device's static state as a new process has it, taken before the first start:
+	/// each mutable static field with a factory for its first value.
+	/// </summary>
+	static readonly List<KeyValuePair<FieldInfo, Func<object>>> statics = new List<KeyValuePair<FieldInfo, Func<object>>>();
+
+	static void TakeStatics()
+	{
+		foreach (Type t in typeof(Obdemex.Core.Bootstrapper).Assembly.GetTypes().Concat(typeof(Host).Assembly.GetTypes()))
+		{
+			if (t.ContainsGenericParameters || (t.Namespace ?? "").StartsWith("UnityEngine")) continue;
+			foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (f.IsLiteral || f.IsInitOnly || f.Name.Contains("<")) continue;
+				object v;
+				try { v = f.GetValue(null); }
+				catch (TargetInvocationException) { continue; }
+				Func<object> first = () => v;
+				if (v is System.Collections.ICollection || (v != null && !(v is string) && !(v is UnityEngine.Object) && !v.GetType().IsValueType && !(v is Delegate)))
+					first = () => Activator.CreateInstance(v.GetType(), true);
+				else if (v is UnityEngine.Object) first = () => null;
+				statics.Add(new KeyValuePair<FieldInfo, Func<object>>(f, first));
+			}
+		}
+	}
+
+	/// <summary>Starts the process afresh: the engine, and the app's and device's static state.</summary>
+	static void NewProcess()
+	{
+		Host.Reset();
+		foreach (var s in statics) s.Key.SetValue(null, s.Value());
 	}
 
 	static void CopyFolder(string from, string to)
@@ -37,8 +75,9 @@ public class App : IDisposable
 
 	public App(string account = "ann@example.com", bool online = true)
 	{
-		Host.Reset();
-		Environment.SetEnvironmentVariable("OBDEMEX_DATA", device);
+		NewProcess();
+		// A fresh install: no files. The folders stay, as the app makes them once per process.
+		if (Directory.Exists(Device)) foreach (string f in Directory.GetFiles(Device, "*", SearchOption.AllDirectories)) File.Delete(f);
 		Environment.SetEnvironmentVariable("OBDEMEX_ACCOUNT", account);
 		Host.Online = online;
 	}
@@ -46,7 +85,7 @@ public class App : IDisposable
 	/// <summary>Starts the app again on the same device, as after the process was stopped.</summary>
 	public App Boot()
 	{
-		Host.Reset();
+		NewProcess();
 		Host.Boot();
 		return this;
 	}
@@ -65,12 +104,28 @@ public class App : IDisposable
 		return menu == null ? new string[0] : menu.GetComponentsInChildren<Obdemex.Hologram.Evdelia.EvdeliaPackButton>().Select(p => p.title.text).ToArray();
 	}
 
+	/// <summary>The hologram button of the named hologram.</summary>
+	public Obdemex.Hologram.Evdelia.EvdeliaHologramButton Hologram(string name)
+	{
+		return UnityEngine.Object.FindObjectsOfType<Obdemex.Hologram.Evdelia.EvdeliaHologramButton>().FirstOrDefault(b => b.hologram != null && b.hologram.name == name);
+	}
+
+	/// <summary>Signs in, and downloads the named hologram's files with its downloader's button.</summary>
+	public Obdemex.Hologram.Evdelia.EvdeliaHologramButton Download(string name)
+	{
+		SignIn();
+		Assert.True(WaitFor(() => Hologram(name) != null && Hologram(name).GetComponentInChildren<Obdemex.Network.FileGroupDownloader>() != null));
+		Obdemex.Network.FileGroupDownloader downloader = Hologram(name).GetComponentInChildren<Obdemex.Network.FileGroupDownloader>();
+		Host.Click(downloader.gameObject);
+		Assert.True(WaitFor(() => !downloader.gameObject.activeSelf));
+		return Hologram(name);
+	}
+
 	public bool WaitFor(Func<bool> condition, float seconds = 20) { return Host.RunUntil(condition, seconds); }
 	public bool Shows(string name) { return Host.Find(name) != null; }
 
 	public void Dispose()
 	{
 		Host.Reset();
-		try { Directory.Delete(device, true); } catch (IOException) { }
 	}
 }

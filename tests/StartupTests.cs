@@ -36,17 +36,10 @@ public class StartupTests
 		}
 	}
 
-	/// <summary>The device's Tango check is cached per process; a new device starts unchecked.</summary>
-	static void NewDevice(string tango)
-	{
-		System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", tango);
-		typeof(Obdemex.Tango.TangoStateUtility).GetField("tangoStateChecked", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, false);
-	}
-
 	[Fact]
 	public void WithATangoDeviceTheTangoCameraIsLoadedAndReportsIn()
 	{
-		NewDevice("1");
+		System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", "1");
 		try
 		{
 			using (App app = new App().Boot())
@@ -56,7 +49,7 @@ public class StartupTests
 				Assert.Null(Object.FindObjectOfType<Obdemex.Camera.AndroidCamera>());
 			}
 		}
-		finally { NewDevice(null); }
+		finally { System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", null); }
 	}
 }
 

@@ -21,7 +21,12 @@ namespace Obdemex.Scenes
 		{
 			AndroidNetworkManager network = SceneKit.Go<AndroidNetworkManager>("NetworkManager", null);
 			AndroidFileGroupDownloader downloader = SceneKit.Prefab(SceneKit.UI<AndroidFileGroupDownloader>("FileGroupDownloader", null));
+			downloader.gameObject.AddComponent<Button>().onClick.AddPersistentListener(downloader, "ToggleDownloadState");
 			downloader.progressBar = SceneKit.UI<Image>("ProgressBar", downloader.transform);
+			downloader.onProgressUpdate.AddPersistentListener(downloader.progressBar, "fillAmount");
+			downloader.onProgressStringUpdate.AddPersistentListener(SceneKit.Label("Progress", downloader.transform, ""), "text");
+			// Saved inactive: a hologram button shows it once its files are added and one is missing.
+			downloader.gameObject.SetActive(false);
 			network.fileGroupDownloader = downloader;
 		}
 

@@ -2,13 +2,15 @@
 using System;
 
 /// <summary>
-/// The device has Tango core when the setting OBDEMEX_TANGO is 1; otherwise there is none.
+/// The device has Tango core when the setting OBDEMEX_TANGO is 1 (or nofloor: a Tango device that
+/// sees no floor); otherwise there is none.
 /// </summary>
 public partial class AndroidHelper
 {
 	public static bool IsTangoCorePresent()
 	{
-		return Environment.GetEnvironmentVariable("OBDEMEX_TANGO") == "1";
+		string tango = Environment.GetEnvironmentVariable("OBDEMEX_TANGO");
+		return tango == "1" || tango == "nofloor";
 	}
 
 	/// <summary>

@@ -50,6 +50,8 @@ namespace Tango
 			if (!m_connected)
 			{
 				m_connected = true;
+				// The device is held at the pose's origin, looking 30 degrees down at the floor.
+				Camera.main.transform.localRotation = Quaternion.Euler(30, 0, 0);
 				Raise("OnTangoPermissions", true);
 				Raise("OnTangoServiceConnected");
 				return;

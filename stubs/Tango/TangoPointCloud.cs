@@ -6,7 +6,7 @@ namespace Tango
 	/// <summary>
 	/// The Tango device sees one flat floor, 1.4 units below the start of the device's pose.
 	/// FindFloor asks for it; the next depth frame finds it. FindPlane hits that floor once a
-	/// depth frame has arrived.
+	/// depth frame has arrived. With OBDEMEX_TANGO=nofloor the device sees no floor.
 	/// </summary>
 	public class TangoPointCloud : MonoBehaviour
 	{
@@ -23,6 +23,11 @@ namespace Tango
 		private bool m_findFloor = false;
 		private bool m_hasDepth = false;
 
+		private static bool HasFloor
+		{
+			get { return System.Environment.GetEnvironmentVariable("OBDEMEX_TANGO") != "nofloor"; }
+		}
+
 		public void FindFloor()
 		{
 			m_findFloor = true;
@@ -35,7 +40,7 @@ namespace Tango
 		{
 			planeCenter = Vector3.zero;
 			plane = new Plane();
-			if (!m_hasDepth)
+			if (!m_hasDepth || !HasFloor)
 			{
 				return false;
 			}
@@ -59,7 +64,7 @@ namespace Tango
 		internal void OnDepthFrame()
 		{
 			m_hasDepth = true;
-			if (m_findFloor)
+			if (m_findFloor && HasFloor)
 			{
 				m_findFloor = false;
 				m_floorFound = true;

@@ -144,7 +144,7 @@ namespace UnityEngine
 				else if (c is UI.Button) b.Append(" [button]");
 				else if (c is UI.Slider) b.Append(" [slider ").Append(((UI.Slider)c).value.ToString("0.00")).Append(']');
 				else if (c is UI.RawImage) b.Append(((UI.RawImage)c).texture == null ? " [image]" : " [image " + ((UI.RawImage)c).texture.width + "x" + ((UI.RawImage)c).texture.height + "]");
-				else if (c is UI.Image) b.Append(" [image]");
+				else if (c is UI.Image) b.Append(((UI.Image)c).fillAmount < 1 ? " [image " + (int)(((UI.Image)c).fillAmount * 100) + "%]" : " [image]");
 				else if (c is CanvasGroup && ((CanvasGroup)c).alpha < 0.01f) b.Append(" (transparent)");
 			}
 			b.AppendLine();
@@ -174,9 +174,9 @@ namespace UnityEngine
 		}
 
 		/// <summary>A pointer click on an object: down, up and click, each to the nearest handler up the hierarchy.</summary>
-		public static bool Click(string path)
+		public static bool Click(string path) { return Click(Find(path)); }
+		public static bool Click(GameObject g)
 		{
-			GameObject g = Find(path);
 			if (g == null) return false;
 			PointerEventData e = new PointerEventData { pointerCurrentRaycast = g, pointerPress = g, clickTime = Time.unscaledTime };
 			Pointer<IPointerDownHandler>(g, e, (h, d) => h.OnPointerDown(d));
@@ -185,10 +185,23 @@ namespace UnityEngine
 			return true;
 		}
 
-		/// <summary>Touches over several frames: each step gives every finger's position.</summary>
+		/// <summary>
+		/// The gesture surfaces: active objects that take pointer down, drag and up, and are no button.
+		/// </summary>
+		static List<Component> Surfaces()
+		{
+			return Player.objects.Where(o => o && o.activeInHierarchy && !Player.IsPrefab(o) && o.GetComponent<UI.Button>() == null)
+				.SelectMany(o => o.components).Where(c => c is IPointerDownHandler && c is IDragHandler && c is IPointerUpHandler && ((Behaviour)c).isActiveAndEnabled).ToList();
+		}
+
+		/// <summary>
+		/// Touches over several frames: each finger presses, moves and lifts. Input.touches holds them,
+		/// and the gesture surfaces get each finger's pointer events, as the EventSystem sends them.
+		/// </summary>
 		static void Touches(Vector2[] from, Vector2[] to, int frames)
 		{
 			Vector2[] last = from;
+			List<Component> surfaces = Surfaces();
 			for (int f = 0; f <= frames + 1; f++)
 			{
 				TouchPhase phase = f == 0 ? TouchPhase.Began : f > frames ? TouchPhase.Ended : TouchPhase.Moved;
@@ -200,7 +213,17 @@ namespace UnityEngine
 					ts[i] = new Touch { fingerId = i, position = p, deltaPosition = p - last[i], phase = phase, tapCount = 1 };
 				}
 				last = ts.Select(t => t.position).ToArray();
-				Input._touches = ts;
+				Input._touches = phase == TouchPhase.Ended ? new Touch[0] : ts;
+				foreach (Touch t in ts)
+				{
+					PointerEventData e = new PointerEventData { pointerId = t.fingerId, position = t.position, delta = t.deltaPosition, pressPosition = from[t.fingerId] };
+					foreach (Component c in surfaces.Where(c => c))
+					{
+						if (phase == TouchPhase.Began) ((IPointerDownHandler)c).OnPointerDown(e);
+						else if (phase == TouchPhase.Moved) ((IDragHandler)c).OnDrag(e);
+						else ((IPointerUpHandler)c).OnPointerUp(e);
+					}
+				}
 				Player.Frame();
 				System.Threading.Thread.Sleep((int)(FrameTime * 1000));
 			}

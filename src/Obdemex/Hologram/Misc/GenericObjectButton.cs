@@ -45,7 +45,7 @@ namespace Obdemex.Hologram.Misc
 
 				result._obj.gameObject.SetActive (true);
 				result._obj.transform.SetParent(marker.transform);
-				result._obj.transform.localRotation = new Quaternion();
+				result._obj.transform.localRotation = Quaternion.identity;
 				result._obj.transform.localScale = Vector3.one;
 				result._obj.transform.localPosition = Vector3.zero;
 
