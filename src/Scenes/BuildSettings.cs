@@ -16,6 +16,11 @@ namespace Obdemex.Scenes
 			SceneManager.AddToBuild("CameraTango", Modules.CameraTango);
 			SceneManager.AddToBuild("Login", Modules.Login);
 			SceneManager.AddToBuild("HologramMenu", HologramMenu.Build);
+			SceneManager.AddToBuild("HologramScene", Holograms.HologramScene);
+			SceneManager.AddToBuild("Depth", Holograms.Depth);
+			SceneManager.AddToBuild("DepthTango", Holograms.DepthTango);
+			SceneManager.AddToBuild("MeshAsset", Holograms.MeshAsset);
+			SceneManager.AddToBuild("Toast", Holograms.Toast);
 		}
 	}
 }

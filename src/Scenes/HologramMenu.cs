@@ -37,12 +37,14 @@ namespace Obdemex.Scenes
 			drawer.isActive = false;
 			SceneKit.Button("CloseDrawerButton", drawer.transform, manager, "CloseDrawer");
 
-			RectTransform mainMenu = (RectTransform)SceneKit.UI("MainMenu", drawer.transform).transform;
+			// The pages switch by fading, so that a page's buttons keep running their coroutines.
+			CanvasGroupAnimator mainPage = SceneKit.UI<CanvasGroupAnimator>("MainMenu", drawer.transform);
+			RectTransform mainMenu = (RectTransform)mainPage.transform;
 			manager.mainMenu = mainMenu;
 
 			// BuildMenu keeps the page's last child at the end, below the scene buttons.
-			GameObject hologramPage = SceneKit.UI("HologramPage", drawer.transform);
-			hologramPage.SetActive(false);
+			CanvasGroupAnimator hologramPage = SceneKit.UI<CanvasGroupAnimator>("HologramPage", drawer.transform);
+			hologramPage.isActive = false;
 			SceneKit.Button("DoneButton", hologramPage.transform, manager, "HologramMenuClosed");
 			manager.hologramMenu = (RectTransform)hologramPage.transform;
 
@@ -61,9 +63,9 @@ namespace Obdemex.Scenes
 
 			manager.showDrawer.AddPersistentListener(drawer, "SetActive", true);
 			manager.hideDrawer.AddPersistentListener(drawer, "SetActive", false);
-			manager.switchToMainMenu.AddPersistentListener(mainMenu.gameObject, "SetActive", true);
+			manager.switchToMainMenu.AddPersistentListener(mainPage, "SetActive", true);
 			manager.switchToMainMenu.AddPersistentListener(hologramPage, "SetActive", false);
-			manager.switchToHologramMenu.AddPersistentListener(mainMenu.gameObject, "SetActive", false);
+			manager.switchToHologramMenu.AddPersistentListener(mainPage, "SetActive", false);
 			manager.switchToHologramMenu.AddPersistentListener(hologramPage, "SetActive", true);
 		}
 

@@ -23,6 +23,11 @@ namespace Obdemex.Scenes
 			new object[] { "Camera", typeof(Obdemex.Camera.AndroidCamera), Platform.Android, Platform.Tango },
 			new object[] { "Login", typeof(Obdemex.Login.AndroidLoginManager), Platform.Android, (Platform)0 },
 			new object[] { "HologramMenu", typeof(Obdemex.Hologram.HologramMenuManager), Platform.Android, (Platform)0 },
+			new object[] { "HologramScene", typeof(Obdemex.Hologram.HologramSceneManager), Platform.Android, (Platform)0 },
+			new object[] { "DepthTango", typeof(Obdemex.AR.TangoDepthSensor), Platform.Android | Platform.Tango, (Platform)0 },
+			new object[] { "Depth", typeof(Obdemex.AR.AndroidDepthSensor), Platform.Android, Platform.Tango },
+			new object[] { "MeshAsset", typeof(Obdemex.General.MeshAssetManager), Platform.Android, (Platform)0 },
+			new object[] { "Toast", typeof(Obdemex.General.ToastManager), Platform.Android, (Platform)0 },
 		};
 
 		public static void Build()

@@ -81,7 +81,7 @@ namespace UnityEngine
 		/// </summary>
 		internal static void SerializedDefaults(object o)
 		{
-			for (Type t = o.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+			for (Type t = o.GetType(); t != null && !Engine(t); t = t.BaseType)
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (!Serialized(f) || f.GetValue(o) != null) continue;
@@ -94,10 +94,12 @@ namespace UnityEngine
 				}
 		}
 
+		static bool Engine(Type t) { return (t.Namespace ?? "").StartsWith("UnityEngine"); }
+
 		static bool Serialized(FieldInfo f)
 		{
 			if (f.IsNotSerialized || f.IsInitOnly) return false;
-			if (f.DeclaringType.Assembly == typeof(Object).Assembly) return !engineOnly.Contains(f.Name);
+			if (Engine(f.DeclaringType)) return !engineOnly.Contains(f.Name);
 			return f.IsPublic || f.IsDefined(typeof(SerializeField), true);
 		}
 

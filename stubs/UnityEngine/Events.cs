@@ -37,6 +37,12 @@ namespace UnityEngine.Events
 				MethodInfo m = null;
 				for (Type t = p.target.GetType(); t != null && m == null; t = t.BaseType)
 					m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault(x => x.Name == p.method && x.GetParameters().Length == a.Length);
+				if (m == null && p.args.Length == 0 && p.target.GetType().GetMethod(p.method, Type.EmptyTypes) != null)
+				{
+					// A listener that takes no argument, on an event that carries one.
+					m = p.target.GetType().GetMethod(p.method, Type.EmptyTypes);
+					a = new object[0];
+				}
 				if (m == null)
 				{
 					PropertyInfo prop = p.target.GetType().GetProperty(p.method);

@@ -51,7 +51,7 @@ namespace Obdemex.Hologram.Misc
 
 				// A pointer on every collider makes a hit on any part of the object resolve to the
 				// marker.
-				var colliders = result._obj.GetComponentsInChildren<Collider>();
+				var colliders = result._obj.GetComponentsInChildren<Collider>(true);
 				foreach (var collider in colliders)
 				{
 					var ptr = collider.gameObject.AddComponent<HologramMarkerPointer>();
