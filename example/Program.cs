@@ -36,6 +36,8 @@ static class Program
 				case "resume": Host.Resume(); break;
 				case "rotate": Host.Rotate((DeviceOrientation)Enum.Parse(typeof(DeviceOrientation), a[1], true)); break;
 				case "dialog": EVDELIA.Android.AndroidDialog.Answer(a[1] == "positive"); break;
+				case "add": if (Host.Add(a[1]) == null) Console.WriteLine("no such component"); break;
+				case "gui": Host.PressGui(a[1]); break;
 				case "quit": return;
 				default: Console.WriteLine("unknown command"); break;
 			}

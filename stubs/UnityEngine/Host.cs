@@ -151,6 +151,16 @@ namespace UnityEngine
 			foreach (Transform child in t.children.ToList()) Describe(child, depth + 1, b);
 		}
 
+		/// <summary>Puts a component, by its type name, on a new GameObject, as a developer would in the editor.</summary>
+		public static Component Add(string typeName)
+		{
+			Type t = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).FirstOrDefault(x => typeof(Component).IsAssignableFrom(x) && (x.Name == typeName || x.FullName == typeName));
+			return t == null ? null : new GameObject(t.Name).AddComponent(t);
+		}
+
+		/// <summary>Presses the GUI button with that id ("button#N", as the screen shows it) in the next GUI pass.</summary>
+		public static void PressGui(string id) { GUI.pressed = id; Look(); }
+
 		/// <summary>An active object by path from a root ("Canvas/Login/Button") or by name.</summary>
 		public static GameObject Find(string path)
 		{
