@@ -21,6 +21,24 @@ public class HologramFileTests
 	}
 
 	[Fact]
+	public void DeletingFilesCanBeUndoneAndOtherwiseNeedsADownloadAgain()
+	{
+		using (App app = new App())
+		{
+			app.Boot().Download("Cube");
+			string obj = Path.Combine(Scenes, "cubStill", "cube.obj");
+			Host.Click(app.Hologram("Cube").transform.Find("DeleteButton").gameObject);
+			Assert.True(app.WaitFor(() => app.Shows("ActionButton")));
+			Host.Click("ActionButton");
+			Host.Run(6);
+			Assert.True(File.Exists(obj));
+			Host.Click(app.Hologram("Cube").transform.Find("DeleteButton").gameObject);
+			Assert.True(app.WaitFor(() => !File.Exists(obj)));
+			Assert.True(app.WaitFor(() => app.Hologram("Cube").GetComponentInChildren<FileGroupDownloader>() != null));
+		}
+	}
+
+	[Fact]
 	public void AServerSceneReplacesTheCachedOneOnlyWhenItsVersionIsHigher()
 	{
 		using (App app = new App())
@@ -57,5 +75,158 @@ public class HologramFileTests
 			}
 		}
 		finally { File.WriteAllBytes(served, original); }
+	}
+}
+
+public class PlacementTests
+{
+	static Obdemex.Hologram.HologramMarker[] Markers() { return Object.FindObjectsOfType<Obdemex.Hologram.HologramMarker>(); }
+
+	/// <summary>Signs in with the studio account, whose private pack places a plain object.</summary>
+	static App Studio()
+	{
+		App app = new App("bob@studio.example").Boot();
+		app.SignIn();
+		Assert.True(app.WaitFor(() => app.Shows("PrivatePack")));
+		return app;
+	}
+
+	[Fact]
+	public void PlacingAHologramSelectsItsMarkerAndOpensItsPoseMenu()
+	{
+		using (App app = new App())
+		{
+			app.Boot().Download("Ballerina");
+			Host.Click(app.Hologram("Ballerina").gameObject);
+			Assert.True(app.WaitFor(() => Markers().Length == 1 && Markers()[0].selected));
+			Assert.Equal(new Vector3(0, 0, 2), Markers()[0].transform.position);
+			Assert.True(app.WaitFor(() => Object.FindObjectsOfType<Obdemex.Hologram.Evdelia.SceneDescriptorButton>().Length == 2));
+			Assert.Equal("Ballerina", Host.Find("HologramNameText").GetComponent<UnityEngine.UI.Text>().text);
+		}
+	}
+
+	[Fact]
+	public void TheStartScaleIsAThirdOfTheDistanceClampedAndSnappedToOne()
+	{
+		using (App app = Studio())
+		{
+			foreach (float[] c in new[] { new[] { 1.7f, 0.1f }, new[] { 0f, 1f }, new[] { -7f, 3f }, new[] { -40f, 10f } })
+			{
+				Camera.main.transform.position = new Vector3(0, 0, c[0]);
+				Host.Click("PrivatePack");
+				Assert.True(app.WaitFor(() => Markers().Length == 1));
+				Assert.Equal(c[1], Markers()[0].scale, 3);
+				Object.FindObjectOfType<Obdemex.Hologram.HologramSceneManager>().Clear();
+				Assert.True(app.WaitFor(() => Markers().Length == 0));
+			}
+		}
+	}
+
+	[Fact]
+	public void APlacementAskedWhileAnotherIsPendingIsDropped()
+	{
+		System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", "1");
+		try
+		{
+			using (App app = Studio())
+			{
+				Host.Click("PrivatePack");
+				Host.Click("PrivatePack");
+				Assert.True(app.WaitFor(() => Markers().Length == 1));
+				Host.Run(1);
+				Assert.Single(Markers());
+				Assert.Equal(-1.4f, Markers()[0].transform.position.y, 2);
+			}
+		}
+		finally { System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", null); }
+	}
+
+	[Fact]
+	public void WithoutAFloorTheToastOffersToRetry()
+	{
+		System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", "nofloor");
+		try
+		{
+			using (App app = Studio())
+			{
+				Host.Click("PrivatePack");
+				Assert.True(app.WaitFor(() => Object.FindObjectsOfType<UnityEngine.UI.Text>().Any(t => t.text == "Couldn't find depth")));
+				Assert.Empty(Markers());
+			}
+		}
+		finally { System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", null); }
+	}
+}
+
+public class PoseTests
+{
+	[Fact]
+	public void PosesBuildTheActorThatPlaysPausesAndMutes()
+	{
+		using (App app = new App())
+		{
+			app.Boot().Download("Drummer");
+			Host.Click(app.Hologram("Drummer").gameObject);
+			Assert.True(app.WaitFor(() => Object.FindObjectOfType<EVDELIA.EvdeliaActor>() != null));
+			EVDELIA.EvdeliaActor actor = Object.FindObjectOfType<EVDELIA.EvdeliaActor>();
+			Obdemex.Hologram.HologramMarker marker = actor.GetComponentInParent<Obdemex.Hologram.HologramMarker>();
+			Assert.True(actor.evdeliaAsset.IsPlaying());
+			Assert.True(marker.hasAudio);
+			Host.Click("PauseButton");
+			Assert.False(actor.evdeliaAsset.IsPlaying());
+			Host.Click("MuteButton");
+			Assert.True(marker.muted);
+			Assert.True(actor.GetComponentInParent<Obdemex.Hologram.HologramMarker>().GetComponentsInChildren<AudioSource>().All(a => a.mute));
+			Assert.True(marker.GetComponentInChildren<EVDELIA.ActorProjectorBlobShadow>().enabled);
+		}
+	}
+
+	[Fact]
+	public void AnObjPoseLoadsItsMeshUnderTheMarker()
+	{
+		using (App app = new App())
+		{
+			app.Boot().Download("Cube");
+			Host.Click(app.Hologram("Cube").gameObject);
+			Assert.True(app.WaitFor(() => Object.FindObjectsOfType<MeshFilter>().Any(f => f.mesh != null && f.mesh.vertices.Length >= 8 && f.GetComponentInParent<Obdemex.Hologram.HologramMarker>() != null)));
+		}
+	}
+}
+
+public class GestureTests
+{
+	[Fact]
+	public void TapsSelectAndGesturesMoveScaleAndRaiseTheSelection()
+	{
+		System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", "1");
+		try
+		{
+			using (App app = new App("bob@studio.example").Boot())
+			{
+				app.SignIn();
+				Assert.True(app.WaitFor(() => app.Shows("PrivatePack")));
+				Host.Click("PrivatePack");
+				Assert.True(app.WaitFor(() => Object.FindObjectOfType<Obdemex.Hologram.HologramMarker>() != null));
+				Obdemex.Hologram.HologramMarker marker = Object.FindObjectOfType<Obdemex.Hologram.HologramMarker>();
+				Vector3 onMarker = Camera.main.WorldToScreenPoint(marker.transform.position + Vector3.up * 0.2f);
+				Host.Tap(10, 10);
+				Assert.False(marker.selected);
+				Host.Run(0.5f);
+				Host.Tap(onMarker.x, onMarker.y);
+				Assert.True(marker.selected);
+				float scale = marker.scale, height = marker.floatingHeight;
+				Vector3 position = marker.transform.position;
+				Host.Pinch(400);
+				Assert.True(marker.scale > scale);
+				Host.TwoFinger(400);
+				Assert.True(marker.floatingHeight > height);
+				onMarker = Camera.main.WorldToScreenPoint(marker.transform.position);
+				Host.Drag(onMarker.x, onMarker.y, onMarker.x + 200, onMarker.y);
+				Assert.NotEqual(position, marker.transform.position);
+				Host.Click("ClearButton");
+				Assert.True(app.WaitFor(() => marker == null));
+			}
+		}
+		finally { System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", null); }
 	}
 }
