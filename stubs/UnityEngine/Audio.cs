@@ -42,7 +42,6 @@ namespace UnityEngine
 		public bool loop { get; set; }
 		public bool mute { get; set; }
 		public float volume { get; set; } = 1;
-		public bool playOnAwake { get; set; } = true;
 		public bool isPlaying { get { return started >= 0 && (loop || clip == null || time < clip.length); } }
 		public float time
 		{
@@ -51,7 +50,6 @@ namespace UnityEngine
 		}
 		public void Play() { offset = 0; started = Time.time; }
 		public void Pause() { if (started >= 0) { offset = time; started = -1; } }
-		public void UnPause() { if (started < 0) started = Time.time; }
 		public void Stop() { offset = 0; started = -1; }
 	}
 
@@ -66,7 +64,6 @@ namespace UnityEngine
 			return c;
 		}
 		public static void End(string deviceName) { recording.Remove(deviceName ?? ""); }
-		public static bool IsRecording(string deviceName) { return recording.ContainsKey(deviceName ?? ""); }
 	}
 
 	public class AnimationState
@@ -109,7 +106,6 @@ namespace UnityEngine
 		readonly Dictionary<string, int> ints = new Dictionary<string, int>();
 		public string currentState { get; private set; }
 		public void SetInteger(string name, int value) { ints[name] = value; }
-		public int GetInteger(string name) { int v; return ints.TryGetValue(name, out v) ? v : 0; }
 		public void Play(string stateName) { currentState = stateName; }
 	}
 
@@ -117,8 +113,6 @@ namespace UnityEngine
 	{
 		public float scaleFactor { get; set; } = 1;
 		public Rect pixelRect { get { return new Rect(0, 0, Screen.width, Screen.height); } }
-		public int sortingOrder { get; set; }
-		public bool overrideSorting { get; set; }
 	}
 
 	public class CanvasGroup : Component
@@ -135,17 +129,21 @@ namespace UnityEngine
 		public GUIStyleState normal { get; set; } = new GUIStyleState();
 	}
 
-	/// <summary>Immediate-mode GUI: each call is one printed line while the host draws a frame's GUI.</summary>
+	/// <summary>
+	/// Immediate-mode GUI: each call is one printed line while the host draws a frame's GUI, indented
+	/// one space per 24 pixels of its x, so that what is drawn further right shows further right.
+	/// </summary>
 	public static class GUI
 	{
 		internal static List<string> lines;
 		internal static string pressed;
-		public static void Label(Rect position, string text, GUIStyle style) { if (lines != null) lines.Add("label " + text); }
+		static string Indent(Rect position) { return new string(' ', Math.Max(0, (int)(position.x / 24))); }
+		public static void Label(Rect position, string text, GUIStyle style) { if (lines != null) lines.Add(Indent(position) + "label " + text.TrimEnd('\n')); }
 		public static bool Button(Rect position, string text)
 		{
 			if (lines == null) return false;
 			string id = "button#" + lines.Count;
-			lines.Add(id + " " + text);
+			lines.Add(Indent(position) + id + " " + text);
 			if (pressed != id) return false;
 			pressed = null;
 			return true;

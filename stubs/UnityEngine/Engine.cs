@@ -74,13 +74,11 @@ namespace UnityEngine
 		public static int height { get { return h; } }
 		public static int sleepTimeout { get; set; }
 		public static Resolution currentResolution { get { return new Resolution { width = w, height = h, refreshRate = 60 }; } }
-		public static void SetResolution(int width, int height, bool fullscreen) { w = width; h = height; }
 	}
 
 	public static class SleepTimeout
 	{
 		public const int NeverSleep = -1;
-		public const int SystemSetting = -2;
 	}
 
 	public struct Touch
@@ -98,7 +96,6 @@ namespace UnityEngine
 		internal static readonly HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
 		public static DeviceOrientation deviceOrientation { get; internal set; } = DeviceOrientation.Portrait;
 		public static Touch[] touches { get { return _touches.ToArray(); } }
-		public static int touchCount { get { return _touches.Length; } }
 		public static Touch GetTouch(int index) { return _touches[index]; }
 		public static bool GetKeyDown(KeyCode key) { return keysDown.Contains(key); }
 	}
@@ -141,7 +138,6 @@ namespace UnityEngine
 		static T Get<T>(string key, T fallback) { object v; return Values.TryGetValue(key, out v) && v != null ? (T)Convert.ChangeType(v, typeof(T)) : fallback; }
 		static void Set(string key, object value) { Values[key] = value; Save(); }
 		public static bool HasKey(string key) { return Values.ContainsKey(key); }
-		public static void DeleteKey(string key) { Values.Remove(key); Save(); }
 		public static int GetInt(string key) { return Get(key, 0); }
 		public static int GetInt(string key, int defaultValue) { return Get(key, defaultValue); }
 		public static float GetFloat(string key) { return Get(key, 0f); }

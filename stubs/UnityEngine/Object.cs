@@ -8,9 +8,7 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
 	public class Object
 	{
@@ -19,7 +17,6 @@ namespace UnityEngine
 		internal bool destroyed;
 		string _name;
 		public virtual string name { get { return _name ?? ""; } set { _name = value; } }
-		public HideFlags hideFlags { get; set; }
 		public int GetInstanceID() { return id; }
 
 		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
@@ -76,7 +73,6 @@ namespace UnityEngine
 		internal Scene _scene;
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
-		public bool isStatic { get; set; }
 
 		public GameObject() : this("New Game Object") { }
 		public GameObject(string name) : this(name, new Type[0]) { }
@@ -147,16 +143,6 @@ namespace UnityEngine
 		public bool CompareTag(string t) { return tag == t; }
 
 		public static GameObject Find(string name) { return Player.Find(name); }
-		public static GameObject FindWithTag(string tag) { return Player.FindObjects(typeof(GameObject)).Cast<GameObject>().FirstOrDefault(g => g.tag == tag); }
-		public static GameObject[] FindGameObjectsWithTag(string tag) { return Player.FindObjects(typeof(GameObject)).Cast<GameObject>().Where(g => g.tag == tag).ToArray(); }
-		public static GameObject CreatePrimitive(PrimitiveType type)
-		{
-			GameObject g = new GameObject(type.ToString());
-			g.AddComponent<MeshFilter>().mesh = new Mesh();
-			g.AddComponent<MeshRenderer>();
-			g.AddComponent<BoxCollider>();
-			return g;
-		}
 	}
 
 	public class Component : Object
@@ -214,7 +200,6 @@ namespace UnityEngine
 		public void SendMessage(string methodName, object value) { gameObject.SendMessage(methodName, value); }
 		public void SendMessage(string methodName, SendMessageOptions options) { gameObject.SendMessage(methodName, options); }
 		public void SendMessage(string methodName, object value, SendMessageOptions options) { gameObject.SendMessage(methodName, value, options); }
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) { for (Transform t = transform; t != null; t = t.parent) t.gameObject.SendMessage(methodName, options); }
 		public void BroadcastMessage(string methodName) { gameObject.BroadcastMessage(methodName); }
 		public void BroadcastMessage(string methodName, object parameter) { gameObject.BroadcastMessage(methodName, parameter); }
 		public void BroadcastMessage(string methodName, SendMessageOptions options) { gameObject.BroadcastMessage(methodName, options); }
@@ -234,7 +219,6 @@ namespace UnityEngine
 
 	public class MonoBehaviour : Behaviour
 	{
-		public bool useGUILayout { get; set; }
 		public Coroutine StartCoroutine(IEnumerator routine) { return Player.StartCoroutine(this, routine); }
 		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
 		public Coroutine StartCoroutine(string methodName, object value)
@@ -247,7 +231,6 @@ namespace UnityEngine
 		public void StopCoroutine(string methodName) { Player.StopCoroutine(this, methodName); }
 		public void StopAllCoroutines() { Player.StopAllCoroutines(this); }
 		public void Invoke(string methodName, float time) { Player.Invoke(this, methodName, time, -1); }
-		public void InvokeRepeating(string methodName, float time, float repeatRate) { Player.Invoke(this, methodName, time, repeatRate); }
 		public void CancelInvoke() { Player.CancelInvoke(this, null); }
 		public void CancelInvoke(string methodName) { Player.CancelInvoke(this, methodName); }
 		public bool IsInvoking(string methodName) { return Player.IsInvoking(this, methodName); }

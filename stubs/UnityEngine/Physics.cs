@@ -9,15 +9,10 @@ namespace UnityEngine
 	{
 		public static Camera main { get { return FindObjectsOfType<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera"); } }
 		public float fieldOfView { get; set; } = 60;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000;
 		public float aspect { get { return (float)pixelWidth / pixelHeight; } }
 		public RenderTexture targetTexture { get; set; }
 		public int pixelWidth { get { return targetTexture != null ? targetTexture.width : Screen.width; } }
 		public int pixelHeight { get { return targetTexture != null ? targetTexture.height : Screen.height; } }
-		public int cullingMask { get; set; } = -1;
-		public Matrix4x4 projectionMatrix { get; set; } = Matrix4x4.identity;
-		public Matrix4x4 worldToCameraMatrix { get; set; } = Matrix4x4.identity;
 		public void Render() { }
 
 		/// <summary>Ray through a viewport point (0..1 each way), from the camera's pose and vertical field of view.</summary>
@@ -38,7 +33,6 @@ namespace UnityEngine
 			return new Vector3((l.x / (l.z * t * aspect) + 1) / 2, (l.y / (l.z * t) + 1) / 2, l.z);
 		}
 		public Vector3 WorldToScreenPoint(Vector3 w) { return ViewportToScreenPoint(WorldToViewportPoint(w)); }
-		public Vector3 ScreenToWorldPoint(Vector3 p) { return ScreenPointToRay(p).GetPoint(p.z); }
 	}
 
 	public class Collider : Component

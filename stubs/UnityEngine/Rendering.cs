@@ -28,11 +28,6 @@ namespace UnityEngine
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap) { w = width; h = height; this.format = format; pixels = new Color32[width * height]; }
 		public bool Resize(int width, int height) { w = width; h = height; pixels = new Color32[width * height]; return true; }
 		public void SetPixels(Color[] colors) { for (int i = 0; i < pixels.Length && i < colors.Length; i++) pixels[i] = colors[i]; }
-		public Color[] GetPixels() { return Array.ConvertAll(pixels, c => (Color)c); }
-		public void SetPixels32(Color32[] colors) { pixels = (Color32[])colors.Clone(); }
-		public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
-		public void SetPixel(int x, int y, Color c) { pixels[y * w + x] = c; }
-		public Color GetPixel(int x, int y) { return pixels[Mathf.Clamp(y, 0, h - 1) * w + Mathf.Clamp(x, 0, w - 1)]; }
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
 		/// <summary>Decodes PNG or JPEG; rows are stored bottom first, as Unity does.</summary>
@@ -49,7 +44,6 @@ namespace UnityEngine
 		public RenderTexture(int width, int height, int depth) { w = width; h = height; this.depth = depth; }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth) { this.format = format; }
 		public bool Create() { return true; }
-		public void Release() { }
 		public static RenderTexture GetTemporary(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) { return new RenderTexture(width, height, depth, format, readWrite); }
 		public static void ReleaseTemporary(RenderTexture t) { }
 	}
@@ -84,11 +78,9 @@ namespace UnityEngine
 		public float GetFloat(string name) { object v; return properties.TryGetValue(name, out v) ? (float)v : 0; }
 		public void SetInt(string name, int value) { properties[name] = (float)value; }
 		public void SetTexture(string name, Texture value) { properties[name] = value; if (name == "_MainTex") mainTexture = value; }
-		public Texture GetTexture(string name) { object v; return properties.TryGetValue(name, out v) ? (Texture)v : null; }
 		public void SetMatrix(string name, Matrix4x4 value) { properties[name] = value; }
 		public void SetVector(string name, Vector4 value) { properties[name] = value; }
 		public void EnableKeyword(string k) { keywords.Add(k); }
-		public void DisableKeyword(string k) { keywords.Remove(k); }
 	}
 
 	public class Mesh : Object
@@ -121,7 +113,6 @@ namespace UnityEngine
 	public class MeshFilter : Component
 	{
 		public Mesh mesh { get; set; }
-		public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
 	}
 
 	public class Renderer : Component
@@ -129,8 +120,6 @@ namespace UnityEngine
 		bool _enabled = true;
 		public bool enabled { get { return _enabled; } set { _enabled = value; } }
 		public Material material { get; set; }
-		public Material sharedMaterial { get { return material; } set { material = value; } }
-		public Material[] materials { get { return material == null ? new Material[0] : new[] { material }; } set { material = value.Length > 0 ? value[0] : null; } }
 		public Bounds bounds
 		{
 			get
@@ -148,8 +137,6 @@ namespace UnityEngine
 		public bool useWorldSpace { get; set; } = true;
 		public void SetWidth(float start, float end) { }
 		public void SetColors(Color start, Color end) { }
-		public void SetVertexCount(int count) { Array.Resize(ref positions, count); }
-		public void SetPosition(int index, Vector3 position) { positions[index] = position; }
 		public void SetPositions(Vector3[] p) { positions = (Vector3[])p.Clone(); }
 	}
 

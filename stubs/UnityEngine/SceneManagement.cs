@@ -42,12 +42,8 @@ namespace UnityEngine.SceneManagement
 			return root;
 		}
 		internal static void Clear() { loaded.Clear(); active = new Scene(); }
-		public static int sceneCount { get { return loaded.Count; } }
-		public static int sceneCountInBuildSettings { get { return build.Count; } }
 		public static Scene GetActiveScene() { return active; }
-		public static Scene GetSceneAt(int index) { return loaded[index]; }
 		public static Scene GetSceneByName(string name) { return loaded.FirstOrDefault(s => s.name == name); }
-		public static bool SetActiveScene(Scene scene) { active = scene; return true; }
 
 		static int Index(string name)
 		{
@@ -99,12 +95,6 @@ namespace UnityEngine.SceneManagement
 			if (!s.IsValid()) return false;
 			Unload(s);
 			return true;
-		}
-		public static AsyncOperation UnloadSceneAsync(string name)
-		{
-			AsyncOperation op = new AsyncOperation();
-			Host.Later(op, () => { UnloadScene(name); op.Complete(); });
-			return op;
 		}
 	}
 }

@@ -29,9 +29,7 @@ namespace UnityEngine.EventSystems
 		public Vector2 delta { get; set; }
 		public Vector2 pressPosition { get; set; }
 		public float clickTime { get; set; }
-		public Vector2 scrollDelta { get; set; }
 		public GameObject pointerPress { get; set; }
-		public GameObject pointerDrag { get; set; }
 		public GameObject pointerCurrentRaycast { get; set; }
 	}
 
