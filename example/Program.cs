@@ -37,10 +37,15 @@ static class Program
 				case "rotate": Host.Rotate((DeviceOrientation)Enum.Parse(typeof(DeviceOrientation), a[1], true)); break;
 				case "dialog": EVDELIA.Android.AndroidDialog.Answer(a[1] == "positive"); break;
 				case "add": if (Host.Add(a[1]) == null) Console.WriteLine("no such component"); break;
+				case "inspect": if (Host.Find(a[1]) == null) Console.WriteLine("no such object"); else Console.Write(Host.Inspect(Host.Find(a[1]))); break;
+				case "call": if (Host.Find(a[1]) == null) Console.WriteLine("no such object"); else Host.Find(a[1]).SendMessage(a[2], a.Length > 3 ? (object)F(a[3]) : null, SendMessageOptions.DontRequireReceiver); break;
+				case "slow": Host.Slow(F(a[1])); break;
 				case "gui": Host.PressGui(a[1]); break;
-				case "quit": return;
+				case "quit": Environment.Exit(0); break;
 				default: Console.WriteLine("unknown command"); break;
 			}
 		}
+		// The phone kills the process: threads that components left running end with it.
+		Environment.Exit(0);
 	}
 }

@@ -48,6 +48,7 @@ namespace Obdemex.Scenes
 				moduleManager.availableModules.Add(d);
 			}
 			root.AddComponent<RotationObserver>();
+			root.AddComponent<LODManager>();
 
 			GameObject splash = SceneKit.UI("Splash", SceneKit.Go<Canvas>("SplashCanvas", null).transform);
 			SceneKit.Label("Logo", splash.transform, "Obdemex");

@@ -113,6 +113,7 @@ namespace UnityEngine
 			Input.deviceOrientation = DeviceOrientation.Portrait;
 			Screen.orientation = ScreenOrientation.Portrait;
 			PlayerPrefs.Reload();
+			Debug.logger.filterLogType = LogType.Log;
 		}
 
 		public static void Pause() { if (paused) return; Player.Broadcast("OnApplicationPause", true); paused = true; }
@@ -156,6 +157,43 @@ namespace UnityEngine
 		{
 			Type t = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).FirstOrDefault(x => typeof(Component).IsAssignableFrom(x) && (x.Name == typeName || x.FullName == typeName));
 			return t == null ? null : new GameObject(t.Name).AddComponent(t);
+		}
+
+		/// <summary>
+		/// What the editor's inspector shows of an object: its pose, then each component's public
+		/// fields and properties, its static ones included.
+		/// </summary>
+		public static string Inspect(GameObject g)
+		{
+			StringBuilder b = new StringBuilder();
+			b.AppendLine(g.name + " position " + g.transform.position + " rotation " + g.transform.eulerAngles + " scale " + g.transform.localScale);
+			foreach (Component c in g.components.Where(c => !(c is Transform)))
+			{
+				b.AppendLine("  " + c.GetType().Name);
+				foreach (System.Reflection.MemberInfo m in c.GetType().GetMembers(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Static))
+				{
+					if (m.DeclaringType.Namespace != null && m.DeclaringType.Namespace.StartsWith("UnityEngine")) continue;
+					System.Reflection.FieldInfo f = m as System.Reflection.FieldInfo;
+					System.Reflection.PropertyInfo p = m as System.Reflection.PropertyInfo;
+					if (f == null && (p == null || !p.CanRead || p.GetIndexParameters().Length > 0)) continue;
+					object v;
+					try { v = f != null ? f.GetValue(f.IsStatic ? null : c) : p.GetValue(c); }
+					catch (Exception) { continue; }
+					b.AppendLine("    " + m.Name + " = " + v);
+				}
+			}
+			return b.ToString();
+		}
+
+		/// <summary>A slow stretch: frames run at ten a second for the given seconds.</summary>
+		public static void Slow(float seconds)
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+			while (DateTime.UtcNow < end)
+			{
+				Step();
+				System.Threading.Thread.Sleep(100);
+			}
 		}
 
 		/// <summary>Presses the GUI button with that id ("button#N", as the screen shows it) in the next GUI pass.</summary>

@@ -35,7 +35,8 @@ namespace Obdemex.Camera
         {
             new Thread(() =>
             {
-                while (true)
+                // Unity's null: sampling ends once the component is destroyed.
+                while (this)
                 {
                     AddPose();
                     // Samples about every 2 ms, independent of frame rate.

@@ -310,8 +310,8 @@ namespace Obdemex.Core
 		}
 
 		/// <summary>
-		/// Stack.ToArray lists the top first, so nodes[0] is the thread's innermost open node. It
-		/// is the bottom node only when nothing else is open.
+		/// Stack.ToArray lists the top first, so the last entry is the bottom of the thread's
+		/// stack: its root, however many nodes are open above it.
 		/// </summary>
 		public static List<ProfileNode> GetAllRootNodes() {
 			List<ProfileNode> list = new List<ProfileNode>();
@@ -319,15 +319,15 @@ namespace Obdemex.Core
 			foreach (Stack<ProfileNode> stack in allCurrentProfileNode.Values) {
 				if (stack.Count > 0) {
 					ProfileNode[] nodes = stack.ToArray ();
-					list.Add (nodes[0]);
+					list.Add (nodes[nodes.Length - 1]);
 				}
 			}
 			return list;
 		}
 
 		/// <summary>
-		/// Emits one block per thread whose stack is non-empty, each holding that node's whole
-		/// subtree.
+		/// Emits one block per thread whose stack is non-empty, each holding the whole subtree of
+		/// the bottom of its stack.
 		/// </summary>
 		public static string GetAllSampledTime() {
 			string msg = string.Empty;
@@ -339,7 +339,7 @@ namespace Obdemex.Core
 				}
 				ProfileNode[] nodes = stack.ToArray ();
 				string notes = "=== THREAD: "+ tid.ToString() +" ===\n";
-				nodes [0].GetSampledTime (true, ref notes);
+				nodes [nodes.Length - 1].GetSampledTime (true, ref notes);
 				msg += notes;
 			}
 			return msg;
