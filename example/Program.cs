@@ -40,6 +40,7 @@ static class Program
 				case "inspect": if (Host.Find(a[1]) == null) Console.WriteLine("no such object"); else Console.Write(Host.Inspect(Host.Find(a[1]))); break;
 				case "call": if (Host.Find(a[1]) == null) Console.WriteLine("no such object"); else Host.Find(a[1]).SendMessage(a[2], a.Length > 3 ? (object)F(a[3]) : null, SendMessageOptions.DontRequireReceiver); break;
 				case "slow": Host.Slow(F(a[1])); break;
+				case "online": AndroidDevice.MiscUtilities.SetOnline(a[1] != "off"); break;
 				case "gui": Host.PressGui(a[1]); break;
 				case "quit": Environment.Exit(0); break;
 				default: Console.WriteLine("unknown command"); break;

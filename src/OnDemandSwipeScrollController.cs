@@ -130,7 +130,7 @@ public class OnDemandSwipeScrollController : SwipeScrollController {
 		clone.position = children.Count;
 
 		if(children.ContainsKey(children.Count + 1)) {
-			Destroy(clone);
+			Destroy(clone.gameObject);
 			return;
 		}
 
@@ -187,8 +187,11 @@ public class OnDemandSwipeScrollController : SwipeScrollController {
 
 		// Children outside the window fill the free keys in ascending order, skipping keys kept by
 		// the first loop.
+		while(recycledObjects.Contains(currentPosition)) {
+			currentPosition++;
+		}
 		foreach(int key in keys) {
-			if(recycledObjects.Contains(currentPosition) || recycledObjects.Contains(key)) {
+			if(recycledObjects.Contains(key)) {
 				//we pass on these, this means the child CAN fit and update within the current position.
 			} else {
 				//We transfer the object to the current newPosition and update it.

@@ -6,7 +6,9 @@ using System.Collections.Generic;
 
 /// <summary>
 /// Writes only "type" and no braces. Subclasses open and close the object around this call.
+/// Newtonsoft, which cannot build this abstract type, reads and writes it through Converter.
 /// </summary>
+[JsonConverter(typeof(SceneComponent.Converter))]
 public abstract class SceneComponent : JsonCustomizedSerializer {
     public string type;
     protected SceneComponent() {}
@@ -54,5 +56,11 @@ public abstract class SceneComponent : JsonCustomizedSerializer {
             }
         }
         return ct;
+    }
+
+    class Converter : JsonConverter {
+        public override bool CanConvert(Type objectType) { return typeof(SceneComponent).IsAssignableFrom(objectType); }
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) { return CreateInstance(JToken.ReadFrom(reader).CreateReader()); }
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { ((SceneComponent)value).ToJson(writer); }
     }
 }

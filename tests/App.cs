@@ -30,6 +30,8 @@ public class App : IDisposable
 		Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
 		Environment.SetEnvironmentVariable("OBDEMEX_DATA", Device);
 		Obdemex.Scenes.BuildSettings.Register();
+		// Type initializers run here may queue work on the dispatcher, as AndroidGalleryWatcher's does.
+		MainThreadDispatcher.Initialize();
 		TakeStatics();
 	}
 
@@ -63,6 +65,9 @@ public class App : IDisposable
 	static void NewProcess()
 	{
 		Host.Reset();
+		// The fresh state may queue work (a new AndroidGalleryWatcher lists its folder), which this
+		// process's dispatcher runs once the player starts.
+		MainThreadDispatcher.Initialize();
 		foreach (var s in statics) s.Key.SetValue(null, s.Value());
 	}
 

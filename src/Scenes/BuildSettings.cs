@@ -21,6 +21,14 @@ namespace Obdemex.Scenes
 			SceneManager.AddToBuild("DepthTango", Holograms.DepthTango);
 			SceneManager.AddToBuild("MeshAsset", Holograms.MeshAsset);
 			SceneManager.AddToBuild("Toast", Holograms.Toast);
+			SceneManager.AddToBuild("Capture", CaptureGallery.Capture);
+			SceneManager.AddToBuild("CaptureUtility", CaptureGallery.CaptureUtility);
+			SceneManager.AddToBuild("Gallery", CaptureGallery.Gallery);
+			SceneManager.AddToBuild("GalleryProvider", CaptureGallery.GalleryProvider);
+			SceneManager.AddToBuild("HelpTips", Panels.HelpTips);
+			SceneManager.AddToBuild("Settings", Panels.Settings);
+			SceneManager.AddToBuild("firstscreen", StartScreens.FirstScreen);
+			SceneManager.AddToBuild("onboardscreen", StartScreens.OnboardScreen);
 		}
 	}
 }

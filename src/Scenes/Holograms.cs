@@ -153,6 +153,8 @@ namespace Obdemex.Scenes
 			global::Toast toast = SceneKit.UI<global::Toast>("Toast", canvas);
 			toast.animator = toast.gameObject.AddComponent<CanvasGroupAnimator>();
 			toast.animator.isActive = false;
+			// It slides in to the place ToastManager gives it, as it slides out.
+			toast.animator.enterAnimation = CanvasGroupAnimator.AnimationEnter.SLIDE_FADE_IN;
 			toast.onTitleSet.AddPersistentListener(SceneKit.Label("Title", toast.transform, ""), "text");
 			Text label = SceneKit.Label("Label", SceneKit.Button("ActionButton", toast.transform, toast, "ButtonClicked").transform, "");
 			toast.onButtonSet.AddPersistentListener(label, "text");

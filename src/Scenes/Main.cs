@@ -28,6 +28,12 @@ namespace Obdemex.Scenes
 			new object[] { "Depth", typeof(Obdemex.AR.AndroidDepthSensor), Platform.Android, Platform.Tango },
 			new object[] { "MeshAsset", typeof(Obdemex.General.MeshAssetManager), Platform.Android, (Platform)0 },
 			new object[] { "Toast", typeof(Obdemex.General.ToastManager), Platform.Android, (Platform)0 },
+			new object[] { "Capture", typeof(Obdemex.Capture.CaptureManager), Platform.Android, (Platform)0 },
+			new object[] { "CaptureUtility", typeof(Obdemex.Capture.AndroidCaptureUtility), Platform.Android, (Platform)0 },
+			new object[] { "Gallery", typeof(Obdemex.Gallery.GalleryManager), Platform.Android, (Platform)0 },
+			new object[] { "GalleryProvider", typeof(Obdemex.Gallery.AndroidGalleryProvider), Platform.Android, (Platform)0 },
+			new object[] { "HelpTips", typeof(Obdemex.General.HelpTips), Platform.Android, (Platform)0 },
+			new object[] { "Settings", typeof(Obdemex.General.Settings), Platform.Android, (Platform)0 },
 		};
 
 		public static void Build()

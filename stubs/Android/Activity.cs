@@ -1,4 +1,4 @@
-// Stand-in for the app's Android activity (UnityPlayer.currentActivity): permissions, splash, loader, back-to-home, topic subscription.
+// Stand-in for the app's Android activity (UnityPlayer.currentActivity): permissions, splash, loader, vibration, share sheet, back-to-home, topic subscription.
 using System;
 using UnityEngine;
 
@@ -14,6 +14,12 @@ namespace AndroidDevice
 		public bool asyncLoaderShown;
 
 		public bool subscribedToObdemexInternal;
+
+		/// <summary>How long the last buzz lasted, in milliseconds.</summary>
+		public int lastVibration;
+
+		/// <summary>The file of the last share sheet.</summary>
+		public string lastShared;
 
 		/// <summary>Answers at once from the setting OBDEMEX_PERMISSIONS, then runs onAnswered.</summary>
 		public bool requestCameraPermission(AndroidJavaRunnable onAnswered) { return Answer("camera", onAnswered); }
@@ -50,6 +56,18 @@ namespace AndroidDevice
 		{
 			shown = value;
 			Console.WriteLine("[device] " + what + (value ? " shown" : " hidden"));
+		}
+
+		public void vibrate(int milliseconds)
+		{
+			lastVibration = milliseconds;
+			Console.WriteLine("[device] vibrate " + milliseconds + " ms");
+		}
+
+		public void share(string path, string mime)
+		{
+			lastShared = path;
+			Console.WriteLine("[device] share sheet for " + path + " (" + mime + ")");
 		}
 
 		/// <summary>The app goes to the background.</summary>

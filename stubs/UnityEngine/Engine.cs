@@ -23,7 +23,8 @@ namespace UnityEngine
 		public static bool isPlaying { get { return true; } }
 		public static bool isMobilePlatform { get { return true; } }
 		public static string persistentDataPath { get { return Host.Folder("files"); } }
-		public static string streamingAssetsPath { get { return Path.Combine(Host.ProjectFolder, "src", "StreamingAssets"); } }
+		/// <summary>A URL, as on Android, where streaming assets are read through WWW.</summary>
+		public static string streamingAssetsPath { get { return "file://" + Path.Combine(Host.ProjectFolder, "src", "StreamingAssets"); } }
 		public static void OpenURL(string url) { Console.WriteLine("[OpenURL] " + url); }
 		public static void Quit() { Host.quitRequested = true; Console.WriteLine("[Application] Quit"); }
 		public static AsyncOperation RequestUserAuthorization(UserAuthorization mode) { AsyncOperation op = new AsyncOperation(); op.Complete(); return op; }
@@ -63,12 +64,16 @@ namespace UnityEngine
 	{
 		internal static int w = 1080, h = 1920;
 		static ScreenOrientation _orientation = ScreenOrientation.Portrait;
-		/// <summary>Setting a fixed orientation turns the screen; AutoRotation follows the device.</summary>
+		/// <summary>
+		/// Setting a fixed orientation turns the screen; AutoRotation follows the device, and then the
+		/// screen's actual orientation is read back.
+		/// </summary>
 		public static ScreenOrientation orientation
 		{
-			get { return _orientation; }
-			set { _orientation = value; if (value != ScreenOrientation.AutoRotation) Host.Turn(value); }
+			get { return autoRotation ? actual : _orientation; }
+			set { _orientation = value; if (value != ScreenOrientation.AutoRotation) Host.Turn(value); else Host.Rotate(Input.deviceOrientation); }
 		}
+		internal static bool autoRotation { get { return _orientation == ScreenOrientation.AutoRotation; } }
 		internal static ScreenOrientation actual = ScreenOrientation.Portrait;
 		public static int width { get { return w; } }
 		public static int height { get { return h; } }

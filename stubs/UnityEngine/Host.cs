@@ -234,22 +234,33 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// The gesture surfaces: active objects that take pointer down, drag and up, and are no button.
+		/// The object under a touch: the last drawn (later roots and later children draw on top) active
+		/// object that takes drags, outside faded canvas groups. Nothing is laid out, so every such
+		/// object covers the screen.
 		/// </summary>
-		static List<Component> Surfaces()
+		static GameObject TouchTarget()
 		{
-			return Player.objects.Where(o => o && o.activeInHierarchy && !Player.IsPrefab(o) && o.GetComponent<UI.Button>() == null)
-				.SelectMany(o => o.components).Where(c => c is IPointerDownHandler && c is IDragHandler && c is IPointerUpHandler && ((Behaviour)c).isActiveAndEnabled).ToList();
+			GameObject hit = null;
+			foreach (GameObject root in Player.objects.Where(o => o && o.transform.parent == null && !Player.IsPrefab(o)).ToList())
+				Visit(root.transform, ref hit);
+			return hit;
+		}
+		static void Visit(Transform t, ref GameObject hit)
+		{
+			CanvasGroup group = t.gameObject.GetComponent<CanvasGroup>();
+			if (!t.gameObject.activeSelf || (group != null && (group.alpha < 0.01f || !group.blocksRaycasts))) return;
+			if (t.gameObject.components.Any(c => c is IDragHandler && ((Behaviour)c).isActiveAndEnabled)) hit = t.gameObject;
+			foreach (Transform c in t.children.ToList()) Visit(c, ref hit);
 		}
 
 		/// <summary>
 		/// Touches over several frames: each finger presses, moves and lifts. Input.touches holds them,
-		/// and the gesture surfaces get each finger's pointer events, as the EventSystem sends them.
+		/// and the object under them gets each finger's pointer and drag events, as the EventSystem sends them.
 		/// </summary>
 		static void Touches(Vector2[] from, Vector2[] to, int frames)
 		{
 			Vector2[] last = from;
-			List<Component> surfaces = Surfaces();
+			GameObject target = TouchTarget();
 			for (int f = 0; f <= frames + 1; f++)
 			{
 				TouchPhase phase = f == 0 ? TouchPhase.Began : f > frames ? TouchPhase.Ended : TouchPhase.Moved;
@@ -264,12 +275,18 @@ namespace UnityEngine
 				Input._touches = phase == TouchPhase.Ended ? new Touch[0] : ts;
 				foreach (Touch t in ts)
 				{
-					PointerEventData e = new PointerEventData { pointerId = t.fingerId, position = t.position, delta = t.deltaPosition, pressPosition = from[t.fingerId] };
-					foreach (Component c in surfaces.Where(c => c))
+					PointerEventData e = new PointerEventData { pointerId = t.fingerId, position = t.position, delta = t.deltaPosition, pressPosition = from[t.fingerId], pointerCurrentRaycast = target };
+					if (target == null) continue;
+					if (phase == TouchPhase.Began) Pointer<IPointerDownHandler>(target, e, (h, d) => h.OnPointerDown(d));
+					else if (phase == TouchPhase.Moved)
 					{
-						if (phase == TouchPhase.Began) ((IPointerDownHandler)c).OnPointerDown(e);
-						else if (phase == TouchPhase.Moved) ((IDragHandler)c).OnDrag(e);
-						else ((IPointerUpHandler)c).OnPointerUp(e);
+						if (f == 1) Pointer<IBeginDragHandler>(target, e, (h, d) => h.OnBeginDrag(d));
+						Pointer<IDragHandler>(target, e, (h, d) => h.OnDrag(d));
+					}
+					else
+					{
+						if (frames > 0) Pointer<IEndDragHandler>(target, e, (h, d) => h.OnEndDrag(d));
+						Pointer<IPointerUpHandler>(target, e, (h, d) => h.OnPointerUp(d));
 					}
 				}
 				Player.Frame();
@@ -297,7 +314,7 @@ namespace UnityEngine
 		public static void Rotate(DeviceOrientation o)
 		{
 			Input.deviceOrientation = o;
-			if (Screen.orientation == ScreenOrientation.AutoRotation && o >= DeviceOrientation.Portrait && o <= DeviceOrientation.LandscapeRight)
+			if (Screen.autoRotation && o >= DeviceOrientation.Portrait && o <= DeviceOrientation.LandscapeRight)
 				Turn((ScreenOrientation)(int)o);
 		}
 		#endregion

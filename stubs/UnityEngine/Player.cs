@@ -249,6 +249,8 @@ namespace UnityEngine
 			RunCoroutines(false);
 			foreach (Behaviour b in live)
 				if (b && b.isActiveAndEnabled && started.Contains(b)) Send(b, "LateUpdate");
+			foreach (Behaviour b in live)
+				if (b && b.isActiveAndEnabled && started.Contains(b)) Send(b, "OnRenderObject");
 			RunCoroutines(true);
 			foreach (KeyValuePair<Object, float> d in toDestroy.Where(d => d.Value <= Time.time).ToList()) { toDestroy.Remove(d); DestroyNow(d.Key); }
 		}

@@ -37,8 +37,8 @@ namespace Obdemex.Camera
 
         protected void UpdateFOV()
         {
-            // Only LandscapeLeft gets 37.5. LandscapeRight and portrait both use 65.
-            if (Screen.orientation == ScreenOrientation.LandscapeLeft)
+            // Either landscape gets 37.5, and portrait 65.
+            if (Screen.orientation == ScreenOrientation.LandscapeLeft || Screen.orientation == ScreenOrientation.LandscapeRight)
             {
                 camera.fieldOfView = 37.5f;
             }

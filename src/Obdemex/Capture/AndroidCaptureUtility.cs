@@ -238,7 +238,6 @@ namespace Obdemex.Capture
 			long timestamp = (long) ((_endTime - _startTime) * 1000 * 1000);
 
 			_captureUtilityNative.Call("finishAsync", CreateSavePath(".mp4"), audioConfiguration.sampleRate, channels, timestamp, MainThreadDispatcher.GetAndroidRunnable(onSuccess), MainThreadDispatcher.GetAndroidRunnable(onFail));
-			onSuccess();
 
 			Core.NotificationManager.Invoke(Capture.CaptureManager.LOG_EVENTTIMING_SAVE_VIDEO);
 		}

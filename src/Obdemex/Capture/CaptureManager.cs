@@ -7,8 +7,8 @@ using System.Collections.Generic;
 namespace Obdemex.Capture
 {
 	/// <summary>
-	/// Splits one video into clips: each start adds a RecordingClip, and each pause stops the clip
-	/// and then saves.
+	/// Splits one video into clips: each start adds a RecordingClip and each pause stops it. Saving
+	/// joins the clips into one video; reaching the maximum length stops and saves.
 	/// </summary>
 	public class CaptureManager : Obdemex.Core.Modules.IModule
 	{
@@ -185,6 +185,11 @@ namespace Obdemex.Capture
 		public void PauseRecording(bool endReached)
 		{
 			PauseRecording();
+
+			if (endReached)
+			{
+				StartCoroutine(_PauseAndSave());
+			}
 		}
 
 		public void PauseRecording()
@@ -202,8 +207,6 @@ namespace Obdemex.Capture
 			onPauseRecording.Invoke(_clipCount - 1);
 
 			_captureUtility.PauseRecording();
-			
-			StartCoroutine(_PauseAndSave());
 		}
 		
 		private IEnumerator _PauseAndSave()
@@ -223,6 +226,7 @@ namespace Obdemex.Capture
 			_recordingEnabled = false;
 
 			Core.NotificationManager.Invoke(VIDEO_ASYNC_SAVING_STARTED);
+			onSaveRecording.Invoke();
 
 			_captureUtility.SaveRecording(delegate()
 			{

@@ -95,7 +95,8 @@ namespace Obdemex.Gallery
 			int hiddenOffset = 0;
 			if (_instance._hidden.Count == 0)
 				return hiddenOffset;
-			for (int i = 0; i <= index; i++)
+			// Each hidden file pushes the end of the scan one raw entry further.
+			for (int i = 0; i <= index + hiddenOffset; i++)
 			{
 				string currentFile = _instance._files[i];
 				if (_instance._hidden.Contains(currentFile))

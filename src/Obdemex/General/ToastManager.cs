@@ -160,24 +160,25 @@ namespace Obdemex.General
         }
 
         /// <summary>
-        /// Acts as a button press on each live toast.
+        /// Acts as a button press on each live toast. It goes over a copy, because each press lays
+        /// the stack out again, which prunes usedToasts.
         /// </summary>
         public void CommitAllToasts()
         {
             this.RemoveDeadToasts();
-            foreach (Toast toast in this.usedToasts)
+            foreach (Toast toast in this.usedToasts.ToArray())
             {
                 toast.ButtonClicked();
             }
         }
 
         /// <summary>
-        /// Dismisses each live toast as if no button was clicked.
+        /// Dismisses each live toast as if no button was clicked, going over a copy as above.
         /// </summary>
         public void TimeoutAllToasts()
         {
             this.RemoveDeadToasts();
-            foreach (Toast toast in this.usedToasts)
+            foreach (Toast toast in this.usedToasts.ToArray())
             {
                 toast.DismissedWithoutClick();
             }

@@ -168,12 +168,21 @@ namespace Obdemex.Network
             }
         }
 
+        /// <summary>
+        /// Shows the no-connection toast once, unless forced. Its button retries at once.
+        /// </summary>
         void ShowFailureToast(bool forced = false)
         {
             if (noConnectionToastShown && !forced)
             {
                 return;
             }
+
+            noConnectionToastShown = true;
+            ModuleManager.instance.GetModule<General.ToastManager>(delegate (General.ToastManager toastManager)
+            {
+                toastManager.DisplayToast("No connection", "RETRY", delegate () { }, Retry);
+            });
         }
 
         public void Retry()

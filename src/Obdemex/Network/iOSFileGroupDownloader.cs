@@ -295,7 +295,7 @@ namespace Obdemex.Network
 
         override public void AddFile(SceneFileMetaData file)
         {
-            file.url = Uri.EscapeUriString(file.url);
+            file.EnsureURLIsEncoded();
             // Adding a file that is already present resets its state to NONE.
             this.files[file] = DownloadState.NONE;
 

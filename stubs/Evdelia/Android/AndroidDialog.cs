@@ -1,4 +1,5 @@
 // Stand-in for the EVDELIA SDK's AndroidDialog: an alert dialog that prints itself and waits for the host's answer.
+using System;
 using System.Threading;
 using UnityEngine;
 
@@ -45,7 +46,7 @@ namespace EVDELIA.Android
 		{
 			string buttons = (this.positiveLabel != null ? " [positive: " + this.positiveLabel + "]" : string.Empty)
 				+ (this.negativeLabel != null ? " [negative: " + this.negativeLabel + "]" : string.Empty);
-			Debug.Log("Dialog \"" + this.title + "\": " + this.message + buttons);
+			Console.WriteLine("[device] dialog \"" + this.title + "\": " + this.message + buttons);
 			pending = this;
 		}
 

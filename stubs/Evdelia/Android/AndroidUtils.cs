@@ -16,10 +16,11 @@ namespace EVDELIA.Android
 		}
 
 		/// <summary>
-		/// A buzz has no output here.
+		/// The device buzzes for that long.
 		/// </summary>
 		public static void Vibrate(int milliseconds)
 		{
+			GetCurrentActivity().Call("vibrate", milliseconds);
 		}
 
 		public static string GetVersionName()
@@ -40,9 +41,12 @@ namespace EVDELIA.Android
 			return Host.PermissionsGranted;
 		}
 
+		/// <summary>
+		/// The device's share sheet opens for the file.
+		/// </summary>
 		public static void CreateShareIntent(string file, string mimeType)
 		{
-			Debug.Log("Share " + file + " (" + mimeType + ")");
+			GetCurrentActivity().Call("share", file, mimeType);
 		}
 
 		/// <summary>
@@ -50,7 +54,7 @@ namespace EVDELIA.Android
 		/// </summary>
 		public static void OpenPermissionSettings(Action onReturn, Action onFailure)
 		{
-			Debug.Log("Opened the app's permission settings");
+			Console.WriteLine("[device] the app's permission settings opened");
 			onReturn();
 		}
 
