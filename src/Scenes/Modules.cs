@@ -34,6 +34,7 @@ namespace Obdemex.Scenes
 		{
 			UnityEngine.Camera camera = SceneKit.Go<UnityEngine.Camera>("MainCamera", manager.transform);
 			camera.tag = "MainCamera";
+			camera.gameObject.AddComponent<AudioListener>();
 			manager.camera = camera;
 			manager.renderTextureTarget = SceneKit.UI<RawImage>("CameraView", SceneKit.Go<Canvas>("CameraCanvas", manager.transform).transform);
 		}

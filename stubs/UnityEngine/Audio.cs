@@ -53,6 +53,8 @@ namespace UnityEngine
 		public void Stop() { offset = 0; started = -1; }
 	}
 
+	public class AudioListener : Behaviour { }
+
 	public static class Microphone
 	{
 		static readonly Dictionary<string, AudioClip> recording = new Dictionary<string, AudioClip>();

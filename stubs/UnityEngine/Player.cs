@@ -251,6 +251,11 @@ namespace UnityEngine
 				if (b && b.isActiveAndEnabled && started.Contains(b)) Send(b, "LateUpdate");
 			foreach (Behaviour b in live)
 				if (b && b.isActiveAndEnabled && started.Contains(b)) Send(b, "OnRenderObject");
+			// The listener's filters get the frame's output: silence, as nothing is mixed here.
+			AudioConfiguration audio = AudioSettings.GetConfiguration();
+			foreach (AudioListener l in live.OfType<AudioListener>().Where(l => l && l.isActiveAndEnabled))
+				foreach (Behaviour b in l.gameObject.components.OfType<Behaviour>().Where(b => b != l && b.isActiveAndEnabled).ToList())
+					Send(b, "OnAudioFilterRead", new float[(int)(audio.sampleRate * Time.unscaledDeltaTime) * 2], 2);
 			RunCoroutines(true);
 			foreach (KeyValuePair<Object, float> d in toDestroy.Where(d => d.Value <= Time.time).ToList()) { toDestroy.Remove(d); DestroyNow(d.Key); }
 		}
