@@ -78,6 +78,18 @@ public class App : IDisposable
 		foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories)) File.Copy(f, f.Replace(from, to), true);
 	}
 
+	/// <summary>A device setting for the length of a using block.</summary>
+	public static IDisposable Setting(string name, string value)
+	{
+		Environment.SetEnvironmentVariable(name, value);
+		return new Unset { name = name };
+	}
+	class Unset : IDisposable
+	{
+		public string name;
+		public void Dispose() { Environment.SetEnvironmentVariable(name, null); }
+	}
+
 	public App(string account = "ann@example.com", bool online = true)
 	{
 		NewProcess();

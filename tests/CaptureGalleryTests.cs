@@ -60,9 +60,7 @@ public class CaptureGalleryTests
 			bool outlineInShot = true;
 			NotificationManager.Register(Obdemex.Capture.CaptureManager.LOG_EVENT_SAVE_PHOTO, () => outlineInShot = outline.enabled);
 
-			Environment.SetEnvironmentVariable("OBDEMEX_PERMISSIONS", "denied");
-			try { Host.Click("CaptureImageButton"); Host.Run(1); }
-			finally { Environment.SetEnvironmentVariable("OBDEMEX_PERMISSIONS", null); }
+			using (App.Setting("OBDEMEX_PERMISSIONS", "denied")) { Host.Click("CaptureImageButton"); Host.Run(1); }
 			Assert.Empty(Captures("*"));
 			Assert.False(GalleryButtonShown());
 

@@ -125,8 +125,7 @@ public class PlacementTests
 	[Fact]
 	public void APlacementAskedWhileAnotherIsPendingIsDropped()
 	{
-		System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", "1");
-		try
+		using (App.Setting("OBDEMEX_TANGO", "1"))
 		{
 			using (App app = Studio())
 			{
@@ -138,14 +137,12 @@ public class PlacementTests
 				Assert.Equal(-1.4f, Markers()[0].transform.position.y, 2);
 			}
 		}
-		finally { System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", null); }
 	}
 
 	[Fact]
 	public void WithoutAFloorTheToastOffersToRetry()
 	{
-		System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", "nofloor");
-		try
+		using (App.Setting("OBDEMEX_TANGO", "nofloor"))
 		{
 			using (App app = Studio())
 			{
@@ -154,7 +151,6 @@ public class PlacementTests
 				Assert.Empty(Markers());
 			}
 		}
-		finally { System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", null); }
 	}
 }
 
@@ -198,8 +194,7 @@ public class GestureTests
 	[Fact]
 	public void TapsSelectAndGesturesMoveScaleAndRaiseTheSelection()
 	{
-		System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", "1");
-		try
+		using (App.Setting("OBDEMEX_TANGO", "1"))
 		{
 			using (App app = new App("bob@studio.example").Boot())
 			{
@@ -227,6 +222,5 @@ public class GestureTests
 				Assert.True(app.WaitFor(() => marker == null));
 			}
 		}
-		finally { System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", null); }
 	}
 }

@@ -73,8 +73,7 @@ public class StartScreenTests
 	[Fact]
 	public void WithPermissionsDeniedTheDialogOpensTheSettingsAndRestartsOrExits()
 	{
-		Environment.SetEnvironmentVariable("OBDEMEX_PERMISSIONS", "denied");
-		try
+		using (App.Setting("OBDEMEX_PERMISSIONS", "denied"))
 		{
 			using (App app = AtFirstScreen(new App()))
 			{
@@ -91,7 +90,6 @@ public class StartScreenTests
 				Assert.True(In("Main"));
 			}
 		}
-		finally { Environment.SetEnvironmentVariable("OBDEMEX_PERMISSIONS", null); }
 	}
 
 	[Fact]

@@ -39,8 +39,7 @@ public class StartupTests
 	[Fact]
 	public void WithATangoDeviceTheTangoCameraIsLoadedAndReportsIn()
 	{
-		System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", "1");
-		try
+		using (App.Setting("OBDEMEX_TANGO", "1"))
 		{
 			using (App app = new App().Boot())
 			{
@@ -49,7 +48,6 @@ public class StartupTests
 				Assert.Null(Object.FindObjectOfType<Obdemex.Camera.AndroidCamera>());
 			}
 		}
-		finally { System.Environment.SetEnvironmentVariable("OBDEMEX_TANGO", null); }
 	}
 }
 

@@ -146,8 +146,9 @@ namespace UnityEngine
 				else if (c is UI.Slider) b.Append(" [slider ").Append(((UI.Slider)c).value.ToString("0.00")).Append(']');
 				else if (c is UI.RawImage) b.Append(((UI.RawImage)c).texture == null ? " [image]" : " [image " + ((UI.RawImage)c).texture.width + "x" + ((UI.RawImage)c).texture.height + "]");
 				else if (c is UI.Image) b.Append(((UI.Image)c).fillAmount < 1 ? " [image " + (int)(((UI.Image)c).fillAmount * 100) + "%]" : " [image]");
-				else if (c is CanvasGroup && ((CanvasGroup)c).alpha < 0.01f) b.Append(" (transparent)");
 			}
+			CanvasGroup group = t.gameObject.GetComponent<CanvasGroup>();
+			if (group != null && group.alpha < 0.01f) { b.AppendLine(" (transparent)"); return; }
 			b.AppendLine();
 			foreach (Transform child in t.children.ToList()) Describe(child, depth + 1, b);
 		}
