@@ -330,14 +330,14 @@ public class ARSceneManager : MonoBehaviour, ITangoDepth, ITangoLifecycle {
     }
 
     /// <summary>
-    /// The hit collider may be on the marker itself or on a child whose AssetMarkerPointer leads
-    /// back to it.
+    /// The hit collider may be on the marker itself or below it, such as a loaded mesh's, or on an
+    /// object whose AssetMarkerPointer leads back to it.
     /// </summary>
     AssetMarker GetAssetMarkerFromCollider(Collider collider) {
         AssetMarker assetMarker = null;
 
         if(collider != null) {
-            assetMarker = collider.GetComponent<AssetMarker>();
+            assetMarker = collider.GetComponentInParent<AssetMarker>();
             if(assetMarker == null) {
                 AssetMarkerPointer assetMarkerPointer = collider.GetComponent<AssetMarkerPointer>();
                 if(assetMarkerPointer != null) {

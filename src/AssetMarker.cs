@@ -248,9 +248,9 @@ public class AssetMarker : MonoBehaviour {
 			this.verticalPosition = 3.0f;
 		}
 
-		AssetAction[] assetActions = this.GetComponentsInChildren<AssetAction>();
-		// selectedAction must index the active AssetAction children in hierarchy order; out of
-		// range throws IndexOutOfRangeException.
+		AssetAction[] assetActions = this.GetComponentsInChildren<AssetAction>(true);
+		// selectedAction indexes all AssetAction children in hierarchy order, inactive ones
+		// included, as AssetActionButton counts it; out of range throws IndexOutOfRangeException.
 		AssetAction selectedAction = assetActions[this.selectedAction];
 		selectedAction.SetHeight(this.verticalPosition);
 

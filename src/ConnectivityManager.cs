@@ -132,8 +132,13 @@ public class ConnectivityManager : MonoBehaviour {
 		instance.ShowFailureToast (true);
 	}
 
+	/// <summary>
+	/// Shows the no-connection toast once, unless forced. Its button retries at once.
+	/// </summary>
 	private void ShowFailureToast(bool forced = false){
 		if(noConnectionToastShown && !forced) return;
+		noConnectionToastShown = true;
+		OldToastManager.instance.DisplayToast("No connection", "RETRY", delegate { }, Retry);
 	}
 
 	public void Retry(){

@@ -287,8 +287,8 @@ public class DownloadWatcher : MonoBehaviour
 
     public void AddFile(SceneFileMetaData file)
     {
-        // The caller's metadata object is changed in place.
-        file.url = Uri.EscapeUriString(file.url);
+        // Escaped in place only once, as the same metadata object comes back on every add.
+        file.EnsureURLIsEncoded();
         files.Add(file, DownloadState.NONE);
 
         // Create necessary subdirs.

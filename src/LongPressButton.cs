@@ -38,10 +38,11 @@ public class LongPressButton : MonoBehaviour, IPointerUpHandler, IDragHandler, I
 			return;
 		StopAllCoroutines ();
 		print (distance);
-		// Summed drag beyond 10 pixels fails the press, whatever its duration.
+		// Summed drag beyond 10 pixels fails the press, whatever its duration. The fail is raised
+		// here only if CountRoutine has not raised it already.
 		if (distance > distanceAllowed) {
-			
-			onLongPressFail.Invoke ();
+			if (countRoutine != null)
+				onLongPressFail.Invoke ();
 		}
 		else if (pressTime < clickThreshold) {
 			if (hapticFeedback)
@@ -62,6 +63,7 @@ public class LongPressButton : MonoBehaviour, IPointerUpHandler, IDragHandler, I
 			pressTime += Time.deltaTime;
 			if (distance > distanceAllowed) {
 				onLongPressFail.Invoke ();
+				countRoutine = null;
 				yield break;
 			}
 			// onLongPressStart fires once after clickThreshold. Success is only checked on later

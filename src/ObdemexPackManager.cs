@@ -82,6 +82,7 @@ public class ObdemexPackManager : MonoBehaviour {
 		return delegate(WWW www) {
 			if (string.IsNullOrEmpty (www.error)) {
 				List<ObdemexAssetPack> serverAssetPacks = JsonConvert.DeserializeObject<List<ObdemexAssetPack>> (www.text);
+				PlayerPrefs.SetInt (FIRST_PACK_DOWNLOADED_KEY, 1);
 								
 				www.Dispose ();
 								

@@ -57,7 +57,7 @@ public class PreviewManager : MonoBehaviour
 
     /// <summary>
     /// Does nothing off Android. When forceNewFile is false, the result of reloading the media list
-    /// decides whether listeners are told about a new file.
+    /// decides whether listeners are told about a new file, which the small preview then shows.
     /// </summary>
     private void SetSmallPreview(bool forceNewFile)
     {
@@ -75,6 +75,7 @@ public class PreviewManager : MonoBehaviour
         if(newFile)
         {
             StartCoroutine(InvokeNewImageLoaded());
+            StartCoroutine(LoadSmallImage(PreviewFileUtility.GetFile(0)));
         }
     }
 

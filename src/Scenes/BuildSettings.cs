@@ -29,6 +29,7 @@ namespace Obdemex.Scenes
 			SceneManager.AddToBuild("Settings", Panels.Settings);
 			SceneManager.AddToBuild("firstscreen", StartScreens.FirstScreen);
 			SceneManager.AddToBuild("onboardscreen", StartScreens.OnboardScreen);
+			SceneManager.AddToBuild("mainscene_v2", MainSceneV2.Build);
 		}
 	}
 }

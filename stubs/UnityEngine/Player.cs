@@ -43,7 +43,7 @@ namespace UnityEngine
 			MethodInfo m;
 			if (methods.TryGetValue(key, out m)) return m;
 			for (Type b = t; b != null && m == null; b = b.BaseType)
-				m = b.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault(x => x.Name == name && x.GetParameters().Length <= 1);
+				m = b.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).FirstOrDefault(x => x.Name == name && x.GetParameters().Length <= 2);
 			methods[key] = m;
 			return m;
 		}
@@ -251,6 +251,9 @@ namespace UnityEngine
 				if (b && b.isActiveAndEnabled && started.Contains(b)) Send(b, "LateUpdate");
 			foreach (Behaviour b in live)
 				if (b && b.isActiveAndEnabled && started.Contains(b)) Send(b, "OnRenderObject");
+			foreach (Camera c in live.OfType<Camera>().Where(c => c && c.isActiveAndEnabled).ToList())
+				foreach (Behaviour b in c.gameObject.components.OfType<Behaviour>().Where(b => b != c && b.isActiveAndEnabled && started.Contains(b)).ToList())
+					Send(b, "OnPostRender");
 			// The listener's filters get the frame's output: silence, as nothing is mixed here.
 			AudioConfiguration audio = AudioSettings.GetConfiguration();
 			foreach (AudioListener l in live.OfType<AudioListener>().Where(l => l && l.isActiveAndEnabled))
