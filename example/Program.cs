@@ -42,6 +42,8 @@ static class Program
 				case "slow": Host.Slow(F(a[1])); break;
 				case "online": AndroidDevice.MiscUtilities.SetOnline(a[1] != "off"); break;
 				case "gui": Host.PressGui(a[1]); break;
+				case "dragto": if (Host.Find(a[1]) == null || Host.Find(a[2]) == null) Console.WriteLine("no such object"); else Host.DragOnto(Host.Find(a[1]), Host.Find(a[2])); break;
+				case "hold": if (Host.Find(a[1]) == null) Console.WriteLine("no such object"); else Host.Hold(Host.Find(a[1]), F(a[2])); break;
 				case "quit": Environment.Exit(0); break;
 				default: Console.WriteLine("unknown command"); break;
 			}

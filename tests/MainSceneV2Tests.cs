@@ -48,37 +48,6 @@ public class MainSceneV2Tests
 		return Markers()[0];
 	}
 
-	/// <summary>An event to the nearest handlers up from the target, as the EventSystem sends it.</summary>
-	static void Send<T>(GameObject target, Action<T> call) where T : class
-	{
-		for (Transform t = target.transform; t != null; t = t.parent)
-		{
-			T[] handlers = t.GetComponents<Component>().OfType<T>().ToArray();
-			if (handlers.Length == 0) continue;
-			foreach (T h in handlers) call(h);
-			return;
-		}
-	}
-
-	/// <summary>Presses on from, drags upwards frame by frame over onto, and lets go there.</summary>
-	static void DragOnto(GameObject from, GameObject onto)
-	{
-		PointerEventData e = new PointerEventData { position = new Vector2(540, 200), pressPosition = new Vector2(540, 200), pointerPress = from, pointerCurrentRaycast = from };
-		Send<IPointerDownHandler>(from, h => h.OnPointerDown(e));
-		Host.Step();
-		Send<IBeginDragHandler>(from, h => h.OnBeginDrag(e));
-		for (int i = 0; i < 20; i++)
-		{
-			e.delta = new Vector2(0, 40);
-			e.position += e.delta;
-			e.pointerCurrentRaycast = i < 10 ? from : onto;
-			Send<IDragHandler>(from, h => h.OnDrag(e));
-			Host.Step();
-		}
-		Send<IEndDragHandler>(from, h => h.OnEndDrag(e));
-		Send<IPointerUpHandler>(from, h => h.OnPointerUp(e));
-	}
-
 	[Fact]
 	public void ThePacksAppearByDescendingIdWithTheirAssetsAndThumbnails()
 	{
@@ -136,7 +105,7 @@ public class MainSceneV2Tests
 		using (App app = Enter())
 		{
 			GameObject face = Download(app, "Ballerina").transform.Find("Face").gameObject;
-			DragOnto(face, Host.Find("ARView"));
+			Host.DragOnto(face, Host.Find("ARView"));
 			Assert.True(app.WaitFor(() => Markers().Length == 1));
 			Assert.Equal(-1.4f, Markers()[0].transform.position.y, 2);
 			// The copy that was dragged is gone; the button stays in its pack.

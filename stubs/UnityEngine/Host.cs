@@ -203,6 +203,10 @@ namespace UnityEngine
 		/// <summary>An active object by path from a root ("Canvas/Login/Button") or by name.</summary>
 		public static GameObject Find(string path)
 		{
+			int hash = path.LastIndexOf('#');
+			int n;
+			if (hash > 0 && int.TryParse(path.Substring(hash + 1), out n))
+				return Player.objects.Where(o => o && o.activeInHierarchy && !Player.IsPrefab(o) && (o.name == path.Substring(0, hash) || PathOf(o.transform).EndsWith("/" + path.Substring(0, hash)))).Skip(n - 1).FirstOrDefault();
 			GameObject g = Player.Find(path);
 			if (g != null) return g;
 			return Player.objects.Where(o => o && o.activeInHierarchy && !Player.IsPrefab(o)).FirstOrDefault(o => PathOf(o.transform).EndsWith("/" + path) || PathOf(o.transform) == path);
@@ -295,6 +299,36 @@ namespace UnityEngine
 			}
 			Input._touches = new Touch[0];
 		}
+		/// <summary>Presses on one object, drags frame by frame over another, and lets go there.</summary>
+		public static void DragOnto(GameObject from, GameObject onto)
+		{
+			PointerEventData e = new PointerEventData { position = new Vector2(540, 200), pressPosition = new Vector2(540, 200), pointerPress = from, pointerCurrentRaycast = from };
+			Pointer<IPointerDownHandler>(from, e, (h, d) => h.OnPointerDown(d));
+			Step();
+			Pointer<IBeginDragHandler>(from, e, (h, d) => h.OnBeginDrag(d));
+			for (int i = 0; i < 20; i++)
+			{
+				e.delta = new Vector2(0, 40);
+				e.position += e.delta;
+				e.pointerCurrentRaycast = i < 10 ? from : onto;
+				Pointer<IDragHandler>(from, e, (h, d) => h.OnDrag(d));
+				Step();
+			}
+			Pointer<IEndDragHandler>(from, e, (h, d) => h.OnEndDrag(d));
+			Pointer<IPointerUpHandler>(from, e, (h, d) => h.OnPointerUp(d));
+		}
+
+		/// <summary>Holds a finger on an object for the given seconds, then lifts it.</summary>
+		public static void Hold(GameObject g, float seconds)
+		{
+			PointerEventData e = new PointerEventData { position = new Vector2(540, 960), pressPosition = new Vector2(540, 960), pointerPress = g, pointerCurrentRaycast = g };
+			Input._touches = new[] { new Touch { position = e.position, phase = TouchPhase.Stationary } };
+			Pointer<IPointerDownHandler>(g, e, (h, d) => h.OnPointerDown(d));
+			Run(seconds);
+			Input._touches = new Touch[0];
+			Pointer<IPointerUpHandler>(g, e, (h, d) => h.OnPointerUp(d));
+		}
+
 		public static void Tap(float x, float y) { Touches(new[] { new Vector2(x, y) }, new[] { new Vector2(x, y) }, 0); }
 		public static void Drag(float x1, float y1, float x2, float y2) { Touches(new[] { new Vector2(x1, y1) }, new[] { new Vector2(x2, y2) }, 10); }
 		/// <summary>Two fingers about the screen's centre moving apart (positive) or together.</summary>
