@@ -186,6 +186,31 @@ namespace UnityEngine
 			return b.ToString();
 		}
 
+		/// <summary>
+		/// Sets a public field of one of an object's components, as the editor's inspector does: a
+		/// number or text, or the object at a path for an object, component or array field.
+		/// </summary>
+		public static bool Set(GameObject g, string field, string value)
+		{
+			foreach (Component c in g.components)
+			{
+				System.Reflection.FieldInfo f = c.GetType().GetField(field);
+				if (f == null) continue;
+				Type t = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
+				object v = value;
+				if (typeof(Object).IsAssignableFrom(t))
+				{
+					GameObject o = Find(value);
+					v = o == null ? null : t == typeof(GameObject) ? o : (object)o.GetComponent(t);
+				}
+				else v = Convert.ChangeType(value, t, System.Globalization.CultureInfo.InvariantCulture);
+				if (f.FieldType.IsArray) { Array a = Array.CreateInstance(t, 1); a.SetValue(v, 0); v = a; }
+				f.SetValue(c, v);
+				return true;
+			}
+			return false;
+		}
+
 		/// <summary>A slow stretch: frames run at ten a second for the given seconds.</summary>
 		public static void Slow(float seconds)
 		{
