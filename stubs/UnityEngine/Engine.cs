@@ -219,7 +219,6 @@ namespace UnityEngine
 	}
 	public class AsyncOperation : YieldInstruction
 	{
-		internal Action onActivate;
 		bool _done;
 		public bool isDone { get { return _done; } }
 		public float progress { get { return _done ? 1 : 0.9f; } }

@@ -128,11 +128,17 @@ namespace UnityEngine
 			StringBuilder b = new StringBuilder();
 			foreach (GameObject g in Player.objects.Where(o => o && o.transform.parent == null && !Player.IsPrefab(o) && o.activeSelf).ToList())
 				Describe(g.transform, 0, b);
-			GUI.lines = new List<string>();
-			Player.Broadcast("OnGUI");
-			foreach (string l in GUI.lines) b.AppendLine("[gui] " + l);
-			GUI.lines = null;
+			foreach (string l in GuiPass()) b.AppendLine("[gui] " + l);
 			return b.ToString();
+		}
+
+		/// <summary>One OnGUI pass; the lines it drew.</summary>
+		static List<string> GuiPass()
+		{
+			List<string> lines = GUI.lines = new List<string>();
+			Player.Broadcast("OnGUI");
+			GUI.lines = null;
+			return lines;
 		}
 
 		static void Describe(Transform t, int depth, StringBuilder b)
@@ -223,7 +229,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>Presses the GUI button with that id ("button#N", as the screen shows it) in the next GUI pass.</summary>
-		public static void PressGui(string id) { GUI.pressed = id; Look(); }
+		public static void PressGui(string id) { GUI.pressed = id; GuiPass(); }
 
 		/// <summary>An active object by path from a root ("Canvas/Login/Button") or by name.</summary>
 		public static GameObject Find(string path)
