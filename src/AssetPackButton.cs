@@ -212,6 +212,16 @@ public class AssetPackButton : MonoBehaviour {
 		return null;
 	}
 
+	/// <summary>
+	/// The list is static: a button destroyed with its scene leaves it, so that the scene can be
+	/// loaded again.
+	/// </summary>
+	void OnDestroy() {
+		if (obdemexAssetPack != null && GetAssetPackButton (obdemexAssetPack.id) == this) {
+			assetPackButtons.Remove (obdemexAssetPack.id);
+		}
+	}
+
 	public void CheckForOpenAssetPacks() {
 		AssetPackButton._CheckForOpenAssetPacks();
 	}

@@ -3,8 +3,8 @@ using UnityEngine.Events;
 
 /// <summary>
 /// The old screens' counterpart of RotationListener: RotationManager calls Rotate after each
-/// orientation change, and newly made UI calls it through BroadcastMessage("Rotate", true). It
-/// raises onLandscape or onPortrait for the current screen orientation.
+/// orientation change, and newly made UI calls it through BroadcastMessage("Rotate", true) or
+/// "InitRotation". It raises onLandscape or onPortrait for the current screen orientation.
 /// </summary>
 public class OnScreenRotate : MonoBehaviour
 {
@@ -38,5 +38,13 @@ public class OnScreenRotate : MonoBehaviour
 		{
 			onPortrait.Invoke();
 		}
+	}
+
+	/// <summary>
+	/// For newly made UI (toasts, pack buttons): applies the current orientation at once.
+	/// </summary>
+	public void InitRotation()
+	{
+		Rotate(true);
 	}
 }

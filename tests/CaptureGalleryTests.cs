@@ -80,6 +80,8 @@ public class CaptureGalleryTests
 			// The videos on the device each time success is reported.
 			List<int> saved = new List<int>();
 			NotificationManager.Register(Obdemex.Capture.CaptureManager.VIDEO_ASYNC_SAVING_SUCCEEDED, () => saved.Add(Captures("*.mp4").Length));
+			Assert.Equal(0f, Host.Find("RecordingIcon").GetComponent<CanvasGroup>().alpha);
+			Assert.Equal(65f, Camera.main.fieldOfView);
 			Host.Click("StartRecordingButton");
 			Host.Run(0.5f);
 			Host.Rotate(DeviceOrientation.LandscapeLeft);

@@ -92,6 +92,25 @@ public class PlacementTests
 	}
 
 	[Fact]
+	public void TheReticleShowsWhileAPackWithDownloadedHologramsIsOpenInTheDrawer()
+	{
+		using (App app = new App())
+		{
+			app.Boot().Download("Cube");
+			app.Boot();
+			Assert.True(app.WaitFor(() => app.Hologram("Cube") != null && app.Shows("DrawerButton")));
+			System.Func<float> reticle = () => Object.FindObjectOfType<Obdemex.Hologram.HologramMenuManager>().reticle.GetComponent<CanvasGroup>().alpha;
+			GameObject header = app.Hologram("Cube").transform.parent.Find("Header").gameObject;
+			Host.Click("DrawerButton");
+			Host.Click(header);
+			Assert.True(app.WaitFor(() => reticle() == 1));
+			Host.Run(0.5f);
+			Host.Click(header);
+			Assert.True(app.WaitFor(() => reticle() == 0));
+		}
+	}
+
+	[Fact]
 	public void PlacingAHologramSelectsItsMarkerAndOpensItsPoseMenu()
 	{
 		using (App app = new App())

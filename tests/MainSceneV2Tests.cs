@@ -18,6 +18,7 @@ public class MainSceneV2Tests
 	static AssetMarker[] Markers() { return UnityEngine.Object.FindObjectsOfType<AssetMarker>(); }
 	static AssetButton Asset(string name) { return PackList.GetComponentsInChildren<AssetButton>(true).FirstOrDefault(b => b.assetName == name); }
 	static string Text(string path) { GameObject g = Host.Find(path); return g == null ? null : g.GetComponent<Text>().text; }
+	static bool DrawerOpen() { return Host.Find("UICanvas/Drawer").GetComponent<Obdemex.UI.CanvasGroupAnimator>().isActive; }
 
 	/// <summary>Signs in, then enters the older main screen and waits for its packs.</summary>
 	static App Enter()
@@ -231,12 +232,28 @@ public class MainSceneV2Tests
 		{
 			Host.Click("DrawerButton");
 			Host.Click("SettingsButton");
-			Assert.True(app.Shows("Drawer") && app.Shows("SettingsPage"));
+			Assert.True(DrawerOpen() && app.Shows("SettingsPage"));
 			Host.Key(KeyCode.Escape);
-			Assert.True(app.Shows("Drawer") && !app.Shows("SettingsPage"));
+			Assert.True(DrawerOpen() && !app.Shows("SettingsPage"));
 			Host.Key(KeyCode.Escape);
-			Assert.False(app.Shows("Drawer"));
+			Assert.False(DrawerOpen());
 			Assert.True(app.Shows("DrawerButton"));
+		}
+	}
+
+	[Fact]
+	public void TheSettingsLogoutForgetsTheAccountAndGoesBackThroughOnboardingToThisScreenWithItsPacks()
+	{
+		using (App app = Enter())
+		{
+			Host.Click("DrawerButton");
+			Host.Click("SettingsButton");
+			Host.Click("SettingsPage/LogoutButton");
+			Assert.True(app.WaitFor(() => SceneManager.GetActiveScene().name == "firstscreen"));
+			Assert.Equal("", GoogleSignin.GetEmail());
+			Assert.True(app.WaitFor(() => SceneManager.GetActiveScene().name == "onboardscreen"));
+			Host.Click("ButtonSkip");
+			Assert.True(app.WaitFor(() => SceneManager.GetActiveScene().name == "mainscene_v2" && PackList.GetComponentsInChildren<AssetPackButton>(true).Length == 2));
 		}
 	}
 
@@ -269,11 +286,20 @@ public class MainSceneV2Tests
 			Host.Run(2);
 			foreach (string pack in Directory.GetFiles(ObdemexPaths.ASSET_PACK_DIR, "*.pack")) File.Delete(pack);
 			AndroidDevice.MiscUtilities.SetOnline(false);
-			SceneManager.LoadScene("firstscreen");
-			Assert.True(app.WaitFor(() => Text("Toast(Clone)/Title") == "No connection"));
-			Assert.Empty(PackList.GetComponentsInChildren<AssetPackButton>(true));
-			AndroidDevice.MiscUtilities.SetOnline(true);
-			Assert.True(app.WaitFor(() => PackList.GetComponentsInChildren<AssetPackButton>(true).Length == 2));
+			// The log, to see that each toast and pack button takes "InitRotation".
+			StringWriter log = new StringWriter();
+			TextWriter console = Console.Out;
+			Console.SetOut(log);
+			try
+			{
+				SceneManager.LoadScene("firstscreen");
+				Assert.True(app.WaitFor(() => Text("Toast(Clone)/Title") == "No connection"));
+				Assert.Empty(PackList.GetComponentsInChildren<AssetPackButton>(true));
+				AndroidDevice.MiscUtilities.SetOnline(true);
+				Assert.True(app.WaitFor(() => PackList.GetComponentsInChildren<AssetPackButton>(true).Length == 2));
+			}
+			finally { Console.SetOut(console); }
+			Assert.DoesNotContain("has no receiver", log.ToString());
 		}
 	}
 

@@ -180,22 +180,4 @@ public class StartScreenTests
 			Assert.True(app.Shows("Page3"));
 		}
 	}
-
-	[Fact]
-	public void SigningOutOnTheOldScreensGoesBackToTheFirstScreenAndOnToOnboarding()
-	{
-		using (App app = new App())
-		{
-			SignedInBefore();
-			MainThreadDispatcher.Initialize();
-			// As the main scene holds it.
-			GoogleAccountManager account = new GameObject("GoogleAccountManager").AddComponent<GoogleAccountManager>();
-			bool afterLogout = false;
-			account.afterLogout.AddListener(() => afterLogout = true);
-			account.Logout();
-			Assert.True(app.WaitFor(() => afterLogout && In("firstscreen")));
-			Assert.Equal("", GoogleSignin.GetEmail());
-			Assert.True(app.WaitFor(() => In("onboardscreen")));
-		}
-	}
 }

@@ -32,7 +32,7 @@ public class StartupTests
 			Assert.True(app.WaitFor(() => app.Shows("SignInButton") && !app.Shows("Splash")));
 			Assert.NotNull(Object.FindObjectOfType<Obdemex.Camera.AndroidCamera>());
 			app.SignIn();
-			Assert.True(app.WaitFor(() => app.Packs().Length == 2 && app.Shows("DrawerButton")));
+			Assert.True(app.WaitFor(() => app.Packs().Length == 2 && app.Shows("DrawerButton") && !app.Shows("LoginScreen")));
 		}
 	}
 
@@ -62,7 +62,7 @@ public class SignInTests
 			Assert.True(app.WaitFor(() => app.Packs().Length == 2));
 			Assert.Equal("ann@example.com", Preferences.GetString("__USER_LOGGED_IN"));
 			app.Boot();
-			Assert.True(app.WaitFor(() => app.Packs().Length == 2));
+			Assert.True(app.WaitFor(() => app.Packs().Length == 2 && !app.Shows("LoginScreen")));
 		}
 	}
 
@@ -75,7 +75,7 @@ public class SignInTests
 			Assert.True(app.WaitFor(() => app.Packs().Length == 2));
 			Host.Online = false;
 			app.Boot();
-			Assert.True(app.WaitFor(() => app.Packs().Length == 2));
+			Assert.True(app.WaitFor(() => app.Packs().Length == 2 && !app.Shows("LoginScreen")));
 			Assert.Equal(1, Preferences.GetInt("__NETWORK_ERROR_LOGIN_SKIPPED"));
 		}
 	}
@@ -118,13 +118,14 @@ public class CatalogueTests
 		using (App app = new App().Boot())
 		{
 			app.SignIn();
-			Assert.True(app.WaitFor(() => app.Packs().Length == 2));
+			Assert.True(app.WaitFor(() => app.Packs().Length == 2 && Directory.Exists(Path.Combine(ObdemexPaths.ASSET_PACK_DIR, "2"))));
 			File.Move(pack, kept);
 			try
 			{
 				app.Boot();
 				Assert.True(app.WaitFor(() => app.Packs().Length == 1));
 				Assert.Equal(new[] { "Dancers" }, app.Packs());
+				Assert.False(File.Exists(Path.Combine(ObdemexPaths.ASSET_PACK_DIR, "2.pack")) || Directory.Exists(Path.Combine(ObdemexPaths.ASSET_PACK_DIR, "2")));
 			}
 			finally { File.Move(kept, pack); }
 		}

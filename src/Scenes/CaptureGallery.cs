@@ -47,7 +47,9 @@ namespace Obdemex.Scenes
 			manager.onCancelRecording.AddPersistentListener(clips, "SetActive", false);
 
 			manager.onRecordingTimeUpdated.AddPersistentListener(SceneKit.Label("RecordingTime", canvas, ""), "text");
-			manager.recordingIcons.Add(SceneKit.UI<CanvasGroup>("RecordingIcon", canvas));
+			CanvasGroup recordingIcon = SceneKit.UI<CanvasGroup>("RecordingIcon", canvas);
+			recordingIcon.alpha = 0f;
+			manager.recordingIcons.Add(recordingIcon);
 			// CaptureManager stops the recording at the maximum length itself, so the bar only shows
 			// the time.
 			manager.progressBar = SceneKit.UI<ProgressBar>("ProgressBar", canvas);

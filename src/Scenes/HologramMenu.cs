@@ -57,7 +57,7 @@ namespace Obdemex.Scenes
 			privatePack.gameObject.SetActive(false);
 			manager.privateLocalPacks = new GameObject[] { privatePack.gameObject };
 
-			manager.packButtonPrefab = PackButton();
+			manager.packButtonPrefab = PackButton(manager);
 			manager.evdeliaHologramButtonPrefab = HologramButton();
 			manager.sceneDescriptorButton = SceneButton();
 
@@ -71,12 +71,13 @@ namespace Obdemex.Scenes
 
 		/// <summary>
 		/// A pack: its header (child 0, which the hologram sort leaves in place) opens and closes the
-		/// pack; hologram buttons are added after it.
+		/// pack, and the menu checks the open pack for the reticle; hologram buttons are added after it.
 		/// </summary>
-		static EvdeliaPackButton PackButton()
+		static EvdeliaPackButton PackButton(HologramMenuManager manager)
 		{
 			EvdeliaPackButton pack = SceneKit.Prefab(SceneKit.UI<EvdeliaPackButton>("PackButton", null));
 			ChildExpander expander = pack.gameObject.AddComponent<ChildExpander>();
+			expander.onToggled.AddPersistentListener(manager, "CheckForOpenPack");
 
 			Button header = SceneKit.Button("Header", pack.transform, expander, "ToggleExpand");
 			header.onClick.AddPersistentListener(pack, "RegisterInteraction");

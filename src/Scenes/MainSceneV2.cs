@@ -74,11 +74,13 @@ namespace Obdemex.Scenes
 			ui.helpTipsHide.AddPersistentListener(help, "SetActive", false);
 			GameObject settings = Panel("SettingsPage", canvas, ui, "_SettingsPageShow", "_SettingsPageHide");
 			SceneKit.Button("SendFeedbackButton", settings.transform, utilities, "SendFeedback");
+			SceneKit.Button("LogoutButton", settings.transform, SceneKit.Go<GoogleAccountManager>("GoogleAccountManager", null), "Logout");
 			ui.settingsPageShow.AddPersistentListener(settings, "SetActive", true);
 			ui.settingsPageHide.AddPersistentListener(settings, "SetActive", false);
 
 			// Cloned for each toast beside itself; OldToastManager hides it at start.
 			Toast toast = SceneKit.UI<Toast>("Toast", canvas);
+			Orientable(toast.gameObject);
 			toast.animator = toast.gameObject.AddComponent<CanvasGroupAnimator>();
 			toast.animator.isActive = false;
 			toast.onTitleSet.AddPersistentListener(SceneKit.Label("Title", toast.transform, ""), "text");
@@ -126,8 +128,8 @@ namespace Obdemex.Scenes
 		}
 
 		/// <summary>
-		/// UI that OnScreenRotate turns: RotationManager and the "Rotate" broadcasts reach it, and its
-		/// animator plays the layout of the orientation.
+		/// UI that OnScreenRotate turns: RotationManager, the "Rotate" broadcasts and "InitRotation"
+		/// reach it, and its animator plays the layout of the orientation.
 		/// </summary>
 		static void Orientable(GameObject target)
 		{
@@ -273,7 +275,11 @@ namespace Obdemex.Scenes
 		{
 			GameObject open = SceneKit.Button("DrawerButton", canvas, ui, "_ActorDrawerShow").gameObject;
 
-			GameObject drawer = SceneKit.UI("Drawer", canvas);
+			// Faded rather than deactivated, so that the pack buttons made while it is closed get
+			// their "InitRotation".
+			CanvasGroupAnimator fade = SceneKit.UI<CanvasGroupAnimator>("Drawer", canvas);
+			fade.isActive = false;
+			GameObject drawer = fade.gameObject;
 			SceneKit.Button("CloseDrawerButton", drawer.transform, ui, "_ActorDrawerHide");
 			ScrollRect main = SceneKit.UI<ScrollRect>("MainActorMenu", drawer.transform);
 			SceneKit.UI<Image>("DrawerHandle", main.transform).gameObject.AddComponent<DragButton>().onClicked.AddPersistentListener(ui, "_ActorDrawerHide");
@@ -293,17 +299,16 @@ namespace Obdemex.Scenes
 			// The pose buttons go before this last child.
 			SceneKit.Button("DoneButton", poses.transform, ar, "ClearSelectedMarker");
 			poses.gameObject.SetActive(false);
-			drawer.SetActive(false);
 
-			ui.actorDrawerShowActorDrawer.AddPersistentListener(drawer, "SetActive", true);
+			ui.actorDrawerShowActorDrawer.AddPersistentListener(fade, "SetActive", true);
 			ui.actorDrawerShowActorDrawer.AddPersistentListener(open, "SetActive", false);
-			ui.actorDrawerHideActorDrawer.AddPersistentListener(drawer, "SetActive", false);
+			ui.actorDrawerHideActorDrawer.AddPersistentListener(fade, "SetActive", false);
 			ui.actorDrawerHideActorDrawer.AddPersistentListener(open, "SetActive", true);
 			ui.actorDrawerSwapToMainActorMenu.AddPersistentListener(main.gameObject, "SetActive", true);
 			ui.actorDrawerSwapToMainActorMenu.AddPersistentListener(poses.gameObject, "SetActive", false);
 			ui.actorDrawerSwapToSingleActorMenu.AddPersistentListener(main.gameObject, "SetActive", false);
 			ui.actorDrawerSwapToSingleActorMenu.AddPersistentListener(poses.gameObject, "SetActive", true);
-			ui.actorDrawerOpenAndSwapToSingleActorMenu.AddPersistentListener(drawer, "SetActive", true);
+			ui.actorDrawerOpenAndSwapToSingleActorMenu.AddPersistentListener(fade, "SetActive", true);
 			ui.actorDrawerOpenAndSwapToSingleActorMenu.AddPersistentListener(open, "SetActive", false);
 			ui.actorDrawerOpenAndSwapToSingleActorMenu.AddPersistentListener(main.gameObject, "SetActive", false);
 			ui.actorDrawerOpenAndSwapToSingleActorMenu.AddPersistentListener(poses.gameObject, "SetActive", true);
@@ -360,6 +365,7 @@ namespace Obdemex.Scenes
 			badge.SetActive(false);
 			pack.onAssetPackIsNew.AddPersistentListener(badge, "SetActive", true);
 			pack.onAssetPackIsOld.AddPersistentListener(badge, "SetActive", false);
+			Orientable(pack.gameObject);
 
 			pack.gameObject.SetActive(false);
 			return pack;

@@ -35,6 +35,8 @@ namespace Obdemex.Scenes
 			UnityEngine.Camera camera = SceneKit.Go<UnityEngine.Camera>("MainCamera", manager.transform);
 			camera.tag = "MainCamera";
 			camera.gameObject.AddComponent<AudioListener>();
+			// The portrait value of CameraManager.UpdateFOV, as the start-up portrait notice comes first.
+			camera.fieldOfView = 65;
 			manager.camera = camera;
 			manager.renderTextureTarget = SceneKit.UI<RawImage>("CameraView", SceneKit.Go<Canvas>("CameraCanvas", manager.transform).transform);
 		}
@@ -57,6 +59,7 @@ namespace Obdemex.Scenes
 			GameObject screen = SceneKit.UI("LoginScreen", SceneKit.Go<Canvas>("LoginCanvas", login.transform).transform);
 			SceneKit.Label("Title", screen.transform, "Sign in to see your holograms");
 			SceneKit.Label("Label", SceneKit.Button("SignInButton", screen.transform, login, "Login").transform, "Sign in with Google");
+			login.loginScreen = screen;
 		}
 	}
 }

@@ -48,7 +48,7 @@ namespace UnityEngine
 			return m;
 		}
 
-		/// <summary>Calls a message on one object; exceptions are logged as Unity does, and a coroutine message starts.</summary>
+		/// <summary>Calls a message on one object; exceptions and arguments of the wrong type are logged as Unity does, and a coroutine message starts.</summary>
 		internal static bool Send(Object target, string message, params object[] args)
 		{
 			MethodInfo m = FindMethod(target.GetType(), message);
@@ -61,6 +61,7 @@ namespace UnityEngine
 				if (r is IEnumerator && mb != null) mb.StartCoroutine((IEnumerator)r);
 			}
 			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+			catch (ArgumentException e) { Debug.LogError("Failed to call function " + message + " of class " + target.GetType().Name + ": " + e.Message); }
 			return true;
 		}
 
@@ -160,6 +161,7 @@ namespace UnityEngine
 				awoken.Remove(c); started.Remove(c);
 				coroutines.RemoveAll(r => r.owner == c);
 				invocations.RemoveAll(i => i.target == c);
+				c.gameObject.components.Remove(c);
 				c.OnDestroyed();
 			}
 			else o.OnDestroyed();

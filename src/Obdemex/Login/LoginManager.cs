@@ -15,6 +15,11 @@ namespace Obdemex.Login
 	/// </summary>
 	public abstract class LoginManager : IModule
 	{
+		/// <summary>
+		/// The login screen: hidden while the user is signed in, shown when not.
+		/// </summary>
+		public GameObject loginScreen;
+
 		#region Notifications
 
 		public static readonly Notification ON_LOGIN_SUCCEEDED			= NotificationManager.Key();
@@ -123,6 +128,7 @@ namespace Obdemex.Login
 
 			Preferences.SetInt(Preferences.NETWORK_ERROR_LOGIN_SKIPPED, 1);
 			PlayerPrefs.Save();
+			loginScreen.SetActive(false);
 
 			NotificationManager.Invoke(ON_LOGIN_SUCCEEDED);
 		}
@@ -174,19 +180,21 @@ namespace Obdemex.Login
 		}
 
 		/// <summary>
-		/// A success also clears the network skip flag.
+		/// A success also clears the network skip flag and hides the login screen.
 		/// </summary>
 		private void RememberUser(string email)
 		{
 			Preferences.SetString(Preferences.USER_LOGGED_IN, email ?? string.Empty);
 			Preferences.SetInt(Preferences.NETWORK_ERROR_LOGIN_SKIPPED, 0);
 			PlayerPrefs.Save();
+			loginScreen.SetActive(false);
 		}
 
 		private void ForgetUser()
 		{
 			Preferences.SetString(Preferences.USER_LOGGED_IN, string.Empty);
 			PlayerPrefs.Save();
+			loginScreen.SetActive(true);
 		}
 
 		#endregion

@@ -8,9 +8,9 @@ namespace Obdemex.Hologram.Evdelia
     {
         /// <summary>
         /// Gets every pack id and scene key of the server list, before any pack of that list is
-        /// parsed. Each cached pack that the list no longer names loses its .pack file and its
-        /// entry, and its id is queued for PopDeletedHologramPack. DELETED_EVDELIA_PACK is raised
-        /// once if any pack went. The scene keys are not used here.
+        /// parsed. Each cached pack that the list no longer names loses its .pack file, its folder
+        /// and its entry, and its id is queued for PopDeletedHologramPack. DELETED_EVDELIA_PACK is
+        /// raised once if any pack went. The scene keys are not used here.
         /// </summary>
         void OnRemoteContentListed(IEnumerable<int> ids, IEnumerable<string> keys)
         {
@@ -28,6 +28,9 @@ namespace Obdemex.Hologram.Evdelia
                 string packFile = ObdemexPaths.ASSET_PACK_DIR + "/" + id + ".pack";
                 if (File.Exists(packFile))
                     File.Delete(packFile);
+                string packFolder = ObdemexPaths.ASSET_PACK_DIR + "/" + id;
+                if (Directory.Exists(packFolder))
+                    Directory.Delete(packFolder, true);
 
                 _hologramPacks.Remove(id);
                 _deletedPacks.Enqueue(id);
