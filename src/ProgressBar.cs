@@ -16,14 +16,14 @@ public class ProgressBar : MonoBehaviour
 	private bool _running;
 
 	/// <summary>
-	/// Starts again from empty.
+	/// Starts from the time already elapsed (from empty unless given).
 	/// </summary>
-	public void StartProgress(float seconds)
+	public void StartProgress(float seconds, float elapsed = 0f)
 	{
 		_duration = seconds;
-		_elapsed = 0f;
+		_elapsed = elapsed;
 		_running = true;
-		SetFill(0f);
+		SetFill(elapsed / seconds);
 	}
 
 	/// <summary>

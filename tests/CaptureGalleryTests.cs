@@ -91,6 +91,10 @@ public class CaptureGalleryTests
 			Host.Rotate(DeviceOrientation.LandscapeLeft);
 			Assert.True(Screen.width > Screen.height);
 			Host.Click("StartRecordingButton");
+			Host.Run(1f);
+			Host.Click("PauseRecordingButton");
+			Host.Run(0.2f);
+			Host.Click("StartRecordingButton");
 			Host.Run(0.5f);
 			Host.Click("PauseRecordingButton");
 			Host.Run(0.2f);
@@ -100,7 +104,10 @@ public class CaptureGalleryTests
 			Host.Click("SaveRecordingButton");
 			Assert.True(app.WaitFor(() => Activity.asyncLoaderShown));
 			Assert.True(app.WaitFor(() => !Activity.asyncLoaderShown));
-			Assert.StartsWith("placeholder video: 1 clips", File.ReadAllText(Assert.Single(Captures("*.mp4"))));
+			// Two clips, and the length of both (about 1.5 s), not of the last one or the one undone.
+			string video = File.ReadAllText(Assert.Single(Captures("*.mp4")));
+			Assert.StartsWith("placeholder video: 2 clips", video);
+			Assert.InRange(float.Parse(System.Text.RegularExpressions.Regex.Match(video, @"([\d.]+) s,").Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), 1.3f, 1.8f);
 			Assert.Equal(new[] { 1 }, saved);
 		}
 	}
@@ -110,9 +117,14 @@ public class CaptureGalleryTests
 	{
 		using (App app = SignedIn(new App()))
 		{
-			PlayerPrefs.SetFloat("__MAXIMUM_VIDEO_LENGTH", 1);
+			PlayerPrefs.SetFloat("__MAXIMUM_VIDEO_LENGTH", 2);
 			Host.Click("StartRecordingButton");
 			Host.Run(0.7f);
+			Host.Click("PauseRecordingButton");
+			Host.Click("StartRecordingButton");
+			Host.Run(0.5f);
+			// The bar counts both clips against the maximum.
+			Assert.True(Host.Find("ProgressBar/Fill").GetComponent<UnityEngine.UI.Image>().fillAmount > 0.5f);
 			Assert.Empty(Captures("*"));
 			Assert.True(app.WaitFor(() => Captures("*.mp4").Length == 1, 5));
 		}

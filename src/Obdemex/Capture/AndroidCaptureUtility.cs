@@ -1,6 +1,8 @@
 using UnityEngine;
 using System;
 using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
 namespace Obdemex.Capture
 {
 	/// <summary>
@@ -14,6 +16,8 @@ namespace Obdemex.Capture
 		private float _startTime;
 		private float _endTime;
 		private float _currentDeltaTime;
+		// The length of each clip kept for the video; an undo drops the last.
+		private List<float> _clipLengths = new List<float>();
 		
 		private AndroidJavaObject _captureUtilityNative;
 		private AndroidJavaObject _currentActivity;
@@ -108,8 +112,7 @@ namespace Obdemex.Capture
 			{
 			case State.STARTING:
 				_state = State.CAPTURING;
-				// _startTime is reset at each clip start, so _endTime - _startTime covers only the
-				// latest clip.
+				// _startTime and _endTime bound the current clip; STOPPING keeps its length.
 				_startTime = Time.realtimeSinceStartup;
 				_currentDeltaTime = 0f;	
 				_captureUtilityNative.Call("start", 0, 0, _captureTexture.width, _captureTexture.height, _currentActivity);
@@ -139,6 +142,7 @@ namespace Obdemex.Capture
 				_state = State.NONE;
 
 				_endTime = Time.realtimeSinceStartup;
+				_clipLengths.Add(_endTime - _startTime);
 				_captureUtilityNative.Call("stop");
 
 				if (_audioRecorder != null)
@@ -234,8 +238,9 @@ namespace Obdemex.Capture
 				channels = (int) AudioSpeakerMode.Stereo;
 			}
 
-			// The value is in microseconds. For example, 2.5 s gives 2500000.
-			long timestamp = (long) ((_endTime - _startTime) * 1000 * 1000);
+			// The length of the clips kept, in microseconds. For example, 2.5 s gives 2500000.
+			long timestamp = (long) (_clipLengths.Sum() * 1000 * 1000);
+			_clipLengths.Clear();
 
 			_captureUtilityNative.Call("finishAsync", CreateSavePath(".mp4"), audioConfiguration.sampleRate, channels, timestamp, MainThreadDispatcher.GetAndroidRunnable(onSuccess), MainThreadDispatcher.GetAndroidRunnable(onFail));
 
@@ -245,12 +250,14 @@ namespace Obdemex.Capture
 		public override void CancelRecording()
 		{
 			_state = State.NONE;
+			_clipLengths.Clear();
 			_captureUtilityNative.Call("clear");
 		}
 
 		public override void UndoRecording()
 		{
 			_state = State.NONE;
+			_clipLengths.RemoveAt(_clipLengths.Count - 1);
 			_captureUtilityNative.Call("deleteLast");
 		}
 

@@ -3,6 +3,7 @@ using UnityEngine.UI;
 using UnityEngine.Events;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Obdemex.Capture
 {
@@ -174,7 +175,8 @@ namespace Obdemex.Capture
 		
 			if (progressBar != null)
 			{
-				progressBar.StartProgress(Core.Preferences.GetFloat("__MAXIMUM_VIDEO_LENGTH"));
+				// The bar goes on from the time of the clips kept so far.
+				progressBar.StartProgress(Core.Preferences.GetFloat("__MAXIMUM_VIDEO_LENGTH"), _recordingTimes.Sum(c => c.time));
 			}
 
 			onStartRecording.Invoke();
