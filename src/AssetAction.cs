@@ -1,5 +1,4 @@
 using UnityEngine;
-using EVDELIA;
 
 /// <summary>
 /// One pose (scene) of a placed asset, on a child of its AssetMarker. Giving it a sceneObject
@@ -52,8 +51,7 @@ public class AssetAction : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Builds the scene under sceneObject, points each actor back at the marker so taps select it,
-	/// and reapplies the marker's mute to the new audio sources.
+	/// Builds the scene under sceneObject and reapplies the marker's mute to the new audio sources.
 	/// </summary>
 	private void BuildScene() {
 		SceneDescriptor sceneDescriptor = SceneDescriptor.GetSceneDescriptor(this.sceneDescriptorKey);
@@ -64,11 +62,6 @@ public class AssetAction : MonoBehaviour {
 		this._scene.transform.localScale = Vector3.one;
 
 		AssetMarker assetMarker = this.GetComponentInParent<AssetMarker>();
-
-		foreach (EvdeliaActor actor in this._scene.GetComponentsInChildren<EvdeliaActor>()) {
-			AssetMarkerPointer pointer = actor.gameObject.AddComponent<AssetMarkerPointer>();
-			pointer.assetMarker = assetMarker;
-		}
 
 		if (assetMarker != null) {
 			assetMarker.VerifyMuted();

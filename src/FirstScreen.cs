@@ -12,7 +12,7 @@ using EVDELIA.Android;
 /// </summary>
 public class FirstScreen : MonoBehaviour
 {
-		public GoogleAnalyticsV3 GA;
+		private GoogleAnalyticsV3 GA;
 
 		private string[] permissionsRequired = {"android.permission.CAMERA",
 				"android.permission.RECORD_AUDIO",

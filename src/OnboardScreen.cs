@@ -22,7 +22,7 @@ public class OnboardScreen : MonoBehaviour {
     const string urlTermsAndConditions = "http://app-site.example/obdemex/terms";
     const string urlPrivacyPolicy = "http://app-site.example/obdemex/privacy";
 
-    public GoogleAnalyticsV3 GA;
+    GoogleAnalyticsV3 GA;
 
     Mesh quad;
     Material backgroundMaterial;

@@ -59,8 +59,16 @@ public abstract class SceneComponent : JsonCustomizedSerializer {
     }
 
     class Converter : JsonConverter {
-        public override bool CanConvert(Type objectType) { return typeof(SceneComponent).IsAssignableFrom(objectType); }
-        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) { return CreateInstance(JToken.ReadFrom(reader).CreateReader()); }
-        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) { ((SceneComponent)value).ToJson(writer); }
+        public override bool CanConvert(Type objectType) {
+            return typeof(SceneComponent).IsAssignableFrom(objectType);
+        }
+
+        public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) {
+            return CreateInstance(JToken.ReadFrom(reader).CreateReader());
+        }
+
+        public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) {
+            ((SceneComponent)value).ToJson(writer);
+        }
     }
 }

@@ -13,7 +13,6 @@ namespace Obdemex.Scenes
 		public static void FirstScreen()
 		{
 			global::FirstScreen screen = SceneKit.Go<global::FirstScreen>("FirstScreen", null);
-			screen.GA = screen.gameObject.AddComponent<GoogleAnalyticsV3>();
 			Transform canvas = SceneKit.Go<Canvas>("Canvas", null).transform;
 			screen.logo = SceneKit.Label("Logo", canvas, "Obdemex").gameObject;
 			// Shown instead of the logo while the expansion file is awaited.
@@ -28,7 +27,6 @@ namespace Obdemex.Scenes
 		public static void OnboardScreen()
 		{
 			global::OnboardScreen screen = SceneKit.Go<global::OnboardScreen>("OnboardScreen", null);
-			screen.GA = screen.gameObject.AddComponent<GoogleAnalyticsV3>();
 			// Its own notifications, so that ON_LOGIN_SUCCEEDED reaches no listener of the unloaded
 			// scene 0 (its splash, its modules).
 			screen.gameObject.AddComponent<Obdemex.Core.NotificationManager>();

@@ -19,8 +19,7 @@ namespace NatCamU
 		public static DeviceCamera ActiveCamera { get; private set; }
 
 		/// <summary>
-		/// Starts the preview of the device's rear camera. Called by whatever starts the camera
-		/// (no caller in src).
+		/// Starts the preview of the device's rear camera (CameraManager.Start calls it).
 		/// </summary>
 		public static void Play()
 		{

@@ -140,7 +140,6 @@ namespace UnityEngine
 		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
 		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { Player.SendMessage(this, methodName, parameter, options, true); }
-		public bool CompareTag(string t) { return tag == t; }
 
 		public static GameObject Find(string name) { return Player.Find(name); }
 	}
@@ -152,7 +151,6 @@ namespace UnityEngine
 		public Transform transform { get { return _gameObject == null ? null : _gameObject.transform; } }
 		public override string name { get { return _gameObject == null ? base.name : _gameObject.name; } set { if (_gameObject != null) _gameObject.name = value; } }
 		public string tag { get { return gameObject.tag; } set { gameObject.tag = value; } }
-		public bool CompareTag(string t) { return gameObject.tag == t; }
 
 		public T GetComponent<T>() { return gameObject.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return gameObject.GetComponent(type); }
@@ -231,9 +229,6 @@ namespace UnityEngine
 		public void StopCoroutine(string methodName) { Player.StopCoroutine(this, methodName); }
 		public void StopAllCoroutines() { Player.StopAllCoroutines(this); }
 		public void Invoke(string methodName, float time) { Player.Invoke(this, methodName, time, -1); }
-		public void CancelInvoke() { Player.CancelInvoke(this, null); }
-		public void CancelInvoke(string methodName) { Player.CancelInvoke(this, methodName); }
-		public bool IsInvoking(string methodName) { return Player.IsInvoking(this, methodName); }
 		public static void print(object message) { Debug.Log(message); }
 	}
 }

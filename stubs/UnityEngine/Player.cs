@@ -229,8 +229,6 @@ namespace UnityEngine
 		}
 
 		internal static void Invoke(MonoBehaviour target, string method, float time, float repeat) { invocations.Add(new Invocation { target = target, method = method, time = Time.time + time, repeat = repeat }); }
-		internal static void CancelInvoke(MonoBehaviour target, string method) { invocations.RemoveAll(i => i.target == target && (method == null || i.method == method)); }
-		internal static bool IsInvoking(MonoBehaviour target, string method) { return invocations.Any(i => i.target == target && i.method == method); }
 		#endregion
 
 		/// <summary>One frame: Start, Update, coroutines, LateUpdate, end-of-frame coroutines, then destroys.</summary>

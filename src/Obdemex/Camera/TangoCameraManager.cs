@@ -13,9 +13,18 @@ namespace Obdemex.Camera
             FindObjectOfType<TangoApplication>().Register(this);
         }
 
-        public void OnTangoPermissions(bool permissionsGranted) { }
-        public void OnTangoServiceConnected() { TangoConnected(); }
-        public void OnTangoServiceDisconnected() { }
+        public void OnTangoPermissions(bool permissionsGranted)
+        {
+        }
+
+        public void OnTangoServiceConnected()
+        {
+            TangoConnected();
+        }
+
+        public void OnTangoServiceDisconnected()
+        {
+        }
 
         /// <summary>
         /// Announces the camera as ready and turns depth off. TangoDepthSensor turns it back on for
