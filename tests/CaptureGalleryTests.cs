@@ -119,7 +119,7 @@ public class CaptureGalleryTests
 		{
 			PlayerPrefs.SetFloat("__MAXIMUM_VIDEO_LENGTH", 2);
 			Host.Click("StartRecordingButton");
-			Host.Run(0.7f);
+			Host.Run(0.9f);
 			Host.Click("PauseRecordingButton");
 			Host.Click("StartRecordingButton");
 			Host.Run(0.5f);
