@@ -26,6 +26,14 @@ public class RectTransformSlideAnimator : MonoBehaviour
         _rectTransform = GetComponent<RectTransform>();
     }
 
+    protected void OnDisable()
+    {
+        // Deactivating the object stops the slide, so the next SlideToPosition must start one.
+        // A disabled component's slide runs on.
+        if (!gameObject.activeInHierarchy)
+            _slide = null;
+    }
+
     /// <summary>
     /// The duration is chosen by comparing the requested index with the previous one, before
     /// clamping to the list range.

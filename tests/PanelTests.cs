@@ -79,6 +79,34 @@ public class PanelTests
 	}
 
 	[Fact]
+	public void TheShrinkingEntriesEndAndASlideCutShortByDeactivatingGoesOnWithTheNext()
+	{
+		using (App app = new App())
+		{
+			foreach (CanvasGroupAnimator.AnimationEnter enter in new[] { CanvasGroupAnimator.AnimationEnter.SHRINK_FADE_IN, CanvasGroupAnimator.AnimationEnter.SHRINK_FADE_IN_2X })
+			{
+				CanvasGroupAnimator panel = new GameObject("Panel", typeof(RectTransform)).AddComponent<CanvasGroupAnimator>();
+				panel.enterAnimation = enter;
+				panel.SetActiveNow(false);
+				panel.SetActive(true);
+				Assert.True(app.WaitFor(() => !panel.isAnimating, 3));
+				Assert.Equal(1f, panel.GetComponent<CanvasGroup>().alpha);
+				Assert.Equal(Vector3.one, panel.transform.localScale);
+			}
+
+			RectTransformSlideAnimator slide = new GameObject("Slide", typeof(RectTransform)).AddComponent<RectTransformSlideAnimator>();
+			slide.positions = new List<Vector2> { Vector2.zero, new Vector2(0, 300) };
+			Host.Step();
+			slide.SlideToPosition(1);
+			Host.Step();
+			slide.gameObject.SetActive(false);
+			slide.gameObject.SetActive(true);
+			slide.SlideToPosition(1);
+			Assert.True(app.WaitFor(() => ((RectTransform)slide.transform).anchoredPosition == new Vector2(0, 300), 3));
+		}
+	}
+
+	[Fact]
 	public void ToastsStackUpFromABaseThatFollowsOrientationDrawerAndGallery()
 	{
 		using (new App())

@@ -264,7 +264,7 @@ namespace Obdemex.UI
 
 			// SmoothDamp only approaches its target, so the loop stops at a threshold and the
 			// values are snapped afterwards.
-			while (transform.localScale.x > 0.9f) {
+			while (transform.localScale.x > 1.01f) {
 				transform.localScale = Vector3.one*Mathf.SmoothDamp(transform.localScale.x, 1f, ref currentVelocity, transitionTime);
 				_canvasGroup.alpha = Mathf.SmoothDamp(_canvasGroup.alpha, 0.95f, ref currentAlpha, transitionTime/1.5f);
 				yield return null;
@@ -279,7 +279,7 @@ namespace Obdemex.UI
 			float currentAlpha = 0;
 
 			transform.localScale = Vector3.one*2.4f;
-			while (transform.localScale.x > 0.9f) {
+			while (transform.localScale.x > 1.01f) {
 				transform.localScale = Vector3.one*Mathf.SmoothDamp(transform.localScale.x, 1f, ref currentVelocity, transitionTime);
 				_canvasGroup.alpha = Mathf.SmoothDamp(_canvasGroup.alpha, 0.95f, ref currentAlpha, transitionTime/1.1f);
 				yield return null;
