@@ -1,7 +1,10 @@
 using System.IO;
 using System.Threading;
+using NatCamU;
 using Obdemex.Core;
 using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
 using Xunit;
 
 public class StartupTests
@@ -47,6 +50,49 @@ public class StartupTests
 				Assert.NotNull(Object.FindObjectOfType<Obdemex.Camera.TangoCameraManager>());
 				Assert.Null(Object.FindObjectOfType<Obdemex.Camera.AndroidCamera>());
 			}
+		}
+	}
+}
+
+public class CameraPreviewTests
+{
+	[Fact]
+	public void ThePreviewResetsItsPanAndZoomEvenWhilePausedAndDrawsAgainWhenEnabledAgain()
+	{
+		using (App app = new App())
+		{
+			GameObject view = new GameObject("CameraView", typeof(RectTransform));
+			((RectTransform)view.transform).sizeDelta = new Vector2(1080, 1920);
+			view.AddComponent<Canvas>();
+			Graphic graphic = view.AddComponent<RawImage>();
+			view.SetActive(false);
+			NatCamPreview preview = view.AddComponent<NatCamPreview>();
+			preview.transformMode = TransformMode.GraphicTransform;
+			preview.zoomMode = ZoomMode.ForceDigitalZoomOnly;
+			preview.trackPanGestures = true;
+			preview.panBehaviour = ScrollRect.MovementType.Unrestricted;
+			view.SetActive(true);
+
+			preview.enabled = false;
+			preview.enabled = true;
+			Assert.Equal("Hidden/NatCam/View2D", graphic.material.shader.name);
+
+			preview.OnDrag(new PointerEventData { position = new Vector2(440, 960), delta = new Vector2(-100, 0) });
+			preview.OnPointerUp(new PointerEventData());
+			Host.Step();
+			Assert.NotEqual(0f, graphic.material.GetVector("_PanFactor").x);
+			preview.Reset();
+			Host.Step();
+			Assert.Equal(0f, graphic.material.GetVector("_PanFactor").x);
+
+			preview.zoomRatio = 2;
+			Time.timeScale = 0;
+			try
+			{
+				preview.Reset(ResetMode.Tween);
+				Assert.True(app.WaitFor(() => Mathf.Abs(preview.zoomRatio - 1) < 0.01f, 2));
+			}
+			finally { Time.timeScale = 1; }
 		}
 	}
 }

@@ -195,6 +195,20 @@ namespace NatCamU
             // Restores the material read in Awake and destroys the one created there.
             graphic.material = originalMaterial;
             Destroy(material);
+            material = null;
+        }
+
+        void OnEnable()
+        {
+            // Makes again the material that OnDisable destroyed, and assigns it as Awake does.
+            if (material == null)
+            {
+                material = new Material(Shader.Find("Hidden/NatCam/View2D"));
+            }
+            if (transformMode == TransformMode.GraphicTransform)
+            {
+                graphic.material = material;
+            }
         }
         
         /// <summary>
@@ -282,7 +296,7 @@ namespace NatCamU
                     {
                         if (panBehaviour == ScrollRect.MovementType.Clamped)
                         {
-                            offset = CalculateOffset(panRatio, -panArea, panArea);
+                            offset = CalculateOffset(position, -panArea, panArea);
                             position -= offset;
                         }
                         panRatio = position;
@@ -670,7 +684,7 @@ namespace NatCamU
                     zoomRatio = 1f;
                     // zoomDelta is cleared too, so the next pinch does not jump back to the old
                     // zoom.
-                    zoomDelta = panDelta = Vector2.zero;
+                    zoomDelta = panDelta = panRatio = Vector2.zero;
                     break;
                 case ResetMode.Tween:
                     TweenReset().Invoke(this);
@@ -704,8 +718,11 @@ namespace NatCamU
                     break;
                 case ZoomMode.ForceOpticalZoomOnly:
                     // Maps zoomRatio 1 to 0 and maxZoomRatio to 1. Example: zoomRatio 2 with
-                    // maxZoomRatio 3 gives 0.5.
-                    NatCam.ActiveCamera.ZoomRatio = (zoomRatio - 1) / (maxZoomRatio - 1);
+                    // maxZoomRatio 3 gives 0.5. Nothing is zoomed before a camera is active.
+                    if (NatCam.ActiveCamera != null)
+                    {
+                        NatCam.ActiveCamera.ZoomRatio = (zoomRatio - 1) / (maxZoomRatio - 1);
+                    }
                     break;
             }
             if (transformMode == TransformMode.GraphicTransform)
@@ -833,11 +850,12 @@ namespace NatCamU
             resetting = true;
             // Each frame moves zoomRatio and panRatio by resetSpeed * deltaTime of the remaining
             // distance, about 15 percent at 60 fps. It stops once zoom is within 0.01 of 1 and pan
-            // within 0.1 of zero, and leaves the last values as they are.
+            // within 0.1 of zero, and leaves the last values as they are. Unscaled time keeps the
+            // reset moving when Time.timeScale is zero.
             while (!Approximately(zoomRatio, 1, 0.01f) || Vector2.SqrMagnitude(panRatio) > 0.1f * 0.1f)
             {
-                zoomRatio = Mathf.Lerp(zoomRatio, 1, resetSpeed * Time.deltaTime);
-                panRatio = Vector2.Lerp(panRatio, Vector2.zero, resetSpeed * Time.deltaTime);
+                zoomRatio = Mathf.Lerp(zoomRatio, 1, resetSpeed * Time.unscaledDeltaTime);
+                panRatio = Vector2.Lerp(panRatio, Vector2.zero, resetSpeed * Time.unscaledDeltaTime);
                 UpdateTransform();
                 yield return null;
             }

@@ -80,6 +80,7 @@ namespace UnityEngine
 		public void SetTexture(string name, Texture value) { properties[name] = value; if (name == "_MainTex") mainTexture = value; }
 		public void SetMatrix(string name, Matrix4x4 value) { properties[name] = value; }
 		public void SetVector(string name, Vector4 value) { properties[name] = value; }
+		public Vector4 GetVector(string name) { object v; return properties.TryGetValue(name, out v) ? (Vector4)v : Vector4.zero; }
 		public void EnableKeyword(string k) { keywords.Add(k); }
 	}
 
