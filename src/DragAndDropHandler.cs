@@ -121,11 +121,14 @@ public class DragAndDropHandler : MonoBehaviour, IBeginDragHandler, IDragHandler
 			// of pointer travel. A zero component disables that axis, and y is checked first.
 			if (minimumDragDistance.y > 0 &&  Math.Abs(touchMovement.y) > minimumDragDistance.y * transform.lossyScale.y)
 			{
+				// The scroll view's drag ends here, so it leaves its dragging state.
+				GetComponentInParent<ScrollRect>().SendMessage("OnEndDrag", eventData);
 				state = ScrollState.DRAGGING;
 				OnBeginDrag(eventData);
 			}
 			else if (minimumDragDistance.x > 0 && Math.Abs(touchMovement.x) > minimumDragDistance.x * transform.lossyScale.x)
 			{
+				GetComponentInParent<ScrollRect>().SendMessage("OnEndDrag", eventData);
 				state = ScrollState.DRAGGING;
 				OnBeginDrag(eventData);
 			}

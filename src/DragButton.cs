@@ -23,8 +23,9 @@ public class DragButton : MonoBehaviour, IPointerUpHandler, IDragHandler, IPoint
 
 	public void OnPointerUp (PointerEventData eventData) {
 		var downTime = Time.unscaledTime - pointerDownTime;
-		// Only a release within 0.35 s of the press counts as a click.
-		if (downTime < 0.35f && !ignoreNormalClick) {
+		// Only a release within 0.35 s of the press counts as a click, unless the drag has
+		// already clicked.
+		if (downTime < 0.35f && !ignoreNormalClick && !dragFinished) {
 			onClicked.Invoke ();
 		}
 	}

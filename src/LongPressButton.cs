@@ -39,7 +39,7 @@ public class LongPressButton : MonoBehaviour, IPointerUpHandler, IDragHandler, I
 		StopAllCoroutines ();
 		print (distance);
 		// Summed drag beyond 10 pixels fails the press, whatever its duration. The fail is raised
-		// here only if CountRoutine has not raised it already.
+		// here only if CountRoutine has not raised it, nor a success, already.
 		if (distance > distanceAllowed) {
 			if (countRoutine != null)
 				onLongPressFail.Invoke ();
@@ -76,6 +76,7 @@ public class LongPressButton : MonoBehaviour, IPointerUpHandler, IDragHandler, I
 				onLongPressSuccess.Invoke ();
 				if (hapticFeedback)
 					EVDELIA.Android.AndroidUtils.Vibrate (30);
+				countRoutine = null;
 				yield break;
 			}
 			yield return null;

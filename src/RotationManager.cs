@@ -90,9 +90,10 @@ public class RotationManager : MonoBehaviour
         // handle Portrait orientation exception transitioning from Portrait upside down orientation
         if (Input.deviceOrientation == DeviceOrientation.Portrait && _orientation == DeviceOrientation.PortraitUpsideDown)
         {
-            // Coming back to portrait from a stored upside-down state only updates the field. No
-            // switch runs and no event fires.
+            // Upside-down was stored from landscape and left the screen there, so coming back to
+            // portrait switches the screen.
             _orientation = DeviceOrientation.Portrait;
+            SwitchOrientation();
             return;
         }
 

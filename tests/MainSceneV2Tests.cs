@@ -106,8 +106,11 @@ public class MainSceneV2Tests
 		using (App app = Enter())
 		{
 			GameObject face = Download(app, "Ballerina").transform.Find("Face").gameObject;
+			ScrollDrags scroll = Host.Find("MainActorMenu").AddComponent<ScrollDrags>();
 			Host.DragOnto(face, Host.Find("ARView"));
 			Assert.True(app.WaitFor(() => Markers().Length == 1));
+			// The pack list's scroll, begun before the drag took the asset, was ended too.
+			Assert.Equal(new[] { 1, 1 }, new[] { scroll.begun, scroll.ended });
 			Assert.Equal(-1.4f, Markers()[0].transform.position.y, 2);
 			// The copy that was dragged is gone; the button stays in its pack.
 			Assert.True(app.WaitFor(() => !app.Shows("UICanvas/Ballerina(Clone)")));
@@ -272,6 +275,13 @@ public class MainSceneV2Tests
 			Assert.Equal("Portrait", Host.Find("UICanvas").GetComponent<Animator>().currentState);
 			// Without Tango the camera is rolled to the portrait screen.
 			Assert.Equal(90f, Camera.main.transform.localEulerAngles.z, 1);
+			// Through upside-down, the screen still comes back to portrait.
+			foreach (DeviceOrientation turn in new[] { DeviceOrientation.LandscapeLeft, DeviceOrientation.PortraitUpsideDown, DeviceOrientation.Portrait })
+			{
+				Host.Rotate(turn);
+				Host.Run(0.2f);
+			}
+			Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
 		}
 	}
 
@@ -304,7 +314,7 @@ public class MainSceneV2Tests
 	}
 
 	[Fact]
-	public void ADragFailsTheClearButtonsLongPressOnceAndHoldingItClearsAll()
+	public void ADragFailsTheClearButtonsLongPressOnceAndHoldingItClearsAllAndTheHandleClosesOnce()
 	{
 		using (App app = Enter())
 		{
@@ -323,7 +333,28 @@ public class MainSceneV2Tests
 			Assert.Single(Markers());
 			clear.OnPointerDown(new PointerEventData());
 			Assert.True(app.WaitFor(() => Markers().Length == 0, 3));
-			clear.OnPointerUp(new PointerEventData());
+			// A drag after the success fails nothing.
+			clear.OnDrag(e);
+			clear.OnPointerUp(e);
+			Assert.Equal(1, fails);
+
+			// A quick flick of the drawer's handle closes it once.
+			DragButton handle = Host.Find("DrawerHandle").GetComponent<DragButton>();
+			int closes = 0;
+			handle.onClicked.AddListener(() => closes++);
+			e.delta = new Vector2(0, 40);
+			handle.OnPointerDown(e);
+			handle.OnDrag(e);
+			handle.OnPointerUp(e);
+			Assert.Equal(1, closes);
 		}
 	}
+}
+
+/// <summary>Counts the drags that the scroll view on its object is told to begin and to end.</summary>
+public class ScrollDrags : MonoBehaviour
+{
+	public int begun, ended;
+	void OnBeginDrag(PointerEventData eventData) { begun++; }
+	void OnEndDrag(PointerEventData eventData) { ended++; }
 }
