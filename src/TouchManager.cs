@@ -238,9 +238,9 @@ public class TouchManager : MonoBehaviour, IPointerUpHandler, IDragHandler, IPoi
             {
                 dragged = true;
 
-                // Opposite components cancel out: a delta of (5, -5) adds 0. Past 200 the press
-                // time is cleared, so releasing is not a click.
-                totalDragDistance += Mathf.Abs(eventData.delta.y + eventData.delta.x);
+                // Both components count: a delta of (5, -5) adds 10. Past 200 the press time is
+                // cleared, so releasing is not a click.
+                totalDragDistance += Mathf.Abs(eventData.delta.y) + Mathf.Abs(eventData.delta.x);
                 if (totalDragDistance > 200)
                 {
                     pointerDownTime = 0;

@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Obdemex.Network;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 public class HologramFileTests
@@ -239,6 +240,16 @@ public class GestureTests
 				Assert.NotEqual(position, marker.transform.position);
 				Host.Click("ClearButton");
 				Assert.True(app.WaitFor(() => marker == null));
+
+				// A quick diagonal drag is no tap.
+				TouchManager surface = Host.Find("TouchSurface").GetComponent<TouchManager>();
+				int taps = 0;
+				surface.onClicked.AddListener(p => taps++);
+				PointerEventData e = new PointerEventData { position = new Vector2(300, 300), delta = new Vector2(150, -150) };
+				surface.OnPointerDown(e);
+				surface.OnDrag(e);
+				surface.OnPointerUp(e);
+				Assert.Equal(0, taps);
 			}
 		}
 	}
