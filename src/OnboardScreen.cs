@@ -269,6 +269,8 @@ public class OnboardScreen : MonoBehaviour {
         lock (mutex) {
             currentFilesNum = 0;
         }
+        // The files missing in all packs, each of which must be copied for the unpack to be done.
+        int missingFilesNum = 0;
 
         TextAsset manifestTextAsset = Resources.Load<TextAsset> (ObdemexPaths.PREPACKGED_JSON_PATH);
         OfflineContentManifest contentManifest = Newtonsoft.Json.JsonConvert.DeserializeObject<OfflineContentManifest>(manifestTextAsset.text);
@@ -298,6 +300,7 @@ public class OnboardScreen : MonoBehaviour {
                 }
             }
 
+            missingFilesNum += sceneFileMetaDataChecklist.Count;
             unpackProgressSlider.value = 0.1f;
             Thread copyThread = new Thread (CopyLocalCachedDataWorker);
             copyThread.Start(sceneFileMetaDataChecklist);
@@ -315,8 +318,10 @@ public class OnboardScreen : MonoBehaviour {
             }
         }
 
-        // Set only after all packs finish, so an interrupted unpack runs again on the next launch.
-        PlayerPrefs.SetInt(ObdemexConsts.IS_CACHE_FILE_COPIED_KEY, 1);
+        // Set only after all packs finish with every missing file copied, so an interrupted or
+        // failed unpack runs again on the next launch.
+        if (currentFilesNum == missingFilesNum)
+            PlayerPrefs.SetInt(ObdemexConsts.IS_CACHE_FILE_COPIED_KEY, 1);
         Debug.Log ("CopyAllCachedData exit");
 
         float usedTime = Time.time - copyingCacheStart;

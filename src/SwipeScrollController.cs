@@ -36,7 +36,8 @@ public class SwipeScrollController : MonoBehaviour, IBeginDragHandler, IDragHand
 	public bool isAnimating;
 
 	void OnEnable() {
-		swipeScrollItems = GetComponentsInChildren<SwipeScrollItem>();
+		// Includes inactive items, since UpdateMembers deactivates pages away from the selection.
+		swipeScrollItems = GetComponentsInChildren<SwipeScrollItem>(true);
 		UpdateMembers();
 	}
 

@@ -147,6 +147,26 @@ public class StartScreenTests
 	}
 
 	[Fact]
+	public void AFileThatCouldNotBeUnpackedIsUnpackedOnTheNextLaunch()
+	{
+		using (App app = new App())
+		{
+			MainThreadDispatcher.Initialize();
+			// The bundled file cannot be read while it is held open.
+			using (new FileStream(Bundled("beat.wav"), FileMode.Open, FileAccess.Read, FileShare.None))
+			{
+				SceneManager.LoadScene("onboardscreen");
+				Host.Step();
+				Assert.True(app.WaitFor(() => GameObject.Find("ButtonSignin").GetComponent<Button>().enabled));
+			}
+			Assert.False(File.Exists(Unpacked("beat.wav")));
+			SceneManager.LoadScene("onboardscreen");
+			Assert.True(app.WaitFor(() => PlayerPrefs.GetInt(ObdemexConsts.IS_CACHE_FILE_COPIED_KEY) == 1 && File.Exists(Unpacked("beat.wav"))));
+			Assert.Equal(File.ReadAllBytes(Bundled("beat.wav")), File.ReadAllBytes(Unpacked("beat.wav")));
+		}
+	}
+
+	[Fact]
 	public void ABundledPackIsReadWithItsSceneComponentsAndWrittenBackTheSameWay()
 	{
 		using (new App())
@@ -178,6 +198,14 @@ public class StartScreenTests
 			Assert.True(app.WaitFor(() => !pages.isAnimating));
 			Assert.Equal(-1080, pages.GetComponent<RectTransform>().anchoredPosition.x);
 			Assert.True(app.Shows("Page3"));
+
+			// A page hidden when the pages were turned off shows again when snapped to.
+			pages.SnapTo(2);
+			Assert.True(app.WaitFor(() => !app.Shows("Page1")));
+			pages.gameObject.SetActive(false);
+			pages.gameObject.SetActive(true);
+			pages.SnapTo(0);
+			Assert.True(app.WaitFor(() => app.Shows("Page1")));
 		}
 	}
 }
