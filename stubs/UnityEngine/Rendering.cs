@@ -44,6 +44,7 @@ namespace UnityEngine
 		public RenderTexture(int width, int height, int depth) { w = width; h = height; this.depth = depth; }
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) : this(width, height, depth) { this.format = format; }
 		public bool Create() { return true; }
+		public void Release() { }
 		public static RenderTexture GetTemporary(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) { return new RenderTexture(width, height, depth, format, readWrite); }
 		public static void ReleaseTemporary(RenderTexture t) { }
 	}

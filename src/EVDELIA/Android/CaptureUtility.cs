@@ -99,7 +99,11 @@ namespace EVDELIA.Android
 				num1 = num3;
 			}
 			// Texture size is the oriented size divided by SCREENSIZE_DIVISOR, with a 24-bit depth
-			// buffer.
+			// buffer. The previous texture's memory is released.
+			if (this.renderTexture != null)
+			{
+				this.renderTexture.Release();
+			}
 			this.renderTexture = new RenderTexture((int)((float)num / ObdemexConsts.SCREENSIZE_DIVISOR), (int)((float)num1 / ObdemexConsts.SCREENSIZE_DIVISOR), 24);
 			// QualitySettings reports 0 when antialiasing is off, but a RenderTexture needs at
 			// least 1 sample.

@@ -110,7 +110,9 @@ namespace Obdemex.Camera
             }
 
             // A new texture is created with a 24-bit depth buffer. antiAliasing 1 means one sample
-            // per pixel.
+            // per pixel. The previous one's memory is released.
+            if (camera.targetTexture != null)
+                camera.targetTexture.Release();
             RenderTexture renderTexture = new RenderTexture(width, height, 24);
             renderTexture.antiAliasing = 1;
 
