@@ -24,7 +24,8 @@ public class AnimationCaller : MonoBehaviour {
 	}
 
 	public void FinishCurrentAnimation() {
-		var lastClip = lastClipName;
+		// A reversed play is stored with its "-" prefix, which the clip's name lacks.
+		var lastClip = lastClipReversed ? lastClipName.Substring (1) : lastClipName;
 		FinishAnimation (lastClip);
 	}
 
