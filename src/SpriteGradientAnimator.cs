@@ -9,7 +9,10 @@ public class SpriteGradientAnimator : MonoBehaviour {
 
 	void Start () {
 		graphic = GetComponent<Graphic> ();
-		if (graphic == null) Destroy (this);
+		if (graphic == null) {
+			Destroy (this);
+			return;
+		}
 		if (graphic.material != null) {
 			// A per-instance copy, so hue changes don't alter the shared material on other
 			// graphics.

@@ -56,8 +56,8 @@ public class UIManager : MonoBehaviour
     public UnityEvent actorControlsSwapToPause;
 
     /// <summary>
-    /// Static, so it is shared by every instance. Only _ActorDrawerShow and _ActorDrawerHide set
-    /// it; opening through _ActorDrawerOpenAndSwapToSingleActorMenu leaves it unchanged.
+    /// Static, so it is shared by every instance. Set by _ActorDrawerShow,
+    /// _ActorDrawerOpenAndSwapToSingleActorMenu and _ActorDrawerHide.
     /// </summary>
     public static bool actorDrawerOpen = false;
 
@@ -108,6 +108,7 @@ public class UIManager : MonoBehaviour
     {
         actorDrawerOpenAndSwapToSingleActorMenu.Invoke();
         OldBackButtonManager.AddToBackStack("HideActorDrawer", delegate { _ActorDrawerHide(); });
+        actorDrawerOpen = true;
     }
 
     public void _RecordingControlsShow()
