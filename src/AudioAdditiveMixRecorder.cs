@@ -211,8 +211,8 @@ public class AudioAdditiveMixRecorder : MonoBehaviour {
 
 		// Spectrum multiply and inverse-FFT
 		for (int i = 0; i < bufferLength; i++) {
-			detectorConvolutionReal [i] = detectorMicReal [i] * detectorMainReal [i];
-			detectorConvolutionImaginary [i] = detectorMicImaginary [i] * detectorMainImaginary [i];
+			detectorConvolutionReal [i] = detectorMicReal [i] * detectorMainReal [i] - detectorMicImaginary [i] * detectorMainImaginary [i];
+			detectorConvolutionImaginary [i] = detectorMicReal [i] * detectorMainImaginary [i] + detectorMicImaginary [i] * detectorMainReal [i];
 		}
 
 		fft.run (detectorConvolutionReal, detectorConvolutionImaginary, true);
@@ -228,9 +228,11 @@ public class AudioAdditiveMixRecorder : MonoBehaviour {
 		// If both inputs are silent, maxPower is 0 and the values become NaN, so no peak passes
 		// and -1 is returned.
 		double gain = 1.0 / maxPower;
+		// The mirror reads a copy, so the second half takes the first half's original values.
+		double[] convolutionImaginary = (double[]) detectorConvolutionImaginary.Clone ();
 		for (int i = 0; i < bufferLength; i++) {
 			detectorConvolutionReal [i] *= gain;
-			detectorConvolutionImaginary [i] = detectorConvolutionImaginary [bufferLength - i - 1] * gain;
+			detectorConvolutionImaginary [i] = convolutionImaginary [bufferLength - i - 1] * gain;
 		}
 		
 		// Locate the peak, consider as zero if not found (0.01 is the detection threshold, correlation smaller than that consider as confusion)
