@@ -468,8 +468,9 @@ public class AudioAdditiveMixRecorder : MonoBehaviour {
 		byte[] subChunk1 = System.BitConverter.GetBytes(16);
 		fileStream.Write(subChunk1, 0, 4);
 
-		// Declares stereo 16-bit PCM; byte rate and block align below are derived from that.
-		UInt16 numChanenls = 2;
+		// Declares 16-bit PCM with the output's channels; byte rate and block align below are
+		// derived from that.
+		UInt16 numChanenls = (UInt16) outputChannels;
 		UInt16 formatTag = 1;
 		
 		byte[] audioFormat = System.BitConverter.GetBytes(formatTag);
@@ -481,10 +482,10 @@ public class AudioAdditiveMixRecorder : MonoBehaviour {
 		byte[] sampleRate = System.BitConverter.GetBytes(outputRate);
 		fileStream.Write(sampleRate, 0, 4);
 		
-		byte[] byteRate = System.BitConverter.GetBytes(outputRate * 4); //sampleRate * bytesPerSample*number of channels, here: 44100*2*2
+		byte[] byteRate = System.BitConverter.GetBytes(outputRate * 2 * numChanenls); //sampleRate * bytesPerSample*number of channels, e.g. 44100*2*2
 		fileStream.Write(byteRate, 0, 4);
 
-		UInt16 blockAlignUI16 = 4; //bytes per sample * channels
+		UInt16 blockAlignUI16 = (UInt16) (2 * numChanenls); //bytes per sample * channels
 		byte[] blockAlign = System.BitConverter.GetBytes(blockAlignUI16);
 		fileStream.Write(blockAlign, 0, 2);
 

@@ -127,6 +127,23 @@ public class CaptureGalleryTests
 			Assert.True(Host.Find("ProgressBar/Fill").GetComponent<UnityEngine.UI.Image>().fillAmount > 0.5f);
 			Assert.Empty(Captures("*"));
 			Assert.True(app.WaitFor(() => Captures("*.mp4").Length == 1, 5));
+
+		}
+	}
+
+	[Fact]
+	public void OnAMonoDeviceTheClipsSoundIsWrittenAsMono()
+	{
+		using (App.Setting("OBDEMEX_SPEAKERS", "mono"))
+		using (App app = SignedIn(new App()))
+		{
+			Host.Click("StartRecordingButton");
+			Host.Run(0.5f);
+			Host.Click("PauseRecordingButton");
+			Host.Run(0.2f);
+			// The clip's WAV header: channels, sample rate, byte rate and block align.
+			byte[] wav = File.ReadAllBytes(Assert.Single(Directory.GetFiles(Host.Folder("cache"), "*.wav")));
+			Assert.Equal(new[] { 1, 48000, 48000 * 2, 2 }, new[] { BitConverter.ToUInt16(wav, 22), BitConverter.ToInt32(wav, 24), BitConverter.ToInt32(wav, 28), BitConverter.ToUInt16(wav, 32) });
 		}
 	}
 

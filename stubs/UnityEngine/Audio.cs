@@ -17,7 +17,8 @@ namespace UnityEngine
 
 	public static class AudioSettings
 	{
-		public static AudioConfiguration GetConfiguration() { return new AudioConfiguration { speakerMode = AudioSpeakerMode.Stereo, sampleRate = 48000, dspBufferSize = 1024 }; }
+		/// <summary>Stereo output, or mono on a device set with OBDEMEX_SPEAKERS=mono.</summary>
+		public static AudioConfiguration GetConfiguration() { return new AudioConfiguration { speakerMode = Environment.GetEnvironmentVariable("OBDEMEX_SPEAKERS") == "mono" ? AudioSpeakerMode.Mono : AudioSpeakerMode.Stereo, sampleRate = 48000, dspBufferSize = 1024 }; }
 	}
 
 	public class AudioClip : Object

@@ -258,7 +258,7 @@ namespace UnityEngine
 			AudioConfiguration audio = AudioSettings.GetConfiguration();
 			foreach (AudioListener l in live.OfType<AudioListener>().Where(l => l && l.isActiveAndEnabled))
 				foreach (Behaviour b in l.gameObject.components.OfType<Behaviour>().Where(b => b != l && b.isActiveAndEnabled).ToList())
-					Send(b, "OnAudioFilterRead", new float[(int)(audio.sampleRate * Time.unscaledDeltaTime) * 2], 2);
+					Send(b, "OnAudioFilterRead", new float[(int)(audio.sampleRate * Time.unscaledDeltaTime) * (int)audio.speakerMode], (int)audio.speakerMode);
 			RunCoroutines(true);
 			foreach (KeyValuePair<Object, float> d in toDestroy.Where(d => d.Value <= Time.time).ToList()) { toDestroy.Remove(d); DestroyNow(d.Key); }
 		}
