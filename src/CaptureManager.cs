@@ -130,10 +130,10 @@ public class CaptureManager : MonoBehaviour {
 	}
 	
 	public void UndoRecording () {
-		// If the clip being undone was the only one, the whole recording is cancelled. Otherwise
-		// at least one clip remains, so the last list entry below exists.
+		// If the clip being undone was the only one, or a save has left none, the whole recording
+		// is cancelled. Otherwise at least one clip remains, so the last list entry below exists.
 		clipCount--;
-		if(clipCount == 0){
+		if(clipCount <= 0){
 			CancelRecording();
 		} else {
 			// adjust recording times

@@ -128,6 +128,16 @@ public class CaptureGalleryTests
 			Assert.Empty(Captures("*"));
 			Assert.True(app.WaitFor(() => Captures("*.mp4").Length == 1, 5));
 
+			// An undo once the save has taken the clips has none to drop, and the next clip is
+			// then undone as the only one.
+			Assert.True(app.WaitFor(() => !Activity.asyncLoaderShown));
+			Host.Find("Capture").SendMessage("UndoRecording");
+			Host.Click("StartRecordingButton");
+			Host.Run(0.5f);
+			Host.Click("PauseRecordingButton");
+			Host.Run(0.2f);
+			Host.Click("UndoRecordingButton");
+			Assert.False(app.Shows("ClipControls"));
 		}
 	}
 

@@ -249,8 +249,8 @@ namespace Obdemex.Capture
 		{
 			_clipCount--;
 
-			// Undoing the only clip is handled as a cancel.
-			if (_clipCount == 0)
+			// Undoing the only clip, or with no clip left since a save, is handled as a cancel.
+			if (_clipCount <= 0)
 			{
 				CancelRecording();
 			}
