@@ -190,6 +190,7 @@ namespace Obdemex.Capture
 
 			if (endReached)
 			{
+				onMaxLengthReached.Invoke();
 				StartCoroutine(_PauseAndSave());
 			}
 		}
