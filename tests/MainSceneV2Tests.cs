@@ -195,6 +195,8 @@ public class MainSceneV2Tests
 			Assert.Equal(30, AndroidDevice.UnityPlayer.currentActivity.lastVibration);
 			Assert.True(app.WaitFor(() => Text("RecordingTime") == "00:01", 2));
 			Assert.True(app.WaitFor(() => Directory.GetFiles(Captures, "*.mp4").Length == 1 && Text("RecordingTime") == ""));
+			// The release saved the clip, so an undo then has none to drop.
+			UnityEngine.Object.FindObjectOfType<CaptureManager>().UndoRecording();
 		}
 	}
 
