@@ -19,6 +19,7 @@ public class GalleryItem : SwipeScrollItem {
     /// </summary>
     private bool refreshPreview = true;
     private Coroutine largePreviewPause;
+    private Coroutine largeImageLoad;
 
 
     public override void OnPositionUpdate() {
@@ -60,6 +61,9 @@ public class GalleryItem : SwipeScrollItem {
         // A new video is about to be shown, so we want to stop the pause before loading the new one, otherwise it can stack pause calls in error
         if (largePreviewPause != null)
             StopCoroutine(largePreviewPause);
+        // Likewise a slower load of the file shown before must not finish over the new one.
+        if (largeImageLoad != null)
+            StopCoroutine(largeImageLoad);
 
         // Always unload video because it uses a surface from a prefab shared with this script.
         video.UnLoad();
@@ -83,7 +87,7 @@ public class GalleryItem : SwipeScrollItem {
                 // The preview item gets called before it's active, but a Coroutine can only
                 // be started from an active monobehaviour.
                 if (gameObject.activeInHierarchy) {
-                    StartCoroutine(LoadLargeImage(filePath));
+                    largeImageLoad = StartCoroutine(LoadLargeImage(filePath));
                     // When inactive, refreshPreview stays true so OnEnable loads the image later.
                     refreshPreview = false;
                 }
