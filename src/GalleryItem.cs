@@ -102,6 +102,9 @@ public class GalleryItem : SwipeScrollItem {
         // decoded image.
         Texture2D texture = new Texture2D(2, 2);
         texture.LoadImage(loader.fileData);
+        // The texture of the file shown before is released, as nothing else holds it.
+        if (image.texture != null)
+            Destroy(image.texture);
         image.texture = texture;
         SetAspectRatio();
     }

@@ -214,6 +214,7 @@ public class MainSceneV2Tests
 			Host.Click("GalleryButton");
 			Assert.True(app.WaitFor(() => Text("Gallery/Position") == "1/2"));
 			Assert.True(app.WaitFor(() => app.Shows("Gallery/Scroll/1/Image") && Host.Find("Gallery/Scroll/1/Image").GetComponent<RawImage>().texture != null));
+			Texture shown = Host.Find("Gallery/Scroll/1/Image").GetComponent<RawImage>().texture;
 			// A swipe to the left: the page hands the drag to the scroll.
 			Host.Drag(900, 960, 100, 960);
 			Assert.True(app.WaitFor(() => Text("Gallery/Position") == "2/2"));
@@ -222,6 +223,8 @@ public class MainSceneV2Tests
 			Assert.Equal(older, AndroidDevice.UnityPlayer.currentActivity.lastShared);
 			Host.Click("Gallery/DeleteButton");
 			Assert.Equal("1/1", Text("Gallery/Position"));
+			// The page loads its image again, and the texture it showed before is released.
+			Assert.True(app.WaitFor(() => Host.Find("Gallery/Scroll/1/Image").GetComponent<RawImage>().texture != null && shown == null));
 			Host.Click("Toast(Clone)/ActionButton");
 			Assert.True(app.WaitFor(() => Text("Gallery/Position") == "2/2"));
 			Host.Click("Gallery/DeleteButton");
