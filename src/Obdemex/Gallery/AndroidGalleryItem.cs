@@ -55,6 +55,13 @@ namespace Obdemex.Gallery
 				StopCoroutine(videoPause);
 			if (null != imageLoad)
 				StopCoroutine(imageLoad);
+			// A load stopped while it waited for the decode still holds its local frame.
+			if (null != _textureLoader)
+			{
+				_textureLoader.Dispose();
+				_textureLoader = null;
+				AndroidJNI.PopLocalFrame(IntPtr.Zero);
+			}
 
 			video.UnLoad();
 			video.gameObject.SetActive(false);
@@ -162,6 +169,7 @@ namespace Obdemex.Gallery
 			int height = _textureLoader.Get<int>("height");
 			int[] pixels = _textureLoader.Get<int[]>("pixels");
 			_textureLoader.Dispose();
+			_textureLoader = null;
 			AndroidJNI.PopLocalFrame(IntPtr.Zero);
 
 			float startTime = Time.realtimeSinceStartup;
