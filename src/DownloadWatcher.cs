@@ -359,7 +359,7 @@ public class DownloadWatcher : MonoBehaviour
         else
         {
             // Already downloaded.  Just finish.
-            Finish(true);
+            StartCoroutine(Finish(true));
         }
     }
 
@@ -560,14 +560,14 @@ public class DownloadWatcher : MonoBehaviour
         if (currentOverallState != OverallDownloadState.CANCELLED && currentOverallState != OverallDownloadState.CANCELLING)
         {
             // Only finish if we haven't cancelled.
-            Finish(false);
+            StartCoroutine(Finish(false));
         }
     }
 
     /// <summary>
     /// cachedDownload is true when StartDownloads found nothing to fetch.
     /// </summary>
-    private void Finish(bool cachedDownload)
+    private IEnumerator Finish(bool cachedDownload)
     {
         currentOverallState = OverallDownloadState.FINISHED;
         if (Application.platform == RuntimePlatform.Android)
@@ -583,8 +583,8 @@ public class DownloadWatcher : MonoBehaviour
                 downloadAndSaveService.CallStatic("execute", unityActivity, "!", file.localPath);
             }
 
-            // Runs on the main thread with Thread.Sleep and no timeout, so the frame stalls until
-            // the receiver drops every file.
+            // Polls every 100 ms with no timeout, yielding between polls, until the receiver drops
+            // every file.
             while (true)
             {
                 bool allFinished = true;
@@ -614,7 +614,7 @@ public class DownloadWatcher : MonoBehaviour
                 {
                     break;
                 }
-                Thread.Sleep(100);
+                yield return new WaitForSeconds(0.1f);
             }
 
             // Successfully removed from service.

@@ -404,7 +404,7 @@ namespace Obdemex.Network
             }
             else
             {
-                Finish(true);
+                StartCoroutine(Finish(true));
             }
         }
 
@@ -584,15 +584,15 @@ namespace Obdemex.Network
             }
             else
             {
-                Finish(false);
+                StartCoroutine(Finish(false));
             }
         }
 
         /// <summary>
-        /// Blocks the calling thread, polling every 100 ms, until none of the files is listed with
-        /// the receiver. It throws if one is still listed below 100.
+        /// Runs as a coroutine, polling every 100 ms, until none of the files is listed with the
+        /// receiver. It throws if one is still listed below 100.
         /// </summary>
-        void Finish(bool cachedDownload)
+        IEnumerator Finish(bool cachedDownload)
         {
             currentOverallState = OverallDownloadState.FINISHED;
 
@@ -631,7 +631,7 @@ namespace Obdemex.Network
                 }
                 else
                 {
-                    Thread.Sleep(100);
+                    yield return new WaitForSeconds(0.1f);
                 }
             }
 
