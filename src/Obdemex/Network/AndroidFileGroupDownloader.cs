@@ -449,8 +449,8 @@ namespace Obdemex.Network
                 // Any existing file at the path is deleted before the new bytes are written.
                 File.Delete(file.localPath);
                 File.WriteAllBytes(file.localPath, www.bytes);
-                ValidateDownload(file);
                 currentDownloads.Remove(file.localPath);
+                ValidateDownload(file);
             }
             else
             {
