@@ -596,12 +596,14 @@ namespace Obdemex.Network
         {
             currentOverallState = OverallDownloadState.FINISHED;
 
-            AndroidJavaObject currentActivity = AndroidUtils.GetCurrentActivity();
-
             var keys = files.Keys.ToList();
-            foreach (var file in keys)
+            if (Application.platform == RuntimePlatform.Android)
             {
-                downloadAndSaveService.CallStatic("execute", currentActivity, "!", file.localPath);
+                AndroidJavaObject currentActivity = AndroidUtils.GetCurrentActivity();
+                foreach (var file in keys)
+                {
+                    downloadAndSaveService.CallStatic("execute", currentActivity, "!", file.localPath);
+                }
             }
 
             while(true)
