@@ -687,9 +687,9 @@ namespace Obdemex.Network
 
                     files[file] = DownloadState.CANCELLED;
                 }
-            }
 
-            currentActivity.Dispose();
+                currentActivity.Dispose();
+            }
         }
     }
 }
