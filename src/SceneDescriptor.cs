@@ -127,7 +127,7 @@ public class SceneDescriptor : JsonCustomizedDeserializer<SceneDescriptor>, Json
 			position.z = (float)so.transform.position.z;
 
 			Quaternion quaternion = new Quaternion();
-			quaternion.x = (float)so.transform.quaternion.x * -1;
+			quaternion.x = (float)so.transform.quaternion.x;
 			quaternion.y = (float)so.transform.quaternion.y * -1;
 			quaternion.z = (float)so.transform.quaternion.z * -1;
 			quaternion.w = (float)so.transform.quaternion.w;

@@ -207,6 +207,30 @@ public class PoseTests
 			Assert.True(app.WaitFor(() => Object.FindObjectsOfType<MeshFilter>().Any(f => f.mesh != null && f.mesh.vertices.Length >= 8 && f.GetComponentInParent<Obdemex.Hologram.HologramMarker>() != null)));
 		}
 	}
+
+	[Fact]
+	public void ASceneObjectIsMirroredOnXWithItsRotation()
+	{
+		string served = Path.Combine(App.ServerData, "scenes", "drmBeat.json");
+		string original = File.ReadAllText(served);
+		Newtonsoft.Json.Linq.JObject scene = Newtonsoft.Json.Linq.JObject.Parse(original);
+		scene["sceneObjects"][0]["transform"]["position"]["x"] = 0.5;
+		scene["sceneObjects"][0]["transform"]["quaternion"] = Newtonsoft.Json.Linq.JObject.FromObject(new { x = 0.7071068, y = 0.0, z = 0.0, w = 0.7071068 });
+		File.WriteAllText(served, scene.ToString());
+		try
+		{
+			using (App app = new App())
+			{
+				app.Boot().Download("Drummer");
+				Host.Click(app.Hologram("Drummer").gameObject);
+				Assert.True(app.WaitFor(() => Object.FindObjectOfType<EVDELIA.EvdeliaActor>() != null));
+				Transform actor = Object.FindObjectOfType<EVDELIA.EvdeliaActor>().transform;
+				Assert.Equal(-0.5f, actor.localPosition.x, 3);
+				Assert.True(Quaternion.Angle(Quaternion.Euler(90, 0, 0), actor.localRotation) < 1);
+			}
+		}
+		finally { File.WriteAllText(served, original); }
+	}
 }
 
 public class GestureTests
