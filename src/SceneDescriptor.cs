@@ -246,7 +246,7 @@ public class SceneDescriptor : JsonCustomizedDeserializer<SceneDescriptor>, Json
 		if (!fileExists && thumbnailTexture == null) {
 			thumbnailTexture = new Texture2D(2, 2, TextureFormat.RGBA32, true);
 		}
-		if (thumbnailTexture != null && !forceNew) {
+		if (thumbnailTexture != null && (!forceNew || !fileExists)) {
 			return thumbnailTexture;
 		}
 		byte[] data = File.ReadAllBytes(thumbnailFile);
