@@ -221,7 +221,7 @@ public class DownloadWatcher : MonoBehaviour
             }
         }
 
-        if (!foundNone)
+        if (!foundNone && allFiles.Count > 0)
         {
             ValidateAll();
         }

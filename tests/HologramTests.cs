@@ -77,6 +77,20 @@ public class HologramFileTests
 		}
 		finally { File.WriteAllBytes(served, original); }
 	}
+
+	[Fact]
+	public void ADownloaderEnabledBeforeItHasFilesFinishesNothing()
+	{
+		using (new App())
+		{
+			Host.Add("NotificationManager");
+			int completed = 0;
+			Obdemex.Core.NotificationManager.Register(FileGroupDownloader.DOWNLOAD_COMPLETED, () => completed++);
+			Host.Add("AndroidFileGroupDownloader");
+			Host.Step();
+			Assert.Equal(0, completed);
+		}
+	}
 }
 
 public class PlacementTests

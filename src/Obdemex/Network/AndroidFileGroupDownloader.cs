@@ -214,7 +214,7 @@ namespace Obdemex.Network
             // The keys are copied so that states can be reassigned while looping.
             var keys = new List<SceneFileMetaData>(files.Keys);
             bool atLeastOneDownloadInProgress = false;
-            bool allFilesCached = true;
+            bool allFilesCached = keys.Count > 0;
 
             foreach (var file in keys)
             {
