@@ -582,6 +582,7 @@ public class DownloadWatcher : MonoBehaviour
                 // the receiver lists none of them.
                 downloadAndSaveService.CallStatic("execute", unityActivity, "!", file.localPath);
             }
+            unityActivity.Dispose();
 
             // Polls every 100 ms with no timeout, yielding between polls, until the receiver drops
             // every file.

@@ -604,6 +604,7 @@ namespace Obdemex.Network
                 {
                     downloadAndSaveService.CallStatic("execute", currentActivity, "!", file.localPath);
                 }
+                currentActivity.Dispose();
             }
 
             while(true)
