@@ -670,8 +670,8 @@ public class DownloadWatcher : MonoBehaviour
                         files[file] = DownloadState.CANCELLED;
                     }
                 }
+                unityActivity.Dispose();
             }
-            unityActivity.Dispose();
         }
         else if (Application.platform == RuntimePlatform.IPhonePlayer)
         {
