@@ -87,7 +87,7 @@ public class SceneFileMetaData : JsonCustomizedDeserializer<SceneFileMetaData>, 
 		if (other == null) {
 			return false;
 		}
-		return other.GetHashCode() == this.GetHashCode();
+		return other.etag == this.etag && other.last_modified == this.last_modified && other.name == this.name && other.size == this.size && other.url == this.url;
 	}
 
 
