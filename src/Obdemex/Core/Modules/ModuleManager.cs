@@ -24,6 +24,11 @@ namespace Obdemex.Core.Modules
         /// </summary>
         internal Dictionary<string, IModule> loadedModules;
 
+        /// <summary>
+        /// Type names whose module scene is still loading.
+        /// </summary>
+        private HashSet<string> loadingModules = new HashSet<string>();
+
         internal void Awake()
         {
             // The last ModuleManager to run Awake becomes the instance.
@@ -183,6 +188,7 @@ namespace Obdemex.Core.Modules
             {
                 loadedModules.Add(typeName, null);
             }
+            loadingModules.Add(typeName);
 
             AsyncOperation async = SceneManager.LoadSceneAsync(sceneName, LoadSceneMode.Additive);
 
@@ -192,6 +198,7 @@ namespace Obdemex.Core.Modules
             {
                 yield return null;
             }
+            loadingModules.Remove(typeName);
 
 			// Searches every loaded scene, not only the one just loaded.
 			T module = GameObject.FindObjectOfType<T>();
@@ -211,14 +218,15 @@ namespace Obdemex.Core.Modules
         }
 
 		/// <summary>
-		/// Polls once per frame until the entry is non-null. The entry has to exist already.
+		/// Polls once per frame until the entry is non-null, or its scene has loaded without a
+		/// module. The entry has to exist already.
 		/// </summary>
 		IEnumerator WaitForModuleLoad<T>(Action<T> onLoaded) where T : IModule
         {
             string typeName = typeof(T).ToString();
 
 			if (loadedModules.ContainsKey (typeName)) {
-				while (loadedModules [typeName] == null) {
+				while (loadedModules [typeName] == null && loadingModules.Contains (typeName)) {
 					yield return null;
 				}
 
