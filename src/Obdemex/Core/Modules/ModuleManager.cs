@@ -200,6 +200,13 @@ namespace Obdemex.Core.Modules
             }
             loadingModules.Remove(typeName);
 
+            // UnloadModule during the load removed the entry: the scene just loaded goes again.
+            if (!loadedModules.ContainsKey(typeName))
+            {
+                SceneManager.UnloadScene(sceneName);
+                yield break;
+            }
+
 			// Searches every loaded scene, not only the one just loaded.
 			T module = GameObject.FindObjectOfType<T>();
 			loadedModules[typeName] = module;
