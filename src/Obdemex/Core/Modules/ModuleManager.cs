@@ -87,14 +87,16 @@ namespace Obdemex.Core.Modules
             }
 
             // Looked up before the entry is removed. The queued unload uses this instance's
-            // sceneName.
+            // sceneName; with none found (the scene still loading, or loaded without one) it
+            // unloads nothing here, and a scene still loading is unloaded once it has loaded.
             T module = GameObject.FindObjectOfType<T>();
 
             // The entry goes at once, but the scene unload waits for the dispatcher queue.
             loadedModules.Remove(typeName);
 
             MainThreadDispatcher.instance.Enqueue(() => {
-                SceneManager.UnloadScene(module.sceneName);
+                if (module != null)
+                    SceneManager.UnloadScene(module.sceneName);
             });
 
             LogUtility.D("Module: " + typeName + " has been unloaded.");
