@@ -49,7 +49,7 @@ namespace Obdemex.Core
 					Stack<ProfileNode> stack = allCurrentProfileNode[currentThread.ManagedThreadId];
 					if (stack.Count > 0) {
 						ProfileNode currentNode = stack.Peek ();
-						StackFrame callingStackFrame = new StackFrame(1, true);
+						StackFrame callingStackFrame = new StackFrame(2, true);
 
 						retNode = currentNode.HasChild(name, callingStackFrame);
 					}
@@ -57,7 +57,7 @@ namespace Obdemex.Core
 			}
 
 			if(retNode == null) {
-				retNode = new ProfileNode(name, new StackFrame(1, true)); // Always look up 1 for the real calling frame
+				retNode = new ProfileNode(name, new StackFrame(2, true)); // Always look up 2, past the public starter, for the real calling frame
 			}
 
 			return retNode;
