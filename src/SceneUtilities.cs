@@ -28,8 +28,8 @@ public class SceneUtilities : MonoBehaviour
     public void SendFeedback()
     {
         // Each value is escaped on its own before being joined into the query string.
-        string androidID = System.Uri.EscapeUriString(EVDELIA.Android.GoogleSignin.GetEmail());
-        string userName = System.Uri.EscapeUriString(EVDELIA.Android.GoogleSignin.GetDisplayName());
+        string androidID = System.Uri.EscapeDataString(EVDELIA.Android.GoogleSignin.GetEmail());
+        string userName = System.Uri.EscapeDataString(EVDELIA.Android.GoogleSignin.GetDisplayName());
         string obdemexBuildNum = System.Uri.EscapeUriString(EVDELIA.Android.AndroidUtils.GetVersionName());
         VersionInfo vInfo = GetVersionInfo();
         string externalInfo = System.Uri.EscapeUriString(JsonConvert.SerializeObject(vInfo));

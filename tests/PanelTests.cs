@@ -38,7 +38,7 @@ public class PanelTests
 			Assert.True(app.WaitFor(() => app.Shows("SettingsButton")));
 			Host.Click("SettingsButton");
 			Assert.Equal("1.0", Host.Find("VersionInfo").GetComponent<Text>().text);
-			Assert.Contains("[OpenURL] http://feedback.example/obdemex/feedback?version=1.0&name=ann&email=ann@example.com&versionInfo=%7B%22obdemex_versionNumber%22:1,", Printed(() => Host.Click("SendFeedbackButton")));
+			Assert.Contains("[OpenURL] http://feedback.example/obdemex/feedback?version=1.0&name=ann&email=ann%40example.com&versionInfo=%7B%22obdemex_versionNumber%22:1,", Printed(() => Host.Click("SendFeedbackButton")));
 			Host.Click("CloseSettingsButton");
 			Assert.False(Open("SettingsPanel"));
 

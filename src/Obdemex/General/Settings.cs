@@ -77,8 +77,8 @@ namespace Obdemex.General
         public void SendFeedback()
         {
             // Each value is URI-escaped before it goes into the query string.
-            String email = Uri.EscapeUriString(GoogleSignin.GetEmail());
-            String name = Uri.EscapeUriString(GoogleSignin.GetDisplayName());
+            String email = Uri.EscapeDataString(GoogleSignin.GetEmail());
+            String name = Uri.EscapeDataString(GoogleSignin.GetDisplayName());
             String appversion = Uri.EscapeUriString(AndroidUtils.GetVersionName());
             VersionInfo version = GetVersionInfo();
             // The whole VersionInfo is sent as one escaped JSON parameter.
