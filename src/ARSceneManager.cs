@@ -630,8 +630,6 @@ public class ARSceneManager : MonoBehaviour, ITangoDepth, ITangoLifecycle {
                 // probably no data from depth sensor
                 // try to place at the floor
                 if (floorFound) {
-                    onPlaceObjectSucceeded.Invoke(localTouchPosition);
-
                     Ray ray = Camera.main.ScreenPointToRay(localTouchPosition);
                     float opposite = ray.origin.y - floorY;
                     float hypotenuse = ray.origin.y - ray.GetPoint(1).y;
@@ -672,8 +670,6 @@ public class ARSceneManager : MonoBehaviour, ITangoDepth, ITangoLifecycle {
             if (onFail != null) {
                 onFail();
             }
-
-            Destroy(obj);
         }
     }
 

@@ -120,6 +120,33 @@ public class MainSceneV2Tests
 	}
 
 	[Fact]
+	public void APlacementAtTheHorizonFailsOnceAndTheAssetStillPlacesOnTheFloorAfter()
+	{
+		using (App.Setting("OBDEMEX_TANGO", "1"))
+		using (App app = Enter())
+		{
+			ARSceneManager ar = UnityEngine.Object.FindObjectOfType<ARSceneManager>();
+			int succeeded = 0, failed = 0;
+			ar.onPlaceObjectSucceeded.AddListener(p => succeeded++);
+			ar.onPlaceObjectFailed.AddListener(p => failed++);
+			GameObject face = Download(app, "Ballerina").transform.Find("Face").gameObject;
+			Quaternion down = Camera.main.transform.localRotation;
+			// Held level, the ray misses the floor: the known floor cannot place it either.
+			Camera.main.transform.localRotation = Quaternion.identity;
+			Host.Click(face);
+			Assert.True(app.WaitFor(() => failed == 1));
+			Assert.Equal(0, succeeded);
+			Host.Run(0.5f);
+			Assert.Empty(Markers());
+			Assert.True(Asset("Ballerina").assetMarker != null);
+			Camera.main.transform.localRotation = down;
+			Host.Click(face);
+			Assert.True(app.WaitFor(() => Markers().Length == 1));
+			Assert.Equal(1, succeeded);
+		}
+	}
+
+	[Fact]
 	public void ASecondPoseBuildsItsActorAndTwoFingersRaiseIt()
 	{
 		using (App app = Enter())
