@@ -138,10 +138,14 @@ public class ARSceneManager : MonoBehaviour, ITangoDepth, ITangoLifecycle {
             if (prefab != null) {
                 PlaceObject(screenPos, prefab.gameObject, () => {
                     // On success, remove the asset button object
-                    Destroy(dragAndDrop.gameObject);
+                    if (dragAndDrop != null) {
+                        Destroy(dragAndDrop.gameObject);
+                    }
                 }, () => {
                     // On fail, recenter asset button object
-                    dragAndDrop.Recenter();
+                    if (dragAndDrop != null) {
+                        dragAndDrop.Recenter();
+                    }
                 });
             }
         }
