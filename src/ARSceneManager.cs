@@ -267,7 +267,7 @@ public class ARSceneManager : MonoBehaviour, ITangoDepth, ITangoLifecycle {
         AssetMarker[] markers = FindObjectsOfType<AssetMarker>();
         foreach (AssetMarker am in markers) {
             assetIsPlaying |= am.IsPlaying();
-            if(assetIsPlaying != playing) {
+            if(assetIsPlaying) {
                 break;
             }
         }
