@@ -521,8 +521,7 @@ public class ARSceneManager : MonoBehaviour, ITangoDepth, ITangoLifecycle {
 	public void MoveSelectedMarker(Touch touch) {
 		if(selectedAssetMarker != null) {
             // fingerDownOffset makes the grab point, not the finger, drive the marker.
-            Vector2 position = touch.position + fingerDownOffset;
-            position /= ObdemexConsts.SCREENSIZE_DIVISOR;
+            Vector2 position = touch.position / ObdemexConsts.SCREENSIZE_DIVISOR + fingerDownOffset;
 
             //Move along a plane horizontal to the camera
             Ray ray = Camera.main.ScreenPointToRay(position);
