@@ -129,7 +129,9 @@ public class AssetPackButton : MonoBehaviour {
 			assetButton.name = obdemexAssetry.name;
 			assetButton.assetName = obdemexAssetry.name;
 			
-			assetButton.material = this.background.material;
+			if(this.background != null) {
+				assetButton.material = this.background.material;
+			}
 
 			assetButtons.Add(assetButton);
 		}
