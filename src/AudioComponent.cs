@@ -11,8 +11,8 @@ public class AudioComponent : SceneComponent, JObjectConvertible<AudioComponent>
     public string audioURL { get; set; }
 
     /// <summary>
-    /// Properties that are null are omitted here, but FromJObject expects both "audioURL" and
-    /// "audioFile".
+    /// Properties that are null are omitted here, and FromJObject reads an omitted one back as
+    /// null.
     /// </summary>
     public override string ToJson(JsonWriter writer) {
         writer.WriteStartObject();
@@ -35,8 +35,8 @@ public class AudioComponent : SceneComponent, JObjectConvertible<AudioComponent>
     public AudioComponent FromJObject(JObject jObject)
     {
         // A JSON null becomes an empty string here, not null.
-        this.audioURL = jObject["audioURL"].ToString();
-        this.audioFile = new SceneFileMetaData().FromJson(jObject["audioFile"].CreateReader());
+        this.audioURL = jObject["audioURL"] == null ? null : jObject["audioURL"].ToString();
+        this.audioFile = jObject["audioFile"] == null ? null : new SceneFileMetaData().FromJson(jObject["audioFile"].CreateReader());
         return this;
     }
 }

@@ -55,6 +55,30 @@ public class HologramFileTests
 		}
 	}
 
+	[Theory]
+	[InlineData("audioURL")]
+	[InlineData("audioFile")]
+	public void AnAudioEntryWithoutItsUrlOrFileIsSavedAndReadBackOffline(string missing)
+	{
+		string scene = Path.Combine(App.ServerData, "scenes", "drmBeat.json");
+		string original = File.ReadAllText(scene);
+		Newtonsoft.Json.Linq.JObject json = Newtonsoft.Json.Linq.JObject.Parse(original);
+		((Newtonsoft.Json.Linq.JObject)json["sceneObjects"][0]["components"][1]).Remove(missing);
+		File.WriteAllText(scene, json.ToString());
+		try
+		{
+			using (App app = new App())
+			{
+				app.Boot().SignIn();
+				Assert.True(app.WaitFor(() => File.Exists(Path.Combine(Scenes, "drmBeat.scene"))));
+				Host.Online = false;
+				app.Boot();
+				Assert.True(app.WaitFor(() => app.Hologram("Drummer") != null));
+			}
+		}
+		finally { File.WriteAllText(scene, original); }
+	}
+
 	[Fact]
 	public void AFileOfTheWrongSizeFailsTheDownloadAndLeavesItRequired()
 	{
