@@ -21,8 +21,8 @@ public class OBJManager : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Always returns objParent. For an uncached path, the instance appears later, after the
-	/// preload finishes.
+	/// Always returns objParent. For an uncached or still loading path, the instance appears
+	/// later, after the preload finishes.
 	/// </summary>
 	public GameObject LoadObj(string path, GameObject objParent){
 		if (!objects.ContainsKey(path)) {
@@ -65,6 +65,8 @@ public class OBJManager : MonoBehaviour {
 				o.transform.localScale = Vector3.one;
 				AddAssetMarkerPointer(objParent);
 			});
+		} else if (objects[path] == null){
+			StartCoroutine(_LoadObjWhenLoaded(path, objParent));
 		} else{
 			GameObject o = Object.Instantiate(objects[path]);
 			o.SetActive(true);
@@ -75,6 +77,16 @@ public class OBJManager : MonoBehaviour {
 			AddAssetMarkerPointer(objParent);
 		}
 		return objParent;
+	}
+
+	/// <summary>
+	/// Another call is still loading the path; the instance is made once its entry is stored.
+	/// </summary>
+	private IEnumerator _LoadObjWhenLoaded(string path, GameObject objParent){
+		while (objects[path] == null){
+			yield return null;
+		}
+		LoadObj(path, objParent);
 	}
 
 	public void AddAssetMarkerPointer(GameObject objClone){
