@@ -91,6 +91,13 @@ namespace Obdemex.General
 				yield return null;
 			}
 
+			// With no parent nothing is kept, as on the first load.
+			if (objParent == null)
+			{
+				GameObject.Destroy(loadingObject);
+				yield break;
+			}
+
 			GameObject objClone = (GameObject)GameObject.Instantiate(_objects[path]);
 			objClone.SetActive(true);
 			objClone.transform.SetParent(objParent.transform);
