@@ -36,11 +36,18 @@ namespace Obdemex.Hologram.UI
 
 			// Registered after the initial dispatch, so the starting state is always raised first.
 			Core.NotificationManager.Register (HologramSceneManager.STATE_CHANGED_NO_HOLOGRAMS,
-				() => onNoHolograms.Invoke());
+				onNoHolograms.Invoke);
 			Core.NotificationManager.Register (HologramSceneManager.STATE_CHANGED_NO_HOLOGRAM_SELECTED,
-				() => onNoHologramSelected.Invoke());
+				onNoHologramSelected.Invoke);
 			Core.NotificationManager.Register (HologramSceneManager.STATE_CHANGED_HOLOGRAM_SELECTED,
-				() => onHologramSelected.Invoke());
+				onHologramSelected.Invoke);
+        }
+
+        protected void OnDestroy()
+        {
+			Core.NotificationManager.Deregister (HologramSceneManager.STATE_CHANGED_NO_HOLOGRAMS, onNoHolograms.Invoke);
+			Core.NotificationManager.Deregister (HologramSceneManager.STATE_CHANGED_NO_HOLOGRAM_SELECTED, onNoHologramSelected.Invoke);
+			Core.NotificationManager.Deregister (HologramSceneManager.STATE_CHANGED_HOLOGRAM_SELECTED, onHologramSelected.Invoke);
         }
     }
 }
