@@ -164,8 +164,9 @@ namespace Obdemex.Hologram.Evdelia
                 // third party login manager
                 if (query == null || idToken != query || idToken == string.Empty)
                 {
-                    // Redownload packs
-                    DownloadAllPacks();
+                    // Redownload packs for the account now signed in, if any
+                    if (idToken != string.Empty)
+                        DownloadAllPacks();
                     return;
                 }
 
