@@ -179,6 +179,9 @@ namespace Obdemex.Hologram.Evdelia
         {
             base.SetPlaying(playing);
 
+            if (_sceneInstance == null)
+                return;
+
             foreach (var item in _sceneInstance.actors)
             {
                 if (playing)
@@ -191,6 +194,9 @@ namespace Obdemex.Hologram.Evdelia
         public override void SetMuted(bool muted)
         {
             base.SetMuted(muted);
+
+            if (_sceneInstance == null)
+                return;
 
             foreach (var audioSource in _sceneInstance.audioSources)
             {
