@@ -176,4 +176,22 @@ public class CatalogueTests
 			finally { File.Move(kept, pack); }
 		}
 	}
+
+	[Fact]
+	public void ACachedPackWithoutHologramsShowsOnceAndTakesTheServersHolograms()
+	{
+		using (App app = new App().Boot())
+		{
+			app.SignIn();
+			Assert.True(app.WaitFor(() => app.Packs().Length == 2 && File.Exists(Path.Combine(ObdemexPaths.ASSET_PACK_DIR, "1.pack"))));
+			string cached = Path.Combine(ObdemexPaths.ASSET_PACK_DIR, "1.pack");
+			Newtonsoft.Json.Linq.JObject pack = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(cached));
+			pack["actionLists"] = null;
+			File.WriteAllText(cached, pack.ToString());
+			app.Boot();
+			Assert.True(app.WaitFor(() => app.Hologram("Drummer") != null && app.Hologram("Cube") != null));
+			Host.Run(1);
+			Assert.Equal(new[] { "Shapes", "Dancers" }, app.Packs());
+		}
+	}
 }

@@ -19,7 +19,7 @@ namespace Obdemex.Hologram.Evdelia
         public bool isNew = true;
         public string thumbnail = string.Empty;
         public bool isThumbnailDownloaded = false;
-        public List<EvdeliaHologram> actionLists;
+        public List<EvdeliaHologram> actionLists = new List<EvdeliaHologram>();
         private Texture2D thumbnailTexture;
 
         public int topColor;
