@@ -236,6 +236,27 @@ public class PoseTests
 	}
 
 	[Fact]
+	public void ClearingThePlayingMutedSelectionShowsThePausedUnmutedRest()
+	{
+		using (App app = new App())
+		{
+			app.Boot().Download("Drummer");
+			Host.Click(app.Hologram("Drummer").gameObject);
+			Assert.True(app.WaitFor(() => Object.FindObjectsOfType<EVDELIA.EvdeliaActor>().Length == 1));
+			Host.Click("PauseButton");
+			Host.Run(0.5f);
+			Host.Click(app.Hologram("Drummer").gameObject);
+			Assert.True(app.WaitFor(() => Object.FindObjectsOfType<EVDELIA.EvdeliaActor>().Length == 2));
+			Obdemex.Hologram.HologramSceneManager scene = Object.FindObjectOfType<Obdemex.Hologram.HologramSceneManager>();
+			Host.Click("MuteButton");
+			Host.Click("ClearButton");
+			Assert.True(app.WaitFor(() => Object.FindObjectsOfType<EVDELIA.EvdeliaActor>().Length == 1));
+			Assert.True(scene.playButton.isActive && !scene.pauseButton.isActive);
+			Assert.True(scene.muteButton.isActive && !scene.unMuteButton.isActive);
+		}
+	}
+
+	[Fact]
 	public void AnObjPoseLoadsItsMeshUnderTheMarker()
 	{
 		using (App app = new App())

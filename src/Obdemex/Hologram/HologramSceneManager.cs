@@ -255,6 +255,8 @@ namespace Obdemex.Hologram {
 			}
 
 			UpdateSceneState();
+			UpdatePlaying();
+			UpdateMuted();
 			NotificationManager.Invoke(HOLOGRAM_REMOVED_FROM_SCENE);
 		}
 
@@ -394,6 +396,7 @@ namespace Obdemex.Hologram {
 			if (_selectedMarker != null) {
 				_playing = _selectedMarker.playing;
 			} else {
+				_playing = false;
 				foreach (HologramMarker marker in _markers) {
 					if (marker.playing) {
 						_playing = true;
@@ -416,6 +419,7 @@ namespace Obdemex.Hologram {
 				_muted = _selectedMarker.muted;
 				hasAudio = _selectedMarker.hasAudio;
 			} else {
+				_muted = false;
 				foreach (HologramMarker marker in _markers) {
 					if (marker.muted) {
 						_muted = true;
