@@ -431,7 +431,7 @@ namespace Obdemex.Hologram {
 			}
 
 			if (!hasAudio) {
-				noAudioButton.SetActive(false);
+				noAudioButton.SetActive(true);
 				muteButton.SetActive(false);
 				unMuteButton.SetActive(false);
 			} else if (_muted) {
