@@ -182,8 +182,8 @@ namespace Obdemex.Hologram {
 
 				if (button == null) {
 					Debug.LogError("Found no matching parent HologramPackButton for HologramGroup " + group.id);
-					// Returning here leaves any remaining groups in this call unprocessed.
-					return;
+					// The group is dropped; the remaining groups in this call are still processed.
+					continue;
 				}
 
 				button.UpdateEvdeliaHologram(group, evdeliaHologramButtonPrefab);
