@@ -22,9 +22,12 @@ public class RollingDynamicMesh : MonoBehaviour {
 		if (currentLiveTime > liveTime) {
 			currentLiveTime = 0;
 			// Only the TangoDynamicMesh component is removed, so the old mesh stays visible for
-			// deadTime while a fresh live mesh starts.
+			// deadTime, or until the next roll, while a fresh live mesh starts.
 			Destroy (live.GetComponent<TangoDynamicMesh> ());
 			currentDeadTime = 0;
+			if (dead != null) {
+				Destroy (dead);
+			}
 			dead = live;
 			live = Instantiate (meshPrefab.gameObject);
 		}

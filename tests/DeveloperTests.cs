@@ -135,20 +135,24 @@ public class DeveloperTests
 		}
 	}
 
-	[Fact]
-	public void TheRollingMeshReplacesItsLiveMeshAndDropsTheDeadOne()
+	[Theory]
+	[InlineData(0.3f, 0.1f)]
+	[InlineData(0.1f, 0.5f)]
+	public void TheRollingMeshReplacesItsLiveMeshAndDropsTheDeadOne(float liveTime, float deadTime)
 	{
 		using (new App())
 		{
 			RollingDynamicMesh rolling = (RollingDynamicMesh)Host.Add("RollingDynamicMesh");
 			rolling.meshPrefab = SceneManager.MarkAsPrefab(new GameObject("Mesh").AddComponent<TangoDynamicMesh>());
-			rolling.liveTime = 0.3f;
-			rolling.deadTime = 0.1f;
+			rolling.liveTime = liveTime;
+			rolling.deadTime = deadTime;
 			Host.Step();
 			TangoDynamicMesh first = UnityEngine.Object.FindObjectOfType<TangoDynamicMesh>();
 			Host.Run(1);
 			Assert.True(first == null);
 			Assert.Single(UnityEngine.Object.FindObjectsOfType<TangoDynamicMesh>());
+			// The live mesh and at most one dead one are left.
+			Assert.True(Array.FindAll(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == "Mesh(Clone)").Length <= 2);
 		}
 	}
 
