@@ -57,6 +57,13 @@ public class EvdeliaShadowProjector : MonoBehaviour
         gatherBlur = new Material(gatherBlurShader);
     }
 
+    void OnDestroy()
+    {
+        Destroy(imageTexture);
+        Destroy(depthBlur);
+        Destroy(gatherBlur);
+    }
+
     void LateUpdate()
     {
         // Renders every third frame: a render at frame 100 sets 103, and frames 101 and 102 are

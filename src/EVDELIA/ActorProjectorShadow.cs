@@ -56,6 +56,13 @@ namespace EVDELIA
 			this.gatherBlur = new Material(this.gatherBlurShader);
 		}
 
+		private void OnDestroy()
+		{
+			UnityEngine.Object.Destroy(this.imageTexture);
+			UnityEngine.Object.Destroy(this.depthBlur);
+			UnityEngine.Object.Destroy(this.gatherBlur);
+		}
+
 		private void LateUpdate()
 		{
 			// lastFrameRendered is one ahead of the frame just drawn, so this renders at most once
