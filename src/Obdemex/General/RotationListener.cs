@@ -36,8 +36,7 @@ namespace Obdemex.General
         {
 			// Update immediately.
             if ((Screen.orientation == ScreenOrientation.LandscapeLeft)||
-                (Screen.orientation == ScreenOrientation.LandscapeRight)||
-                (Screen.orientation == ScreenOrientation.LandscapeLeft))
+                (Screen.orientation == ScreenOrientation.LandscapeRight))
             {
                 onLandscape.Invoke ();
 			}

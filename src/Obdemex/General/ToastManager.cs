@@ -30,8 +30,7 @@ namespace Obdemex.General
             this.toastPrefab.gameObject.SetActive(false);
             // Orientations that are not landscape count as portrait.
             if ((Screen.orientation == ScreenOrientation.LandscapeLeft) ||
-                (Screen.orientation == ScreenOrientation.LandscapeRight) ||
-                (Screen.orientation == ScreenOrientation.LandscapeLeft))
+                (Screen.orientation == ScreenOrientation.LandscapeRight))
             {
                 this.isPortrait = false;
             }
