@@ -41,7 +41,7 @@ namespace Obdemex.General
 				GameObject loadingObject = null;
 				if (loadingObjectPrefab != null)
 				{
-					loadingObject = (GameObject)GameObject.Instantiate(loadingObjectPrefab);
+					loadingObject = GameObject.Instantiate(loadingObjectPrefab);
 				}
 
 				StartCoroutine(AddLoadingObject(objParent, loadingObject));
@@ -50,7 +50,7 @@ namespace Obdemex.General
 				{
 					GameObject.Destroy(loadingObject);
 					// PreloadObj has stored the finished object before it calls back.
-					GameObject objClone = (GameObject)GameObject.Instantiate(_objects[path]);
+					GameObject objClone = GameObject.Instantiate(_objects[path]);
 					if (objParent != null)
 					{
 						objClone.transform.SetParent(objParent.transform);
@@ -80,7 +80,7 @@ namespace Obdemex.General
 			GameObject loadingObject = null;
 			if (loadingObjectPrefab != null)
 			{
-				loadingObject = (GameObject)GameObject.Instantiate(loadingObjectPrefab);
+				loadingObject = GameObject.Instantiate(loadingObjectPrefab);
 			}
 
 			StartCoroutine(AddLoadingObject(objParent, loadingObject));
@@ -98,7 +98,7 @@ namespace Obdemex.General
 				yield break;
 			}
 
-			GameObject objClone = (GameObject)GameObject.Instantiate(_objects[path]);
+			GameObject objClone = GameObject.Instantiate(_objects[path]);
 			objClone.SetActive(true);
 			objClone.transform.SetParent(objParent.transform);
 			objClone.transform.localPosition = Vector3.zero;
