@@ -159,7 +159,7 @@ namespace Obdemex.Camera
             }
 
             //Average the values
-            float addDet = 1f / (float)addAmount;
+            float addDet = 1f / addAmount;
             cumulative.w += newRotation.w;
             // Running sum divided by count. For example, w values 0.9 and 0.7 give 0.8 before
             // normalising.
