@@ -228,7 +228,7 @@ namespace Obdemex.Core
 		}
 
 		public double EndCoroutine() {
-			double ret = End ();
+			End ();
 
 			coroutineDestroyTick = destroyTick;
 

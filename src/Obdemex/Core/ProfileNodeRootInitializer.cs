@@ -7,7 +7,7 @@ namespace Obdemex.Core
 		/// </summary>
 		public static void Initialize()
 		{
-			var root = ProfileNode.MakeThreadRoot();
+			ProfileNode.MakeThreadRoot();
 		}
 	}
 }
