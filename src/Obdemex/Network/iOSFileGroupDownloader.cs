@@ -153,18 +153,18 @@ namespace Obdemex.Network
             // download.
             if (currentOverallState == OverallDownloadState.CANCELLING)
             {
-                bool allDownloadsStarted = true;
+                bool allDownloadsCancelled = true;
 
                 foreach (var file in files.Keys)
                 {
                     if (iOSUtilities.isDownloading(file.localPath))
                     {
-                        allDownloadsStarted = false;
+                        allDownloadsCancelled = false;
                         break;
                     }
                 }
 
-                if (allDownloadsStarted)
+                if (allDownloadsCancelled)
                 {
                     currentOverallState = OverallDownloadState.CANCELLED;
                 }
