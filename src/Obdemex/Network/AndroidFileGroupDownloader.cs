@@ -429,7 +429,7 @@ namespace Obdemex.Network
                 }
             }
 
-            return (float)runningCount / (float)totalExpectedSize;
+            return (float)runningCount / totalExpectedSize;
         }
 
         private IEnumerator DownloadFile(SceneFileMetaData file)
@@ -443,7 +443,7 @@ namespace Obdemex.Network
                 while (!www.isDone)
                 {
                     yield return null;
-                    currentDownloads[file.localPath] = (double)(www.progress * 100f);
+                    currentDownloads[file.localPath] = www.progress * 100f;
                 }
 
                 // Any existing file at the path is deleted before the new bytes are written.
