@@ -390,7 +390,7 @@ public class DownloadWatcher : MonoBehaviour
             }
         }
 
-        return (float)cumulativeSize / (float)totalExpectedSize;
+        return (float)cumulativeSize / totalExpectedSize;
     }
 
     /// <summary>
@@ -547,10 +547,9 @@ public class DownloadWatcher : MonoBehaviour
     /// </summary>
     private void ValidateAll()
     {
-        foreach (var stuff in files)
+        foreach (var entry in files)
         {
-            var state = stuff.Value;
-            var md = stuff.Key;
+            var state = entry.Value;
             if (state != DownloadState.FINISHED && currentOverallState != OverallDownloadState.CANCELLED && currentOverallState != OverallDownloadState.CANCELLING)
             {
                 return;
