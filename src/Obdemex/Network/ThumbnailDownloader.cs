@@ -31,9 +31,9 @@ namespace Obdemex.Network
             {
                 // The first call waits for the module callback and caches the manager in a static
                 // field, so later calls request straight away.
-                ModuleManager.instance.GetModule<NetworkManager>(delegate(NetworkManager x)
+                ModuleManager.instance.GetModule<NetworkManager>(delegate(NetworkManager networkManager)
                 {
-                    _network = x;
+                    _network = networkManager;
                     _network.MakeRequest(thumbnailURL, OnDownloadThumbnail(onDownloaded, onFailed));
                 });
             }
@@ -172,11 +172,11 @@ namespace Obdemex.Network
             }
         }
 
-        private static void DownloadThumbnail(Graphic[] graphics, EvdeliaPack obdemexAssetPack)
+        private static void DownloadThumbnail(Graphic[] graphics, EvdeliaPack hologramPack)
         {
             Action<byte[]> onDownloaded = delegate (byte[] bytes)
             {
-                var texture = obdemexAssetPack.GetThumbnailTexture();
+                var texture = hologramPack.GetThumbnailTexture();
                 // A missing texture skips the UI update, but the file is still written and the
                 // pack saved as downloaded.
                 if (texture != null)
@@ -191,15 +191,15 @@ namespace Obdemex.Network
                     }
                 }
 
-                ObdemexPaths.CreatePath(obdemexAssetPack.thumbnailFile);
-                System.IO.File.WriteAllBytes(obdemexAssetPack.thumbnailFile, bytes);
+                ObdemexPaths.CreatePath(hologramPack.thumbnailFile);
+                System.IO.File.WriteAllBytes(hologramPack.thumbnailFile, bytes);
 
-                obdemexAssetPack.isThumbnailDownloaded = true;
-                obdemexAssetPack.Save();
+                hologramPack.isThumbnailDownloaded = true;
+                hologramPack.Save();
             };
             Action onFailed = delegate ()
             {
-                obdemexAssetPack.isThumbnailDownloaded = false;
+                hologramPack.isThumbnailDownloaded = false;
 
                 foreach (var graphic in graphics)
                 {
@@ -210,21 +210,21 @@ namespace Obdemex.Network
 
             // Marked downloaded before the request so a pending download is not started twice;
             // failure resets it for a retry.
-            obdemexAssetPack.isThumbnailDownloaded = true;
-            DownloadThumbnail(obdemexAssetPack.thumbnail, onDownloaded, onFailed);
+            hologramPack.isThumbnailDownloaded = true;
+            DownloadThumbnail(hologramPack.thumbnail, onDownloaded, onFailed);
         }
 
-        private static void LoadThumbnail(RawImage rawImage, EvdeliaPack obdemexAssetPack)
+        private static void LoadThumbnail(RawImage rawImage, EvdeliaPack hologramPack)
         {
             if (rawImage != null)
             {
-                rawImage.texture = obdemexAssetPack.GetThumbnailTexture();
+                rawImage.texture = hologramPack.GetThumbnailTexture();
                 rawImage.color = Color.white;
             }
 
-            if (!obdemexAssetPack.isThumbnailDownloaded)
+            if (!hologramPack.isThumbnailDownloaded)
             {
-                ThumbnailDownloader.DownloadThumbnail(new Graphic[] { rawImage }, obdemexAssetPack);
+                ThumbnailDownloader.DownloadThumbnail(new Graphic[] { rawImage }, hologramPack);
             }
         }
 
