@@ -61,11 +61,11 @@ public class ObdemexPackManager : MonoBehaviour {
 		// If the URL already has a query parameter, the token is appended with "&"; otherwise with
 		// "?". For example, "...?lang=en" becomes "...?lang=en&id_token=...".
 		Regex UrlParameterRegex = new Regex("(\\?|\\&)([^=]+)\\=([^&]+)");
-		MatchCollection matchs = UrlParameterRegex.Matches(url);
+		MatchCollection matches = UrlParameterRegex.Matches(url);
 
 		string token = GoogleSignin.GetIdToken ();
 		
-		if(matchs.Count == 0)
+		if(matches.Count == 0)
 		{
 			url = url + "?id_token=" + token;
 		}
@@ -97,13 +97,13 @@ public class ObdemexPackManager : MonoBehaviour {
 						// For a known pack, the saved copy keeps the local isNew value and ORs the
 						// two thumbnail flags, so a server copy cannot clear a downloaded
 						// thumbnail.
-						bool x = false;
+						bool isThumbnailDownloaded = false;
 						bool isNew = assetPacks [obdemexAssetPack.id].isNew;
 
-						x = assetPacks [obdemexAssetPack.id].isThumbnailDownloaded || obdemexAssetPack.isThumbnailDownloaded;
+						isThumbnailDownloaded = assetPacks [obdemexAssetPack.id].isThumbnailDownloaded || obdemexAssetPack.isThumbnailDownloaded;
 						
 						GeneralUtilities.Merge<ObdemexAssetPack> (assetPacks [obdemexAssetPack.id], obdemexAssetPack);
-						obdemexAssetPack.isThumbnailDownloaded = x;
+						obdemexAssetPack.isThumbnailDownloaded = isThumbnailDownloaded;
 						obdemexAssetPack.isNew = isNew;
 						
 						LoadAssetPack (assetPacks [obdemexAssetPack.id]);
@@ -195,18 +195,18 @@ public class ObdemexPackManager : MonoBehaviour {
 				return;
 			}
 			
-			SceneDescriptor s = JsonConvert.DeserializeObject<SceneDescriptor>(sceneRequest.text);
-			if(s == null){
+			SceneDescriptor serverDescriptor = JsonConvert.DeserializeObject<SceneDescriptor>(sceneRequest.text);
+			if(serverDescriptor == null){
 				return;
 			}
 			
 			// Only a strictly newer sceneVersion is merged and saved; an equal or older one is
 			// ignored.
-			if(s.sceneVersion <= sceneDescriptor.sceneVersion){
+			if(serverDescriptor.sceneVersion <= sceneDescriptor.sceneVersion){
 				return;
 			}
 			
-			SceneDescriptor.Merge(sceneDescriptor, s);
+			SceneDescriptor.Merge(sceneDescriptor, serverDescriptor);
 			SceneDescriptor.SaveScene(sceneDescriptor);
 			assetPackButton.SceneLoaded(sceneDescriptor);							
 		};
