@@ -35,8 +35,7 @@ public class SceneDescriptor : JsonCustomizedDeserializer<SceneDescriptor>, Json
 	internal static string sceneDescriptorDirectory = string.Empty;
 
 	static SceneDescriptor() {
-		string dir = ObdemexPaths.SCENE_DIR;
-		sceneDescriptorDirectory = dir;
+		sceneDescriptorDirectory = ObdemexPaths.SCENE_DIR;
 		if (!Directory.Exists(sceneDescriptorDirectory)) {
 			Directory.CreateDirectory(sceneDescriptorDirectory);
 		}
@@ -202,8 +201,8 @@ public class SceneDescriptor : JsonCustomizedDeserializer<SceneDescriptor>, Json
 								objObject.transform.localEulerAngles = Vector3.zero;
 								objObject.transform.localScale = Vector3.one;
 								string filenameClone = objFile.localPath;
-								ModuleManager.instance.GetModule<MeshAssetManager>(delegate(MeshAssetManager x) {
-									x.LoadObj(filenameClone, objObject);
+								ModuleManager.instance.GetModule<MeshAssetManager>(delegate(MeshAssetManager meshAssetManager) {
+									meshAssetManager.LoadObj(filenameClone, objObject);
 								});
 							}
 						}
@@ -337,15 +336,15 @@ public class SceneDescriptor : JsonCustomizedDeserializer<SceneDescriptor>, Json
 
 	public static SceneDescriptor GetSceneDescriptor(string key) {
 		if (!sceneDescriptors.ContainsKey(key)) {
-			SceneDescriptor json = LoadScene(key);
-			if (json == null) {
+			SceneDescriptor savedDescriptor = LoadScene(key);
+			if (savedDescriptor == null) {
 				var sceneDescriptor = new SceneDescriptor();
 				sceneDescriptor.key = key;
 				sceneDescriptor.isNew = true;
 				sceneDescriptors.Add(key, sceneDescriptor);
 			} else {
-				json.isNew = false;
-				sceneDescriptors.Add(key, json);
+				savedDescriptor.isNew = false;
+				sceneDescriptors.Add(key, savedDescriptor);
 			}
 		}
 
