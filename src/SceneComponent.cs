@@ -14,7 +14,6 @@ public abstract class SceneComponent : JsonCustomizedSerializer {
     protected SceneComponent() {}
 
 
-    static Dictionary<string, int> sk;
     public virtual string ToJson(JsonWriter writer) {
         if (type != null) {
             writer.WritePropertyName("type");
@@ -29,20 +28,20 @@ public abstract class SceneComponent : JsonCustomizedSerializer {
     /// returns null.
     /// </summary>
     public static SceneComponent CreateInstance(JsonReader reader) {
-        SceneComponent ct = null;
+        SceneComponent component = null;
         reader.Read();
         if (reader.TokenType == JsonToken.StartObject) {
             var jObject = JObject.Load(reader);
             String type = jObject["type"].ToString();
             switch (type) {
                 case "evdelia":
-                    ct = new EvdeliaComponent().FromJObject(jObject);
+                    component = new EvdeliaComponent().FromJObject(jObject);
                     break;
                 case "obj":
-                    ct = new ObjComponent().FromJObject(jObject);
+                    component = new ObjComponent().FromJObject(jObject);
                     break;
                 case "audio":
-                    ct = new AudioComponent().FromJObject(jObject);
+                    component = new AudioComponent().FromJObject(jObject);
                     break;
                 default:
                     // JObject.Load has already consumed the whole object.
@@ -50,12 +49,12 @@ public abstract class SceneComponent : JsonCustomizedSerializer {
                     break;
             }
 
-            if (ct != null) {
+            if (component != null) {
                 // Set here because none of the FromJObject methods read "type".
-                ct.type = type;
+                component.type = type;
             }
         }
-        return ct;
+        return component;
     }
 
     class Converter : JsonConverter {
