@@ -28,13 +28,13 @@ public class SceneUtilities : MonoBehaviour
     public void SendFeedback()
     {
         // Each value is escaped on its own before being joined into the query string.
-        string androidID = System.Uri.EscapeDataString(EVDELIA.Android.GoogleSignin.GetEmail());
+        string email = System.Uri.EscapeDataString(EVDELIA.Android.GoogleSignin.GetEmail());
         string userName = System.Uri.EscapeDataString(EVDELIA.Android.GoogleSignin.GetDisplayName());
         string obdemexBuildNum = System.Uri.EscapeUriString(EVDELIA.Android.AndroidUtils.GetVersionName());
         VersionInfo vInfo = GetVersionInfo();
         string externalInfo = System.Uri.EscapeUriString(JsonConvert.SerializeObject(vInfo));
 
-        string feedbackUrl = "http://feedback.example/obdemex/feedback?version=" + obdemexBuildNum + "&name=" + userName + "&email=" + androidID + "&versionInfo=" + externalInfo;
+        string feedbackUrl = "http://feedback.example/obdemex/feedback?version=" + obdemexBuildNum + "&name=" + userName + "&email=" + email + "&versionInfo=" + externalInfo;
         OpenURL(feedbackUrl);
     }
 
@@ -54,17 +54,17 @@ public class SceneUtilities : MonoBehaviour
 
         // Each query gets a fresh builder, so text from an earlier query is not carried into the
         // next field.
-        StringBuilder temp = new StringBuilder(256);
-        EvdeliaPlayerInterfaceAPI.Player_GetInfo("VERSION", temp, temp.Capacity + 1);
-        vInfo.player_version = temp.ToString();
+        StringBuilder buffer = new StringBuilder(256);
+        EvdeliaPlayerInterfaceAPI.Player_GetInfo("VERSION", buffer, buffer.Capacity + 1);
+        vInfo.player_version = buffer.ToString();
 
-        temp = new StringBuilder(256);
-        EvdeliaPlayerInterfaceAPI.Player_GetInfo("GIT_HASH", temp, temp.Capacity + 1);
-        vInfo.player_gitHash = temp.ToString();
+        buffer = new StringBuilder(256);
+        EvdeliaPlayerInterfaceAPI.Player_GetInfo("GIT_HASH", buffer, buffer.Capacity + 1);
+        vInfo.player_gitHash = buffer.ToString();
 
-        temp = new StringBuilder(256);
-        EvdeliaPlayerInterfaceAPI.Player_GetInfo("BUILD_DATE", temp, temp.Capacity + 1);
-        vInfo.player_buildDate = temp.ToString();
+        buffer = new StringBuilder(256);
+        EvdeliaPlayerInterfaceAPI.Player_GetInfo("BUILD_DATE", buffer, buffer.Capacity + 1);
+        vInfo.player_buildDate = buffer.ToString();
 
         return vInfo;
     }
