@@ -559,7 +559,6 @@ namespace Obdemex.Network
             foreach (var kvp in files)
             {
                 var state = kvp.Value;
-                var file = kvp.Key;
 
                 if (state == DownloadState.FINISHED)
                 {

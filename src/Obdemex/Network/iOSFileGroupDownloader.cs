@@ -195,8 +195,6 @@ namespace Obdemex.Network
                     }
                     else
                     {
-                        var fileInfo = new FileInfo(file.localPath);
-
                         files[file] = DownloadState.NONE;
                         allDownloadsFinished = false;
                     }
