@@ -54,7 +54,6 @@ namespace UnityEngine
 			hit = new RaycastHit();
 			Vector3 o = transform.InverseTransformPoint(ray.origin);
 			Vector3 d = transform.InverseTransformPoint(ray.origin + ray.direction) - o;
-			float scale = d.magnitude;
 			float dist;
 			if (!enabled || !new Bounds(center, size).IntersectRay(new Ray(o, d), out dist)) return false;
 			Vector3 local = o + d.normalized * dist;
