@@ -39,7 +39,7 @@ static class Program
 				case "add": if (Host.Add(a[1]) == null) Console.WriteLine("no such component"); break;
 				case "inspect": if (Host.Find(a[1]) == null) Console.WriteLine("no such object"); else Console.Write(Host.Inspect(Host.Find(a[1]))); break;
 				case "set": if (Host.Find(a[1]) == null || !Host.Set(Host.Find(a[1]), a[2], a[3])) Console.WriteLine("no such object or field"); break;
-				case "call": if (Host.Find(a[1]) == null) Console.WriteLine("no such object"); else Host.Find(a[1]).SendMessage(a[2], a.Length > 3 ? (a[3] == "true" || a[3] == "false" ? bool.Parse(a[3]) : (object)F(a[3])) : null, SendMessageOptions.DontRequireReceiver); break;
+				case "call": if (Host.Find(a[1]) == null) Console.WriteLine("no such object"); else Host.Find(a[1]).SendMessage(a[2], a.Length > 3 ? (a[3] == "true" || a[3] == "false" ? bool.Parse(a[3]) : F(a[3])) : null, SendMessageOptions.DontRequireReceiver); break;
 				case "slow": Host.Slow(F(a[1])); break;
 				case "online": AndroidDevice.MiscUtilities.SetOnline(a[1] != "off"); break;
 				case "gui": Host.PressGui(a[1]); break;

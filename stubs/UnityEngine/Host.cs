@@ -203,11 +203,11 @@ namespace UnityEngine
 				System.Reflection.FieldInfo f = c.GetType().GetField(field);
 				if (f == null) continue;
 				Type t = f.FieldType.IsArray ? f.FieldType.GetElementType() : f.FieldType;
-				object v = value;
+				object v;
 				if (typeof(Object).IsAssignableFrom(t))
 				{
 					GameObject o = Find(value);
-					v = o == null ? null : t == typeof(GameObject) ? o : (object)o.GetComponent(t);
+					v = o == null ? null : t == typeof(GameObject) ? o : o.GetComponent(t);
 				}
 				else v = Convert.ChangeType(value, t, System.Globalization.CultureInfo.InvariantCulture);
 				if (f.FieldType.IsArray) { Array a = Array.CreateInstance(t, 1); a.SetValue(v, 0); v = a; }
@@ -381,7 +381,7 @@ namespace UnityEngine
 		{
 			Input.deviceOrientation = o;
 			if (Screen.autoRotation && o >= DeviceOrientation.Portrait && o <= DeviceOrientation.LandscapeRight)
-				Turn((ScreenOrientation)(int)o);
+				Turn((ScreenOrientation)o);
 		}
 		#endregion
 	}
