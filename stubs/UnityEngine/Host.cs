@@ -20,10 +20,10 @@ namespace UnityEngine
 		/// <summary>OBDEMEX_ONLINE=0: the device starts with no connectivity; the device stand-in changes it.</summary>
 		public static volatile bool Online = Setting("OBDEMEX_ONLINE", "1") != "0";
 		internal static bool quitRequested;
-		static readonly System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<AsyncOperation, Action>> later = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<AsyncOperation, Action>>();
+		static readonly List<KeyValuePair<AsyncOperation, Action>> later = new List<KeyValuePair<AsyncOperation, Action>>();
 
 		/// <summary>Runs an async operation's work at the start of a later frame, once it may activate.</summary>
-		internal static void Later(AsyncOperation op, Action work) { later.Add(new System.Collections.Generic.KeyValuePair<AsyncOperation, Action>(op, work)); }
+		internal static void Later(AsyncOperation op, Action work) { later.Add(new KeyValuePair<AsyncOperation, Action>(op, work)); }
 		internal static void RunLater()
 		{
 			foreach (var p in later.ToArray())
