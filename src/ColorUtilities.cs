@@ -17,55 +17,55 @@ public class ColorUtilities
 		{
 			return new Color(v, v, v, a);
 		}
-		float single = h / 60f;
-		int num = (int)single;
-		float single1 = single - (float)num;
-		float single2 = v * (1f - s);
-		float single3 = v * (1f - s * single1);
-		float single4 = v * (1f - s * (1f - single1));
+		float sectorPosition = h / 60f;
+		int sector = (int)sectorPosition;
+		float fraction = sectorPosition - sector;
+		float lowest = v * (1f - s);
+		float falling = v * (1f - s * fraction);
+		float rising = v * (1f - s * (1f - fraction));
 		Color color = new Color(0f, 0f, 0f, a);
-		switch (num)
+		switch (sector)
 		{
 			case 0:
 			{
 				color.r = v;
-				color.g = single4;
-				color.b = single2;
+				color.g = rising;
+				color.b = lowest;
 				break;
 			}
 			case 1:
 			{
-				color.r = single3;
+				color.r = falling;
 				color.g = v;
-				color.b = single2;
+				color.b = lowest;
 				break;
 			}
 			case 2:
 			{
-				color.r = single2;
+				color.r = lowest;
 				color.g = v;
-				color.b = single4;
+				color.b = rising;
 				break;
 			}
 			case 3:
 			{
-				color.r = single2;
-				color.g = single3;
+				color.r = lowest;
+				color.g = falling;
 				color.b = v;
 				break;
 			}
 			case 4:
 			{
-				color.r = single4;
-				color.g = single2;
+				color.r = rising;
+				color.g = lowest;
 				color.b = v;
 				break;
 			}
 			default:
 			{
 				color.r = v;
-				color.g = single2;
-				color.b = single3;
+				color.g = lowest;
+				color.b = falling;
 				break;
 			}
 		}
@@ -77,13 +77,13 @@ public class ColorUtilities
 	/// </summary>
 	public static void ColorToHSV(Color color, out float h, out float s, out float v)
 	{
-		float single = Mathf.Min(Mathf.Min(color.r, color.g), color.b);
-		float single1 = Mathf.Max(Mathf.Max(color.r, color.g), color.b);
-		float single2 = single1 - single;
-		v = single1;
-		if (!Mathf.Approximately(single1, 0f))
+		float min = Mathf.Min(Mathf.Min(color.r, color.g), color.b);
+		float max = Mathf.Max(Mathf.Max(color.r, color.g), color.b);
+		float delta = max - min;
+		v = max;
+		if (!Mathf.Approximately(max, 0f))
 		{
-			s = single2 / single1;
+			s = delta / max;
 		}
 		else
 		{
@@ -91,24 +91,24 @@ public class ColorUtilities
 			h = -1f;
 			return;
 		}
-		if (Mathf.Approximately(single, single1))
+		if (Mathf.Approximately(min, max))
 		{
-			v = single1;
+			v = max;
 			s = 0f;
 			h = -1f;
 			return;
 		}
-		if (color.r == single1)
+		if (color.r == max)
 		{
-			h = (color.g - color.b) / single2;
+			h = (color.g - color.b) / delta;
 		}
-		else if (color.g == single1)
+		else if (color.g == max)
 		{
-			h = 2f + (color.b - color.r) / single2;
+			h = 2f + (color.b - color.r) / delta;
 		}
 		else
 		{
-			h = 4f + (color.r - color.g) / single2;
+			h = 4f + (color.r - color.g) / delta;
 		}
 		// Pure green has g as max, so h = 2 and 2 × 60 = 120°.
 		h = h * 60f;
