@@ -310,7 +310,7 @@ public class OnboardScreen : MonoBehaviour {
                 lock (mutex) {
                     // With 30 of 120 files copied the bar shows 0.25; 5 of 120 gives 0.04, which
                     // is raised to the 0.1 floor. totalFilesNum must be above 0.
-                    float percentage = (float)currentFilesNum / (float)totalFilesNum;
+                    float percentage = (float)currentFilesNum / totalFilesNum;
                     percentage = Mathf.Clamp (percentage, 0.1f, 1.0f);
                     unpackProgressSlider.value = percentage;
                 }
@@ -374,7 +374,7 @@ public class OnboardScreen : MonoBehaviour {
             // 640/720 ≈ 0.89 with an offset of ≈ 0.056 on each side.
             if (heightWidthPixel > widthPixel) {
                 int contentQuadWidthPixel = (int)(aspectRatio * widthPixel);
-                float UVheight = (float)contentQuadWidthPixel / (float)heightPixel;
+                float UVheight = (float)contentQuadWidthPixel / heightPixel;
                 Matrix4x4 matUV = Matrix4x4.TRS(
                     new Vector3(0, (1.0f - UVheight) * 0.5f, 0),
                     Quaternion.identity,
@@ -385,7 +385,7 @@ public class OnboardScreen : MonoBehaviour {
 
             } else {
                 int contentQuadHeightPixel = heightWidthPixel;
-                float UVwidth = (float)contentQuadHeightPixel / (float)widthPixel;
+                float UVwidth = (float)contentQuadHeightPixel / widthPixel;
 
                 Matrix4x4 matUV = Matrix4x4.TRS(
                     new Vector3((1.0f - UVwidth) * 0.5f, 0,  0),
