@@ -179,15 +179,15 @@ public class OnboardScreen : MonoBehaviour {
     /// animations start together.
     /// </summary>
     IEnumerator StartAnimation(float time) {
-        EvdeliaRender[] hvrs = GameObject.FindObjectsOfType<EvdeliaRender> ();
-        foreach (EvdeliaRender h in hvrs) {
-            h.enabled = false;
+        EvdeliaRender[] renders = GameObject.FindObjectsOfType<EvdeliaRender> ();
+        foreach (EvdeliaRender render in renders) {
+            render.enabled = false;
         }
 
         yield return new WaitForSeconds (time);
 
-        foreach (EvdeliaRender h in hvrs) {
-            h.enabled = true;
+        foreach (EvdeliaRender render in renders) {
+            render.enabled = true;
         }
 
         logoAnimator.Play ("logo_start");
