@@ -592,8 +592,8 @@ namespace NatCamU
             min -= shift;
             max -= shift;
             // Return world space coordinates offset from pivot
-            Vector3 vector = new Vector3(graphic.rectTransform.pivot.x, graphic.rectTransform.pivot.y, 0);
-            Vector3 offset = new Vector3(vector.x * width, vector.y * height, 0);
+            Vector3 pivot = new Vector3(graphic.rectTransform.pivot.x, graphic.rectTransform.pivot.y, 0);
+            Vector3 offset = new Vector3(pivot.x * width, pivot.y * height, 0);
             var vertices = new Vector3[]
             {
                 new Vector3(min.x, min.y, 0) - offset,
@@ -653,9 +653,9 @@ namespace NatCamU
                     // converted back to canvas units by dividing by scaleFactor. Example: a 1080 x
                     // 1920 canvas, a 1280 x 720 image and scale factor 1 give max(0.84, 2.67), so
                     // the size is 3413 x 1920.
-                    float min = Mathf.Max(graphic.canvas.pixelRect.width / viewDimensions.x, graphic.canvas.pixelRect.height / viewDimensions.y) / graphic.canvas.scaleFactor;
-                    width = min * viewDimensions.x;
-                    height = min * viewDimensions.y;
+                    float fillScale = Mathf.Max(graphic.canvas.pixelRect.width / viewDimensions.x, graphic.canvas.pixelRect.height / viewDimensions.y) / graphic.canvas.scaleFactor;
+                    width = fillScale * viewDimensions.x;
+                    height = fillScale * viewDimensions.y;
                     break;
                 case ScaleMode.None:
                     width = graphic.rectTransform.rect.width;
