@@ -258,7 +258,7 @@ namespace Obdemex.UI
 		private IEnumerator FadeShrinkIn()
 		{
 			float currentVelocity = 0;
-			float currentAlpha = 0;
+			float alphaVelocity = 0;
 
 			transform.localScale = Vector3.one*1.4f;
 
@@ -266,7 +266,7 @@ namespace Obdemex.UI
 			// values are snapped afterwards.
 			while (transform.localScale.x > 1.01f) {
 				transform.localScale = Vector3.one*Mathf.SmoothDamp(transform.localScale.x, 1f, ref currentVelocity, transitionTime);
-				_canvasGroup.alpha = Mathf.SmoothDamp(_canvasGroup.alpha, 0.95f, ref currentAlpha, transitionTime/1.5f);
+				_canvasGroup.alpha = Mathf.SmoothDamp(_canvasGroup.alpha, 0.95f, ref alphaVelocity, transitionTime/1.5f);
 				yield return null;
 			}
 			_canvasGroup.alpha = 1;
@@ -276,12 +276,12 @@ namespace Obdemex.UI
 		private IEnumerator FadeShrinkIn2x()
 		{
 			float currentVelocity = 0;
-			float currentAlpha = 0;
+			float alphaVelocity = 0;
 
 			transform.localScale = Vector3.one*2.4f;
 			while (transform.localScale.x > 1.01f) {
 				transform.localScale = Vector3.one*Mathf.SmoothDamp(transform.localScale.x, 1f, ref currentVelocity, transitionTime);
-				_canvasGroup.alpha = Mathf.SmoothDamp(_canvasGroup.alpha, 0.95f, ref currentAlpha, transitionTime/1.1f);
+				_canvasGroup.alpha = Mathf.SmoothDamp(_canvasGroup.alpha, 0.95f, ref alphaVelocity, transitionTime/1.1f);
 				yield return null;
 			}
 			_canvasGroup.alpha = 1;
@@ -291,12 +291,12 @@ namespace Obdemex.UI
 		private IEnumerator FadeGrowOut()
 		{
 			float currentVelocity = 0;
-			float currentAlpha = 0;
+			float alphaVelocity = 0;
 
 			transform.localScale = Vector3.one;
 			while (transform.localScale.x < 1.4f) {
 				transform.localScale = Vector3.one*Mathf.SmoothDamp(transform.localScale.x, 1.5f, ref currentVelocity, transitionTime);
-				_canvasGroup.alpha = Mathf.SmoothDamp(_canvasGroup.alpha, 0, ref currentAlpha, transitionTime/2.5f);
+				_canvasGroup.alpha = Mathf.SmoothDamp(_canvasGroup.alpha, 0, ref alphaVelocity, transitionTime/2.5f);
 				yield return null;
 			}
 			_canvasGroup.alpha = 0;
@@ -306,7 +306,7 @@ namespace Obdemex.UI
 		private IEnumerator SlideFadeIn()
 		{
 			Vector2 currentVelocity = Vector2.zero;
-			float currentAlpha = 0;
+			float alphaVelocity = 0;
 
 			_canvasGroup.alpha = 0f;
 			_rectTransform.anchoredPosition = _startAnchoredPosition - Vector2.up*100;
@@ -314,7 +314,7 @@ namespace Obdemex.UI
 
 				// The target of 1.1 lies past 1 so that alpha < 1 can end. SmoothDamp never
 				// reaches its own target. The same applies to -0.1 in SlideFadeOut.
-				_canvasGroup.alpha = Mathf.SmoothDamp(_canvasGroup.alpha, 1.1f, ref currentAlpha, transitionTime/1.1f);
+				_canvasGroup.alpha = Mathf.SmoothDamp(_canvasGroup.alpha, 1.1f, ref alphaVelocity, transitionTime/1.1f);
 				_rectTransform.anchoredPosition = Vector2.SmoothDamp(_rectTransform.anchoredPosition, _startAnchoredPosition, ref currentVelocity, transitionTime);
 				
 				yield return null;
@@ -326,7 +326,7 @@ namespace Obdemex.UI
 		private IEnumerator SlideFadeOut()
 		{
 			Vector2 currentVelocity = Vector2.zero;
-			float currentAlpha = 0;
+			float alphaVelocity = 0;
 
 			_canvasGroup.alpha = 1f;
 			_rectTransform.anchoredPosition = _startAnchoredPosition;
@@ -334,7 +334,7 @@ namespace Obdemex.UI
 			while (_canvasGroup.alpha > 0 || Vector2.Distance(_rectTransform.anchoredPosition,targetPosition) > 0.5f) {
 				// Recomputed each frame so UpdateTargetPosition takes effect mid-slide.
 				targetPosition = _startAnchoredPosition - Vector2.up*100;
-				_canvasGroup.alpha = Mathf.SmoothDamp(_canvasGroup.alpha, -0.1f, ref currentAlpha, transitionTime/1.1f);
+				_canvasGroup.alpha = Mathf.SmoothDamp(_canvasGroup.alpha, -0.1f, ref alphaVelocity, transitionTime/1.1f);
 				_rectTransform.anchoredPosition = Vector2.SmoothDamp(_rectTransform.anchoredPosition, targetPosition, ref currentVelocity, transitionTime);
 				
 				yield return null;
