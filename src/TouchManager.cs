@@ -60,7 +60,7 @@ public class TouchManager : MonoBehaviour, IPointerUpHandler, IDragHandler, IPoi
                     var t = GetTouch(touches[0]);
                     onDrag.Invoke(t);
                 }
-                else if ((!longClicked))
+                else if (!longClicked)
                 {
                     // check if conditions for long click event has met
                     if (pointerDownInterval > 0.6f && touches.Count == 1 && overallMovement.magnitude < longPressDragThreshold)
