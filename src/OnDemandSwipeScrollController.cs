@@ -82,23 +82,23 @@ public class OnDemandSwipeScrollController : SwipeScrollController {
 
 	void VerifyChildren() {
 		// Max and Min throw on an empty dictionary; Init fills children before this runs.
-		int maxCount = children.Keys.Max();
-		int minCount = children.Keys.Min();
+		int maxKey = children.Keys.Max();
+		int minKey = children.Keys.Min();
 
-		int safeLeft = selectedItem - minCount;
-		int safeRight = maxCount - selectedItem;
+		int safeLeft = selectedItem - minKey;
+		int safeRight = maxKey - selectedItem;
 
 		// Moves the child at the far end to the other side only when more than two loaded pages
 		// remain behind the selection.
 		if(scrollDirection == -1) {
 			//scrolling left
-			if(minCount - 1 >= 1 && safeRight > 2) {
-				UpdateChild(maxCount, minCount - 1);
+			if(minKey - 1 >= 1 && safeRight > 2) {
+				UpdateChild(maxKey, minKey - 1);
 			}
 		} else if(scrollDirection == 1) {
 			//scrolling right
-			if(maxCount + 1 <= maximumItems && safeLeft > 2) {
-				UpdateChild(minCount, maxCount + 1);
+			if(maxKey + 1 <= maximumItems && safeLeft > 2) {
+				UpdateChild(minKey, maxKey + 1);
 			}
 		}
 
