@@ -6,10 +6,6 @@ public class AnimatorCaller : MonoBehaviour
 
 	public string parameterName;
 
-	public AnimatorCaller()
-	{
-	}
-
 	/// <summary>
 	/// A single int argument lets this be wired to a UnityEvent. parameterName must name an int
 	/// parameter on the animator.

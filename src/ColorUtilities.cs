@@ -2,10 +2,6 @@ using UnityEngine;
 
 public class ColorUtilities
 {
-	public ColorUtilities()
-	{
-	}
-
 	/// <summary>
 	/// h is in degrees, s and v in 0..1. Each 60° is one sector. h=90, s=1, v=1 gives sector 1,
 	/// fraction 0.5, and RGB (0.5, 1, 0).

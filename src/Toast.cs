@@ -34,10 +34,6 @@ public class Toast : MonoBehaviour
 
 	private float toastActiveTime = 5f;
 
-	public Toast()
-	{
-	}
-
 	public void Show()
 	{
 		this.animator.SetActive(true);

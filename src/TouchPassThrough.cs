@@ -11,10 +11,6 @@ public class TouchPassThrough : MonoBehaviour, IBeginDragHandler, IPointerUpHand
 {
 	public GameObject target;
 
-	public TouchPassThrough()
-	{
-	}
-
 	public void OnPointerExit(PointerEventData eventData)
 	{
 		this.target.SendMessage("OnPointerExit", eventData, SendMessageOptions.DontRequireReceiver);
