@@ -51,7 +51,6 @@ public class OnboardScreen : MonoBehaviour {
     /// </summary>
     private int totalFilesNum;
     private int currentFilesNum;
-    private static AndroidJavaRunnable uk;
     private float copyingCacheStart;
     public GameObject unpackMessage;
     private GameObject unpackProgress;
