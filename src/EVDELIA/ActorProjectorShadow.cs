@@ -74,43 +74,43 @@ namespace EVDELIA
 			this.lastFrameRendered = Time.frameCount + 1;
 			// The orthographic half-extent grows with the object's X scale. A viewportSize of 1 at
 			// scale 2 covers 4 units across.
-			float single = this.viewportSize * base.transform.lossyScale.x;
-			float single1 = 0.3f;
-			float single2 = 100f;
+			float size = this.viewportSize * base.transform.lossyScale.x;
+			float near = 0.3f;
+			float far = 100f;
 			this.framebuffer.Resize(this.evdeliaRenderSize, this.evdeliaRenderSize);
 			Vector3 position = base.transform.position;
 			// The eye sits 10 units below along local up. Rotating -90° about local X turns its
 			// forward toward local up. The rotation is applied only to read it, then restored.
 			position = position + base.transform.up * -10f;
-			Quaternion quaternion = base.transform.rotation;
+			Quaternion originalRotation = base.transform.rotation;
 			base.transform.Rotate(-90f, 0f, 0f);
-			Quaternion quaternion1 = base.transform.rotation;
-			base.transform.rotation = quaternion;
-			Matrix4x4 matrix4x4 = Matrix4x4.TRS(position, quaternion1, Vector3.one).inverse;
+			Quaternion pitchedRotation = base.transform.rotation;
+			base.transform.rotation = originalRotation;
+			Matrix4x4 viewMatrix = Matrix4x4.TRS(position, pitchedRotation, Vector3.one).inverse;
 			// Flipping Z gives the view-space convention Unity cameras use, where the view looks
 			// down -Z.
-			Matrix4x4 matrix4x41 = Matrix4x4.Scale(new Vector3(1f, 1f, -1f));
-			matrix4x4 = matrix4x41 * matrix4x4;
+			Matrix4x4 mirrorMatrix = Matrix4x4.Scale(new Vector3(1f, 1f, -1f));
+			viewMatrix = mirrorMatrix * viewMatrix;
 			// Near 0.3, far 100. Geometry more than 90 units above the shadow plane falls outside
 			// the view.
-			Matrix4x4 matrix4x42 = Matrix4x4.Ortho(-single, single, -single, single, single1, single2);
+			Matrix4x4 projectionMatrix = Matrix4x4.Ortho(-size, size, -size, size, near, far);
 			// The true flag adapts the projection to the platform's render-to-texture convention.
-			EVDELIA.Interface.EvdeliaViewportInterface value = this.viewportSwapChain.NextViewport(matrix4x4, GL.GetGPUProjectionMatrix(matrix4x42, true), single1, single2, 0, 0, this.evdeliaRenderSize, this.evdeliaRenderSize);
-			value.SetFrameBuffer(this.framebuffer);
-			EVDELIA.Interface.EvdeliaStaticInterface.Self().RenderActor(this.actor.actorInterface, value);
+			EVDELIA.Interface.EvdeliaViewportInterface viewport = this.viewportSwapChain.NextViewport(viewMatrix, GL.GetGPUProjectionMatrix(projectionMatrix, true), near, far, 0, 0, this.evdeliaRenderSize, this.evdeliaRenderSize);
+			viewport.SetFrameBuffer(this.framebuffer);
+			EVDELIA.Interface.EvdeliaStaticInterface.Self().RenderActor(this.actor.actorInterface, viewport);
 			this.depthBlur.SetTexture("_DepthTex", this.framebuffer.renderDepthBuffer);
 			this.depthBlur.SetFloat("_WH", (float)this.evdeliaRenderSize);
 			this.depthBlur.SetFloat("_Iter", (float)this.spreadIterations);
 			this.depthBlur.SetFloat("_Off", this.spreadSize);
-			RenderTexture temporary = RenderTexture.GetTemporary(this.finalRenderSize, this.finalRenderSize, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Linear);
+			RenderTexture blurredTexture = RenderTexture.GetTemporary(this.finalRenderSize, this.finalRenderSize, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Linear);
 			// First pass spreads using the depth buffer. The second softens into the displayed
-			// texture. The temporary is released within the same frame.
-			Graphics.Blit(this.framebuffer.renderColourBuffer, temporary, this.depthBlur);
-			this.gatherBlur.SetFloat("_WH", (float)temporary.width);
+			// texture. The temporary texture is released within the same frame.
+			Graphics.Blit(this.framebuffer.renderColourBuffer, blurredTexture, this.depthBlur);
+			this.gatherBlur.SetFloat("_WH", (float)blurredTexture.width);
 			this.gatherBlur.SetFloat("_Iter", (float)this.gatherIterations);
 			this.gatherBlur.SetFloat("_Off", this.gatherSize);
-			Graphics.Blit(temporary, this.imageTexture, this.gatherBlur);
-			RenderTexture.ReleaseTemporary(temporary);
+			Graphics.Blit(blurredTexture, this.imageTexture, this.gatherBlur);
+			RenderTexture.ReleaseTemporary(blurredTexture);
 		}
 	}
 }
