@@ -99,15 +99,15 @@ namespace EVDELIA
 			viewport.SetFrameBuffer(this.framebuffer);
 			EVDELIA.Interface.EvdeliaStaticInterface.Self().RenderActor(this.actor.actorInterface, viewport);
 			this.depthBlur.SetTexture("_DepthTex", this.framebuffer.renderDepthBuffer);
-			this.depthBlur.SetFloat("_WH", (float)this.evdeliaRenderSize);
-			this.depthBlur.SetFloat("_Iter", (float)this.spreadIterations);
+			this.depthBlur.SetFloat("_WH", this.evdeliaRenderSize);
+			this.depthBlur.SetFloat("_Iter", this.spreadIterations);
 			this.depthBlur.SetFloat("_Off", this.spreadSize);
 			RenderTexture blurredTexture = RenderTexture.GetTemporary(this.finalRenderSize, this.finalRenderSize, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Linear);
 			// First pass spreads using the depth buffer. The second softens into the displayed
 			// texture. The temporary texture is released within the same frame.
 			Graphics.Blit(this.framebuffer.renderColourBuffer, blurredTexture, this.depthBlur);
-			this.gatherBlur.SetFloat("_WH", (float)blurredTexture.width);
-			this.gatherBlur.SetFloat("_Iter", (float)this.gatherIterations);
+			this.gatherBlur.SetFloat("_WH", blurredTexture.width);
+			this.gatherBlur.SetFloat("_Iter", this.gatherIterations);
 			this.gatherBlur.SetFloat("_Off", this.gatherSize);
 			Graphics.Blit(blurredTexture, this.imageTexture, this.gatherBlur);
 			RenderTexture.ReleaseTemporary(blurredTexture);
