@@ -13,10 +13,6 @@ namespace EVDELIA
 
 		private float sizeMultiplier = 0.6f;
 
-		public ActorProjectorBlobShadow()
-		{
-		}
-
 		protected void Awake()
 		{
 			// A private copy of the material, so SetHeight's alpha changes affect only this

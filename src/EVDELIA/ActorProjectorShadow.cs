@@ -43,10 +43,6 @@ namespace EVDELIA
 
 		public float gatherSize = 0.5f;
 
-		public ActorProjectorShadow()
-		{
-		}
-
 		private void Start()
 		{
 			this.imageTexture = new RenderTexture(this.finalRenderSize, this.finalRenderSize, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.Linear);
