@@ -33,9 +33,9 @@ namespace EVDELIA
 			{
 				return;
 			}
-			Bounds bound = this.actor.GetBounds();
-			Vector3 size = bound.size / this.actor.transform.lossyScale.x;
-			this.shadow.transform.localPosition = new Vector3(bound.center.x, 0f, bound.center.z);
+			Bounds bounds = this.actor.GetBounds();
+			Vector3 size = bounds.size / this.actor.transform.lossyScale.x;
+			this.shadow.transform.localPosition = new Vector3(bounds.center.x, 0f, bounds.center.z);
 			this.shadow.transform.localEulerAngles = new Vector3(90f, 0f, 90f);
 			this.shadow.transform.localScale = Vector3.one * 1.3f;
 		}
@@ -44,9 +44,9 @@ namespace EVDELIA
 		{
 			this.sizeMultiplier = 0.6f + heightIn * 0.5f;
 			// Alpha halves per unit of height: 0 gives 0.5, 1 gives 0.25, 2 gives 0.125.
-			float single = 0.5f * Mathf.Pow(0.5f, heightIn);
-			single = Mathf.Clamp01(single);
-			this._shadowMaterial.color = new Color(0f, 0f, 0f, single);
+			float alpha = 0.5f * Mathf.Pow(0.5f, heightIn);
+			alpha = Mathf.Clamp01(alpha);
+			this._shadowMaterial.color = new Color(0f, 0f, 0f, alpha);
 		}
 	}
 }
