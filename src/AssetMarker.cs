@@ -147,8 +147,8 @@ public class AssetMarker : MonoBehaviour {
 	}
 
 	public void SetMuted(bool muted) {
-		int num = 0;
-		this.SetMuted(muted, out num);
+		int audioSourceCount = 0;
+		this.SetMuted(muted, out audioSourceCount);
 	}
 
 	/// <summary>
