@@ -75,7 +75,7 @@ public class AssetButton : MonoBehaviour {
 		// resolves.
 		this.FakeDownloadRequired();
 
-		System.Action undoAction = delegate {
+		System.Action deleteFilesAction = delegate {
 			this.downloadWatcher._ResetState();
 			// Forces the required state regardless of which files remain on disk.
 			PrepareDownloadWatcher(true);
@@ -94,11 +94,11 @@ public class AssetButton : MonoBehaviour {
 			}
         };
 
-		System.Action purgeAction = delegate {
+		System.Action undoDeleteAction = delegate {
 			this.DownloadFinished();
 		};
 
-        OldToastManager.instance.DisplayToast("Asset Deleted", "UNDO", undoAction, purgeAction);
+        OldToastManager.instance.DisplayToast("Asset Deleted", "UNDO", deleteFilesAction, undoDeleteAction);
 	}
 
 	/// <summary>
