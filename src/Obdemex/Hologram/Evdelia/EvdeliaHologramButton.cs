@@ -220,7 +220,7 @@ namespace Obdemex.Hologram.Evdelia
                 // module arrives.
                 fileDownloader.gameObject.SetActive(true);
 
-                System.Action undo = delegate ()
+                System.Action deleteFiles = delegate ()
                 {
                     foreach (var sceneDescriptorPointer in hologram.scenes)
                     {
@@ -248,12 +248,12 @@ namespace Obdemex.Hologram.Evdelia
                         .SetEventValue(0));
                 };
 
-                System.Action finished = delegate ()
+                System.Action undoDelete = delegate ()
                 {
                     fileDownloader.gameObject.SetActive(false);
                 };
 
-                toastManager.DisplayToast("Deleted local files for " + hologram.name, "UNDO", undo, finished);
+                toastManager.DisplayToast("Deleted local files for " + hologram.name, "UNDO", deleteFiles, undoDelete);
             });
         }
 
