@@ -180,9 +180,9 @@ namespace Obdemex.Hologram {
 
 			// Only EVDELIA holograms are reported. The name is stored before the notification fires
 			// because the analytics listener reads it back.
-			EvdeliaHologram hvrhologram = marker.hologram as EvdeliaHologram;
-			if (hvrhologram != null) {
-				lastPlacedHologramName = ((EvdeliaHologram)marker.hologram).name;
+			EvdeliaHologram evdeliaHologram = marker.hologram as EvdeliaHologram;
+			if (evdeliaHologram != null) {
+				lastPlacedHologramName = evdeliaHologram.name;
 				NotificationManager.Invoke(HOLOGRAM_ADDED_TO_SCENE);
 			}
 
@@ -200,10 +200,10 @@ namespace Obdemex.Hologram {
 			string name = string.Empty;
 			string nickname = string.Empty;
 			foreach (HologramMarker marker in _markers) {
-				EvdeliaHologram hvrhologram = marker.hologram as EvdeliaHologram;
-				if (hvrhologram == null) { continue; }
-				name = hvrhologram.name;
-				nickname = hvrhologram._sceneInstance.sceneDescriptor.description;
+				EvdeliaHologram evdeliaHologram = marker.hologram as EvdeliaHologram;
+				if (evdeliaHologram == null) { continue; }
+				name = evdeliaHologram.name;
+				nickname = evdeliaHologram._sceneInstance.sceneDescriptor.description;
 				retval.Add(name + " - " + nickname);
 			}
 			return retval.ToArray();
