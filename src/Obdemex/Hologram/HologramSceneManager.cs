@@ -102,7 +102,7 @@ namespace Obdemex.Hologram {
 		}
 
 		public void AddHologram(Hologram hologram) {
-			HologramMarker marker = (HologramMarker)GameObject.Instantiate(markerPrefab);
+			HologramMarker marker = GameObject.Instantiate(markerPrefab);
 			// Kept hidden until depth placement succeeds and activates it.
 			marker.gameObject.SetActive(false);
 			marker.SetSelectionMaterial(Color.red);
@@ -293,8 +293,7 @@ namespace Obdemex.Hologram {
 		}
 
 		void _DebugRay(Ray ray) {
-			Vector3 direction = ray.direction;
-			ray.direction = direction;
+			ray.direction = ray.direction;
 
 			LineRenderer lr = gameObject.GetComponent<LineRenderer>();
 			if (lr == null) {
