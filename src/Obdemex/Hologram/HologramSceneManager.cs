@@ -50,7 +50,7 @@ namespace Obdemex.Hologram {
 		public Text hologramNameText;
 
 		protected float minimumScale = 0.05f;
-		protected float maximuimScale = 10f;
+		protected float maximumScale = 10f;
 
 		protected Vector2 fingerDragOffset;
 
@@ -170,7 +170,7 @@ namespace Obdemex.Hologram {
 			// The start scale is a third of the camera distance, clamped to 0.05..10. Results
 			// between 0.5 and 2 (about 1.5 to 6 m) snap to 1. For example, 9 m gives 3 and 0.6 m
 			// gives 0.2.
-			float initialScale = Mathf.Clamp(Vector3.Distance(position, _cameraManager.camera.transform.position) / 3, minimumScale, maximuimScale);
+			float initialScale = Mathf.Clamp(Vector3.Distance(position, _cameraManager.camera.transform.position) / 3, minimumScale, maximumScale);
 			if (initialScale > 0.5f && initialScale < 2f) {
 				initialScale = 1;
 			}
@@ -583,7 +583,7 @@ namespace Obdemex.Hologram {
 			// The step grows with scale^1.1 and frame time, so zoom speed feels proportional at
 			// any size and frame rate. For example, scale 1, dt 0.016 and step 10 add 0.16.
 			scaleStep = Mathf.Pow(_selectedMarker.scale, 1.1f) * Time.deltaTime * scaleStep;
-			float scale = Mathf.Clamp(_selectedMarker.scale + scaleStep, minimumScale, maximuimScale);
+			float scale = Mathf.Clamp(_selectedMarker.scale + scaleStep, minimumScale, maximumScale);
 			_selectedMarker.SetScale(scale);
 
 			scaleText.text = (_selectedMarker.scale * 100.0f).ToString("###,###") + "%";
