@@ -222,9 +222,9 @@ namespace Obdemex.Hologram.Evdelia
         /// </summary>
         private void DownloadGroup(EvdeliaHologram hologram)
         {
-            foreach (var group in hologram.scenes)
+            foreach (var sceneDescriptorPointer in hologram.scenes)
             {
-                SceneDescriptor currentSceneDescriptor = SceneDescriptor.GetSceneDescriptor(group.key);
+                SceneDescriptor currentSceneDescriptor = SceneDescriptor.GetSceneDescriptor(sceneDescriptorPointer.key);
                 DownloadScene(currentSceneDescriptor, hologram);
             }
 
