@@ -112,9 +112,9 @@ namespace Obdemex.Hologram.Evdelia
 
             for (int i = 0; i < scenes.Count(); i++)
             {
-                var group = scenes[i];
+                var sceneDescriptorPointer = scenes[i];
 
-                SceneDescriptor currentSceneDescriptor = SceneDescriptor.GetSceneDescriptor(group.key);
+                SceneDescriptor currentSceneDescriptor = SceneDescriptor.GetSceneDescriptor(sceneDescriptorPointer.key);
 
                 SceneDescriptorButton newButton = UnityEngine.Object.Instantiate<SceneDescriptorButton>(hologramMenuManager.sceneDescriptorButton);
                 newButton.hologram = this;
