@@ -135,14 +135,12 @@ namespace Obdemex.Hologram.Evdelia
                 // untouched.
                 newButton.material = UnityEngine.Object.Instantiate(packMaterial);
 
-                var thisScene = currentSceneDescriptor;
                 newButton.onSelect.AddListener(delegate ()
                 {
                     foreach (var button in buttons)
                     {
-                        // The object cast compares references and bypasses any == overload.
                         // Selecting one button deselects all the others.
-                        if ((object)button.sceneDescriptor != (object)thisScene)
+                        if (button.sceneDescriptor != currentSceneDescriptor)
                             button.Deselect();
                     }
                 });
