@@ -106,9 +106,9 @@ namespace Obdemex.Hologram.Evdelia
 		internal void Select (bool resetPosition)
 		{
 			// The progress bar takes the background colour at half alpha.
-			var meshRendererMaterial = this.material.color;
-			meshRendererMaterial.a = 0.5f;
-			this.progressBar.color = meshRendererMaterial;
+			var progressColor = this.material.color;
+			progressColor.a = 0.5f;
+			this.progressBar.color = progressColor;
 			
 			this._selected = true;
 			// if a sceneInstance already exists...
@@ -146,8 +146,8 @@ namespace Obdemex.Hologram.Evdelia
 			foreach(var actor in hologram._sceneInstance.actors)
 			{
 				// Each actor points back to the marker so hits on it resolve to this hologram.
-				var marker = actor.gameObject.AddComponent<HologramMarkerPointer>();
-				marker.marker = hologram.marker;
+				var pointer = actor.gameObject.AddComponent<HologramMarkerPointer>();
+				pointer.marker = hologram.marker;
 			}
 
 			// Reapplies the marker's current playing, muted and height state to the freshly built
