@@ -97,7 +97,7 @@ namespace Obdemex.Hologram.Evdelia
         /// </summary>
         public void Save()
         {
-            bool saveThisBool = isNew;
+            bool wasNew = isNew;
             isNew = false;
             string packDirectory = ObdemexPaths.ASSET_PACK_DIR;
 
@@ -105,7 +105,7 @@ namespace Obdemex.Hologram.Evdelia
 
             File.WriteAllText(packDirectory + "/" + id + ".pack", json);
 
-            isNew = saveThisBool;
+            isNew = wasNew;
         }
 
         protected override bool ParseJsonProperty(string propertyName, JsonReader reader)
