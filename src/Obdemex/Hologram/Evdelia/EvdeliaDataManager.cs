@@ -157,12 +157,12 @@ namespace Obdemex.Hologram.Evdelia
                 // The token sent with this request is compared with the current one, so a response
                 // for a previous account is thrown away. _downloadQueued is already clear, so the
                 // re-request below is not blocked.
-                string query = NetworkManager.ParseQueryString(www.url).Get("id_token");
+                string sentIdToken = NetworkManager.ParseQueryString(www.url).Get("id_token");
                 string idToken = GoogleSignin.GetIdToken();
 
                 // User has logged out or logged in to a different account via
                 // third party login manager
-                if (query == null || idToken != query || idToken == string.Empty)
+                if (sentIdToken == null || idToken != sentIdToken || idToken == string.Empty)
                 {
                     // Redownload packs for the account now signed in, if any
                     if (idToken != string.Empty)
