@@ -695,7 +695,7 @@ public class ARSceneManager : MonoBehaviour, ITangoDepth, ITangoLifecycle {
         }
 
         // NOTE: Quaternion.LookAt uses its forward vector as the 3rd parameter and its up vector as the 2nd parameter
-        GameObject newObject = Instantiate(obj, position, Quaternion.LookRotation(-atRight, up)) as GameObject;
+        GameObject newObject = Instantiate(obj, position, Quaternion.LookRotation(-atRight, up));
         newObject.SetActive(true);
         newObject.transform.SetParent(null);
         newObject.transform.localScale = Vector3.one * globalScale;

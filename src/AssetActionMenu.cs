@@ -37,7 +37,7 @@ public class AssetActionMenu : MonoBehaviour {
 
 
 			foreach (AssetAction assetAction in this.assetActions) {
-				AssetActionButton actionButton = Instantiate(this.assetActionButtonPrefab) as AssetActionButton;
+				AssetActionButton actionButton = Instantiate(this.assetActionButtonPrefab);
 				actionButton.transform.SetParent(this.transform);
 				actionButton.transform.localScale = Vector3.one;
 				// The new button is now last; this moves it just before the previous last child,

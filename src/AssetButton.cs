@@ -132,7 +132,7 @@ public class AssetButton : MonoBehaviour {
 	public void DownloadFinished() {
 		this.onDownloadFinished.Invoke();
 
-		GameObject assetTransform = Instantiate(this.genericObject) as GameObject;
+		GameObject assetTransform = Instantiate(this.genericObject);
 		int index = 0;
 		foreach (SceneDescriptor sceneDescriptor in sceneDescriptors) {
 			GameObject sceneTransform = new GameObject();
@@ -164,7 +164,7 @@ public class AssetButton : MonoBehaviour {
 	/// descriptor is re-resolved by key.
 	/// </summary>
 	public GameObject GetAssetMarker() {
-		GameObject assetTransform = Instantiate(this.genericObject) as GameObject;
+		GameObject assetTransform = Instantiate(this.genericObject);
         foreach (SceneDescriptor descriptor in sceneDescriptors)
         {
             SceneDescriptor sceneDescriptor = SceneDescriptor.GetSceneDescriptor(descriptor.key);

@@ -115,7 +115,7 @@ public class AssetPackButton : MonoBehaviour {
 		}
 
 		foreach(ObdemexAsset obdemexAssetry in this.obdemexAssetPack.actionLists){
-			AssetButton assetButton = Instantiate(this.genericAssetButton) as AssetButton;
+			AssetButton assetButton = Instantiate(this.genericAssetButton);
 
 			assetButton.transform.SetParent(this.transform);
 			assetButton.transform.localScale = Vector3.one;

@@ -7,7 +7,7 @@ public class TangoBrush : MonoBehaviour {
 
 	public void ConnectNewChild()
 	{
-		currentChild = (GameObject)Instantiate (childprefab);
+		currentChild = Instantiate (childprefab);
 		currentChild.transform.SetParent(this.transform);
 		// SetParent kept world values, so reset local scale, rotation and offset to the prefab's.
 		currentChild.transform.localScale = Vector3.one;
