@@ -114,20 +114,20 @@ public class AssetPackButton : MonoBehaviour {
 			}
 		}
 
-		foreach(ObdemexAsset obdemexAssetry in this.obdemexAssetPack.actionLists){
+		foreach(ObdemexAsset obdemexAsset in this.obdemexAssetPack.actionLists){
 			AssetButton assetButton = Instantiate(this.genericAssetButton);
 
 			assetButton.transform.SetParent(this.transform);
 			assetButton.transform.localScale = Vector3.one;
 
 
-			assetButton.obdemexAsset = obdemexAssetry;
-			foreach(SceneDescriptor descriptor in obdemexAssetry.scenes){
+			assetButton.obdemexAsset = obdemexAsset;
+			foreach(SceneDescriptor descriptor in obdemexAsset.scenes){
 				assetButton.sceneDescriptors.Add(descriptor);
 			}
 
-			assetButton.name = obdemexAssetry.name;
-			assetButton.assetName = obdemexAssetry.name;
+			assetButton.name = obdemexAsset.name;
+			assetButton.assetName = obdemexAsset.name;
 			
 			if(this.background != null) {
 				assetButton.material = this.background.material;
