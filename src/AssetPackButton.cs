@@ -39,13 +39,13 @@ public class AssetPackButton : MonoBehaviour {
         if (assetButton != null) {
             // Stays true only if no scene of this button has id 0. Download preparation and
             // thumbnail loading run only in that case.
-            bool anyUnpublished = true;
+            bool allPublished = true;
             bool anyNew = false;
             int index = 0;
             foreach (SceneDescriptor sd in assetButton.sceneDescriptors)
             {
                 if (sd.id == 0){
-                    anyUnpublished = false;
+                    allPublished = false;
                 }
                 anyNew |= sd.isNew;
                 index++;
@@ -55,7 +55,7 @@ public class AssetPackButton : MonoBehaviour {
 			assetButton.onDownloadFinished.AddListener(this.SortAssets);
             assetButton.onDownloadRequired.AddListener(this.SortAssets);
 
-            if (anyUnpublished) {
+            if (allPublished) {
                 assetButton.PrepareDownloadWatcher();
                 OldThumbnailDownloader.LoadThumbnail(assetButton, this.obdemexAssetPack.id + string.Empty);
             }
