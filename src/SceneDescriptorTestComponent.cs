@@ -1,10 +1,7 @@
 using UnityEngine;
-using IOStringReader = System.IO.StringReader;
-using IOStringWriter = System.IO.StringWriter;
+using System.IO;
 using Newtonsoft.Json;
 using EVDELIA;
-using IOTextWriter = System.IO.TextWriter;
-using IOTextReader = System.IO.TextReader;
 
 /// <summary>
 /// On Start, round-trips a sample scene through SceneDescriptor.FromJson and ToJson, then logs the
@@ -121,13 +118,13 @@ public class SceneDescriptorTestComponent : MonoBehaviour {
         ";
 
         // Any parse failure throws out of Start before either log line is written.
-        JsonTextReader reader = new JsonTextReader(new IOStringReader(jsonString));
+        JsonTextReader reader = new JsonTextReader(new StringReader(jsonString));
         SceneDescriptor sceneDescriptor = new SceneDescriptor();
         sceneDescriptor.FromJson(reader);
 
         Debug.Log("After finish deserilization");
 
-        IOStringWriter stringWriter = new IOStringWriter();
+        StringWriter stringWriter = new StringWriter();
         JsonTextWriter writer = new JsonTextWriter(stringWriter);
         sceneDescriptor.ToJson(writer);
 
