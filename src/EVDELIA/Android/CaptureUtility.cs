@@ -83,7 +83,7 @@ namespace EVDELIA.Android
 			// Orders the sides to match orientation: landscape ends with width ≥ height, every
 			// other orientation with height ≥ width. For example, 1080×1920 in landscape becomes
 			// 1920×1080.
-			if (Screen.orientation == ScreenOrientation.LandscapeLeft | Screen.orientation == ScreenOrientation.LandscapeLeft | Screen.orientation == ScreenOrientation.LandscapeRight)
+			if (Screen.orientation == ScreenOrientation.LandscapeLeft | Screen.orientation == ScreenOrientation.LandscapeRight)
 			{
 				if (num < num1)
 				{
