@@ -72,31 +72,31 @@ namespace EVDELIA.Android
 			{
 				return;
 			}
-			int num = ResolutionUtility.currentResolution.width;
-			int num1 = ResolutionUtility.currentResolution.height;
+			int width = ResolutionUtility.currentResolution.width;
+			int height = ResolutionUtility.currentResolution.height;
 			// A zero width or height falls back to the screen size.
-			if (num == 0 | num1 == 0)
+			if (width == 0 | height == 0)
 			{
-				num = Screen.width;
-				num1 = Screen.height;
+				width = Screen.width;
+				height = Screen.height;
 			}
 			// Orders the sides to match orientation: landscape ends with width ≥ height, every
 			// other orientation with height ≥ width. For example, 1080×1920 in landscape becomes
 			// 1920×1080.
 			if (Screen.orientation == ScreenOrientation.LandscapeLeft | Screen.orientation == ScreenOrientation.LandscapeRight)
 			{
-				if (num < num1)
+				if (width < height)
 				{
-					int num2 = num;
-					num = num1;
-					num1 = num2;
+					int swap = width;
+					width = height;
+					height = swap;
 				}
 			}
-			else if (num > num1)
+			else if (width > height)
 			{
-				int num3 = num;
-				num = num1;
-				num1 = num3;
+				int swap = width;
+				width = height;
+				height = swap;
 			}
 			// Texture size is the oriented size divided by SCREENSIZE_DIVISOR, with a 24-bit depth
 			// buffer. The previous texture's memory is released.
@@ -104,7 +104,7 @@ namespace EVDELIA.Android
 			{
 				this.renderTexture.Release();
 			}
-			this.renderTexture = new RenderTexture((int)((float)num / ObdemexConsts.SCREENSIZE_DIVISOR), (int)((float)num1 / ObdemexConsts.SCREENSIZE_DIVISOR), 24);
+			this.renderTexture = new RenderTexture((int)((float)width / ObdemexConsts.SCREENSIZE_DIVISOR), (int)((float)height / ObdemexConsts.SCREENSIZE_DIVISOR), 24);
 			// QualitySettings reports 0 when antialiasing is off, but a RenderTexture needs at
 			// least 1 sample.
 			this.renderTexture.antiAliasing = Mathf.Max(QualitySettings.antiAliasing, 1);
@@ -115,20 +115,20 @@ namespace EVDELIA.Android
 			this.clipLoggingList.Clear();
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				AndroidJavaClass androidJavaClass = new AndroidJavaClass("com.cydafen.androidutils.capture.GLCaptureOverlay");
+				AndroidJavaClass captureOverlay = new AndroidJavaClass("com.cydafen.androidutils.capture.GLCaptureOverlay");
 				// The native overlay reads the watermark by its GPU texture handle. Landscape uses
 				// scale 0.25, portrait 0.5.
-				androidJavaClass.SetStatic<int>("textureID", this.watermarkTexture.GetNativeTexturePtr().ToInt32());
-				if (num >= num1)
+				captureOverlay.SetStatic<int>("textureID", this.watermarkTexture.GetNativeTexturePtr().ToInt32());
+				if (width >= height)
 				{
-					androidJavaClass.SetStatic<float>("scale", 0.25f);
+					captureOverlay.SetStatic<float>("scale", 0.25f);
 				}
 				else
 				{
-					androidJavaClass.SetStatic<float>("scale", 0.5f);
+					captureOverlay.SetStatic<float>("scale", 0.5f);
 				}
-				androidJavaClass.SetStatic<float>("width", (float)num);
-				androidJavaClass.SetStatic<float>("height", (float)num1);
+				captureOverlay.SetStatic<float>("width", (float)width);
+				captureOverlay.SetStatic<float>("height", (float)height);
 			}
 		}
 
