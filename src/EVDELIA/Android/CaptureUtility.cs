@@ -104,7 +104,7 @@ namespace EVDELIA.Android
 			{
 				this.renderTexture.Release();
 			}
-			this.renderTexture = new RenderTexture((int)((float)width / ObdemexConsts.SCREENSIZE_DIVISOR), (int)((float)height / ObdemexConsts.SCREENSIZE_DIVISOR), 24);
+			this.renderTexture = new RenderTexture((int)(width / ObdemexConsts.SCREENSIZE_DIVISOR), (int)(height / ObdemexConsts.SCREENSIZE_DIVISOR), 24);
 			// QualitySettings reports 0 when antialiasing is off, but a RenderTexture needs at
 			// least 1 sample.
 			this.renderTexture.antiAliasing = Mathf.Max(QualitySettings.antiAliasing, 1);
@@ -127,8 +127,8 @@ namespace EVDELIA.Android
 				{
 					captureOverlay.SetStatic<float>("scale", 0.5f);
 				}
-				captureOverlay.SetStatic<float>("width", (float)width);
-				captureOverlay.SetStatic<float>("height", (float)height);
+				captureOverlay.SetStatic<float>("width", width);
+				captureOverlay.SetStatic<float>("height", height);
 			}
 		}
 
@@ -304,7 +304,7 @@ namespace EVDELIA.Android
 						int assetMarkerCount = aRSceneManager.GetAssetMarkerCount();
 						string str1 = (assetMarkerCount < 5 ? string.Format("NumberOfCharacters - {0}", assetMarkerCount) : "NumberOfCharacters - 5+");
 						AssetMarker[] assetMarkerArray = UnityEngine.Object.FindObjectsOfType<AssetMarker>();
-						for (int i = 0; i < (int)assetMarkerArray.Length; i++)
+						for (int i = 0; i < assetMarkerArray.Length; i++)
 						{
 							assetMarkerArray[i].LogCurrentScene("Create", "UsedCharacterPose");
 						}
@@ -332,7 +332,7 @@ namespace EVDELIA.Android
 						// The pose list must be at least as long as the name list.
 						CaptureUtility.LoggingClip loggingClip = new CaptureUtility.LoggingClip();
 						AssetMarker[] assetMarkerArray1 = UnityEngine.Object.FindObjectsOfType<AssetMarker>();
-						for (int j = 0; j < (int)assetMarkerArray1.Length; j++)
+						for (int j = 0; j < assetMarkerArray1.Length; j++)
 						{
 							AssetMarker assetMarker = assetMarkerArray1[j];
 							assetMarker.GetCurrentSceneNamesAndPoses(out List<string> strs, out List<string> strs1);
@@ -387,7 +387,7 @@ namespace EVDELIA.Android
 					int assetMarkerCount = aRSceneManager.GetAssetMarkerCount();
 					string str = (assetMarkerCount < 5 ? string.Format("NumberOfCharacters - {0}", assetMarkerCount) : "NumberOfCharacters - 5+");
 					AssetMarker[] assetMarkerArray = UnityEngine.Object.FindObjectsOfType<AssetMarker>();
-					for (int i = 0; i < (int)assetMarkerArray.Length; i++)
+					for (int i = 0; i < assetMarkerArray.Length; i++)
 					{
 						assetMarkerArray[i].LogCurrentScene("Create", "UsedCharacterPose");
 					}
@@ -436,7 +436,7 @@ namespace EVDELIA.Android
 			{
 				foreach (CaptureUtility.LoggingActor actor in this.actors)
 				{
-					GA.LogEvent(categoryName, eventName, string.Concat(actor.name, " - ", actor.pose), (long)0);
+					GA.LogEvent(categoryName, eventName, string.Concat(actor.name, " - ", actor.pose), 0);
 				}
 			}
 		}
