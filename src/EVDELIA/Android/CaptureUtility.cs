@@ -189,22 +189,22 @@ namespace EVDELIA.Android
 			{
 				// The name stamp is local time as yyyyMMddHHmmss. Two saves in the same second get
 				// the same path.
-				string str = string.Empty + DateTime.Now.Year.ToString("D4") + string.Empty + DateTime.Now.Month.ToString("D2") + string.Empty + DateTime.Now.Day.ToString("D2") + string.Empty + DateTime.Now.Hour.ToString("D2") + string.Empty + DateTime.Now.Minute.ToString("D2") + string.Empty + DateTime.Now.Second.ToString("D2");
+				string stamp = string.Empty + DateTime.Now.Year.ToString("D4") + string.Empty + DateTime.Now.Month.ToString("D2") + string.Empty + DateTime.Now.Day.ToString("D2") + string.Empty + DateTime.Now.Hour.ToString("D2") + string.Empty + DateTime.Now.Minute.ToString("D2") + string.Empty + DateTime.Now.Second.ToString("D2");
 				string externalPublicDirectory = AndroidFileUtils.GetExternalPublicDirectory();
-				string[] strArrays = new string[] { externalPublicDirectory, "/", this.publicStorageFolder, "/", this.videoFilePrefix, "_", str, ".mp4" };
-				string str1 = string.Concat(strArrays);
+				string[] strArrays = new string[] { externalPublicDirectory, "/", this.publicStorageFolder, "/", this.videoFilePrefix, "_", stamp, ".mp4" };
+				string videoPath = string.Concat(strArrays);
 				AudioConfiguration configuration = AudioSettings.GetConfiguration();
 				// The speaker-mode enum value is passed as the channel count, with 0 replaced by
 				// 2.
-				int num = (int)configuration.speakerMode;
-				if (num == 0)
+				int channels = (int)configuration.speakerMode;
+				if (channels == 0)
 				{
-					num = 2;
+					channels = 2;
 				}
 				// The native callbacks run off Unity's main thread. They are queued to
 				// MainThreadDispatcher so the gallery notification and onSuccess/onFail run on it.
-				this.captureUtilityNative.Call("finishAsync", new object[] { str1, configuration.sampleRate, num, new AndroidJavaRunnable(() => MainThreadDispatcher.instance.Enqueue(() => {
-					PreviewFileUtility.NotifyGalleryAboutFile(str1);
+				this.captureUtilityNative.Call("finishAsync", new object[] { videoPath, configuration.sampleRate, channels, new AndroidJavaRunnable(() => MainThreadDispatcher.instance.Enqueue(() => {
+					PreviewFileUtility.NotifyGalleryAboutFile(videoPath);
 					onSuccess();
 				})), new AndroidJavaRunnable(() => MainThreadDispatcher.instance.Enqueue(() => onFail())) });
 				CaptureManager captureManager = UnityEngine.Object.FindObjectOfType<CaptureManager>();
@@ -216,10 +216,10 @@ namespace EVDELIA.Android
 				}
 			}
 			// The label caps at "5+" for five or more clips.
-			string str2 = (this.clipLoggingList.Count < 5 ? string.Format("CutSceneCount - {0}", this.clipLoggingList.Count) : "CutSceneCount - 5+");
+			string cutSceneLabel = (this.clipLoggingList.Count < 5 ? string.Format("CutSceneCount - {0}", this.clipLoggingList.Count) : "CutSceneCount - 5+");
 			// Total length is the sum of clip durations; clips of 2.5 s and 4 s give 6.5.
-			float single = this.clipLoggingList.Aggregate<CaptureUtility.LoggingClip, float>(0f, (float total, CaptureUtility.LoggingClip clip) => total + clip.duration);
-			UnityEngine.Debug.Log(string.Concat("FINISH RECORDING VIDEO WITH DURATION: ", single));
+			float totalDuration = this.clipLoggingList.Aggregate<CaptureUtility.LoggingClip, float>(0f, (float total, CaptureUtility.LoggingClip clip) => total + clip.duration);
+			UnityEngine.Debug.Log(string.Concat("FINISH RECORDING VIDEO WITH DURATION: ", totalDuration));
 			foreach (CaptureUtility.LoggingClip loggingClip in this.clipLoggingList)
 			{
 			}
@@ -284,8 +284,8 @@ namespace EVDELIA.Android
 						{
 							// The audio temp filename is read after native start, and audio begins
 							// in the same frame as video.
-							string str = this.captureUtilityNative.Call<string>("getCurrentTempAudioFilename", new object[0]);
-							this.audioRecorder.StartRecording(str);
+							string audioPath = this.captureUtilityNative.Call<string>("getCurrentTempAudioFilename", new object[0]);
+							this.audioRecorder.StartRecording(audioPath);
 						}
 						// Clip length uses scaled game time. startTime uses real time instead.
 						this.clipStartTime = Time.time;
@@ -300,21 +300,21 @@ namespace EVDELIA.Android
 					}
 					case CaptureUtility.State.CAPTURING_IMAGE:
 					{
-						ARSceneManager aRSceneManager = UnityEngine.Object.FindObjectOfType<ARSceneManager>();
-						int assetMarkerCount = aRSceneManager.GetAssetMarkerCount();
-						string str1 = (assetMarkerCount < 5 ? string.Format("NumberOfCharacters - {0}", assetMarkerCount) : "NumberOfCharacters - 5+");
-						AssetMarker[] assetMarkerArray = UnityEngine.Object.FindObjectsOfType<AssetMarker>();
-						for (int i = 0; i < assetMarkerArray.Length; i++)
+						ARSceneManager arSceneManager = UnityEngine.Object.FindObjectOfType<ARSceneManager>();
+						int assetMarkerCount = arSceneManager.GetAssetMarkerCount();
+						string characterCountLabel = (assetMarkerCount < 5 ? string.Format("NumberOfCharacters - {0}", assetMarkerCount) : "NumberOfCharacters - 5+");
+						AssetMarker[] assetMarkers = UnityEngine.Object.FindObjectsOfType<AssetMarker>();
+						for (int i = 0; i < assetMarkers.Length; i++)
 						{
-							assetMarkerArray[i].LogCurrentScene("Create", "UsedCharacterPose");
+							assetMarkers[i].LogCurrentScene("Create", "UsedCharacterPose");
 						}
 						// Reset first, so the screenshot is taken once per request.
 						this.state = CaptureUtility.State.NONE;
-						string str2 = string.Empty + DateTime.Now.Year.ToString("D4") + string.Empty + DateTime.Now.Month.ToString("D2") + string.Empty + DateTime.Now.Day.ToString("D2") + string.Empty + DateTime.Now.Hour.ToString("D2") + string.Empty + DateTime.Now.Minute.ToString("D2") + string.Empty + DateTime.Now.Second.ToString("D2");
+						string stamp = string.Empty + DateTime.Now.Year.ToString("D4") + string.Empty + DateTime.Now.Month.ToString("D2") + string.Empty + DateTime.Now.Day.ToString("D2") + string.Empty + DateTime.Now.Hour.ToString("D2") + string.Empty + DateTime.Now.Minute.ToString("D2") + string.Empty + DateTime.Now.Second.ToString("D2");
 						string externalPublicDirectory = AndroidFileUtils.GetExternalPublicDirectory();
-						string[] strArrays = new string[] { externalPublicDirectory, "/", this.publicStorageFolder, "/", this.imageFilePrefix, "_", str2, ".png" };
-						string str3 = string.Concat(strArrays);
-						this.captureUtilityNative.Call("takeScreenshot", new object[] { AndroidUtils.GetCurrentActivity(), this.renderTexture.width, this.renderTexture.height, this.renderTexture.GetNativeTexturePtr().ToInt32(), str3 });
+						string[] strArrays = new string[] { externalPublicDirectory, "/", this.publicStorageFolder, "/", this.imageFilePrefix, "_", stamp, ".png" };
+						string imagePath = string.Concat(strArrays);
+						this.captureUtilityNative.Call("takeScreenshot", new object[] { AndroidUtils.GetCurrentActivity(), this.renderTexture.width, this.renderTexture.height, this.renderTexture.GetNativeTexturePtr().ToInt32(), imagePath });
 						// The watermark component is removed once the screenshot call has been
 						// issued.
 						UnityEngine.Object.Destroy(this.watermarkUtility);
@@ -331,17 +331,17 @@ namespace EVDELIA.Android
 						// Each stop logs one clip holding every name/pose pair from all markers.
 						// The pose list must be at least as long as the name list.
 						CaptureUtility.LoggingClip loggingClip = new CaptureUtility.LoggingClip();
-						AssetMarker[] assetMarkerArray1 = UnityEngine.Object.FindObjectsOfType<AssetMarker>();
-						for (int j = 0; j < assetMarkerArray1.Length; j++)
+						AssetMarker[] assetMarkers = UnityEngine.Object.FindObjectsOfType<AssetMarker>();
+						for (int j = 0; j < assetMarkers.Length; j++)
 						{
-							AssetMarker assetMarker = assetMarkerArray1[j];
-							assetMarker.GetCurrentSceneNamesAndPoses(out List<string> strs, out List<string> strs1);
-							for (int k = 0; k < strs.Count; k++)
+							AssetMarker assetMarker = assetMarkers[j];
+							assetMarker.GetCurrentSceneNamesAndPoses(out List<string> names, out List<string> poses);
+							for (int k = 0; k < names.Count; k++)
 							{
 								CaptureUtility.LoggingActor loggingActor = new CaptureUtility.LoggingActor
 								{
-									name = strs[k],
-									pose = strs1[k]
+									name = names[k],
+									pose = poses[k]
 								};
 								loggingClip.actors.Add(loggingActor);
 							}
@@ -383,16 +383,16 @@ namespace EVDELIA.Android
 				case CaptureUtility.State.CAPTURING_IMAGE:
 				{
 					UnityEngine.Debug.Log("iOS: Capture state CAPTURING_IMAGE");
-					ARSceneManager aRSceneManager = UnityEngine.Object.FindObjectOfType<ARSceneManager>();
-					int assetMarkerCount = aRSceneManager.GetAssetMarkerCount();
-					string str = (assetMarkerCount < 5 ? string.Format("NumberOfCharacters - {0}", assetMarkerCount) : "NumberOfCharacters - 5+");
-					AssetMarker[] assetMarkerArray = UnityEngine.Object.FindObjectsOfType<AssetMarker>();
-					for (int i = 0; i < assetMarkerArray.Length; i++)
+					ARSceneManager arSceneManager = UnityEngine.Object.FindObjectOfType<ARSceneManager>();
+					int assetMarkerCount = arSceneManager.GetAssetMarkerCount();
+					string characterCountLabel = (assetMarkerCount < 5 ? string.Format("NumberOfCharacters - {0}", assetMarkerCount) : "NumberOfCharacters - 5+");
+					AssetMarker[] assetMarkers = UnityEngine.Object.FindObjectsOfType<AssetMarker>();
+					for (int i = 0; i < assetMarkers.Length; i++)
 					{
-						assetMarkerArray[i].LogCurrentScene("Create", "UsedCharacterPose");
+						assetMarkers[i].LogCurrentScene("Create", "UsedCharacterPose");
 					}
 					this.state = CaptureUtility.State.NONE;
-					string str1 = string.Empty + DateTime.Now.Year.ToString("D4") + string.Empty + DateTime.Now.Month.ToString("D2") + string.Empty + DateTime.Now.Day.ToString("D2") + string.Empty + DateTime.Now.Hour.ToString("D2") + string.Empty + DateTime.Now.Minute.ToString("D2") + string.Empty + DateTime.Now.Second.ToString("D2");
+					string stamp = string.Empty + DateTime.Now.Year.ToString("D4") + string.Empty + DateTime.Now.Month.ToString("D2") + string.Empty + DateTime.Now.Day.ToString("D2") + string.Empty + DateTime.Now.Hour.ToString("D2") + string.Empty + DateTime.Now.Minute.ToString("D2") + string.Empty + DateTime.Now.Second.ToString("D2");
 					break;
 				}
 				case CaptureUtility.State.STOPPING:
