@@ -191,8 +191,7 @@ namespace EVDELIA.Android
 				// the same path.
 				string stamp = string.Empty + DateTime.Now.Year.ToString("D4") + string.Empty + DateTime.Now.Month.ToString("D2") + string.Empty + DateTime.Now.Day.ToString("D2") + string.Empty + DateTime.Now.Hour.ToString("D2") + string.Empty + DateTime.Now.Minute.ToString("D2") + string.Empty + DateTime.Now.Second.ToString("D2");
 				string externalPublicDirectory = AndroidFileUtils.GetExternalPublicDirectory();
-				string[] strArrays = new string[] { externalPublicDirectory, "/", this.publicStorageFolder, "/", this.videoFilePrefix, "_", stamp, ".mp4" };
-				string videoPath = string.Concat(strArrays);
+				string videoPath = string.Concat(new string[] { externalPublicDirectory, "/", this.publicStorageFolder, "/", this.videoFilePrefix, "_", stamp, ".mp4" });
 				AudioConfiguration configuration = AudioSettings.GetConfiguration();
 				// The speaker-mode enum value is passed as the channel count, with 0 replaced by
 				// 2.
@@ -312,8 +311,7 @@ namespace EVDELIA.Android
 						this.state = CaptureUtility.State.NONE;
 						string stamp = string.Empty + DateTime.Now.Year.ToString("D4") + string.Empty + DateTime.Now.Month.ToString("D2") + string.Empty + DateTime.Now.Day.ToString("D2") + string.Empty + DateTime.Now.Hour.ToString("D2") + string.Empty + DateTime.Now.Minute.ToString("D2") + string.Empty + DateTime.Now.Second.ToString("D2");
 						string externalPublicDirectory = AndroidFileUtils.GetExternalPublicDirectory();
-						string[] strArrays = new string[] { externalPublicDirectory, "/", this.publicStorageFolder, "/", this.imageFilePrefix, "_", stamp, ".png" };
-						string imagePath = string.Concat(strArrays);
+						string imagePath = string.Concat(new string[] { externalPublicDirectory, "/", this.publicStorageFolder, "/", this.imageFilePrefix, "_", stamp, ".png" });
 						this.captureUtilityNative.Call("takeScreenshot", new object[] { AndroidUtils.GetCurrentActivity(), this.renderTexture.width, this.renderTexture.height, this.renderTexture.GetNativeTexturePtr().ToInt32(), imagePath });
 						// The watermark component is removed once the screenshot call has been
 						// issued.
