@@ -193,12 +193,12 @@ namespace EVDELIA.Android
 				string externalPublicDirectory = AndroidFileUtils.GetExternalPublicDirectory();
 				string videoPath = string.Concat(new string[] { externalPublicDirectory, "/", this.publicStorageFolder, "/", this.videoFilePrefix, "_", stamp, ".mp4" });
 				AudioConfiguration configuration = AudioSettings.GetConfiguration();
-				// The speaker-mode enum value is passed as the channel count, with 0 replaced by
-				// 2.
+				// The speaker-mode enum value is passed as the channel count, with Raw (0) sent as
+				// Stereo (2).
 				int channels = (int)configuration.speakerMode;
-				if (channels == 0)
+				if (channels == (int)AudioSpeakerMode.Raw)
 				{
-					channels = 2;
+					channels = (int)AudioSpeakerMode.Stereo;
 				}
 				// The native callbacks run off Unity's main thread. They are queued to
 				// MainThreadDispatcher so the gallery notification and onSuccess/onFail run on it.
