@@ -130,7 +130,7 @@ namespace Obdemex.Gallery
 
 			if (_galleryManager.galleryScroll.isAnimating)
 				return 0;
-			SwipeScrollItem swipeScrollItem = (SwipeScrollItem)_galleryManager.galleryScroll.GetCurrentItem();
+			SwipeScrollItem swipeScrollItem = _galleryManager.galleryScroll.GetCurrentItem();
 			if (swipeScrollItem == null)
 				return 1;
 			if (swipeScrollItem.position == position - 1)
