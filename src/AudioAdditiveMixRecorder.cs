@@ -286,7 +286,7 @@ public class AudioAdditiveMixRecorder : MonoBehaviour {
 
 		float sampleMic, sampleSystem;
 		int totalMixLen = Mathf.Min(micSize, mainSoundBufferPtr);
-		double sampleVolCtrl, sampleMinorDevOffset;
+		double sampleVolCtrl, micGain;
 
 		if (outputChannels == 2) {
 			for (int i = 0; i < totalMixLen; i++) {
@@ -298,11 +298,11 @@ public class AudioAdditiveMixRecorder : MonoBehaviour {
 				// 0.33, 0.5 gives 0.5. Frames the envelope never reached are still 0, so they give
 				// gain 1.
 				sampleVolCtrl = mainSoundBufferVolCtrl [i / 2];
-				sampleMinorDevOffset = 1.0f - sampleVolCtrl;
-				sampleMinorDevOffset = System.Math.Max (sampleMinorDevOffset, FADE_DURATION);
+				micGain = 1.0f - sampleVolCtrl;
+				micGain = System.Math.Max (micGain, FADE_DURATION);
 
 				// Clamped so the short conversion cannot overflow.
-				mainSoundBuffer[i] = Mathf.Clamp (sampleSystem + sampleMic * (float) sampleMinorDevOffset, -1.0f, 1.0f);
+				mainSoundBuffer[i] = Mathf.Clamp (sampleSystem + sampleMic * (float) micGain, -1.0f, 1.0f);
 			}
 		}
 		else {
@@ -311,10 +311,10 @@ public class AudioAdditiveMixRecorder : MonoBehaviour {
 				sampleSystem = mainSoundBuffer[i];
 
 				sampleVolCtrl = mainSoundBufferVolCtrl [i];
-				sampleMinorDevOffset = 1.0f - sampleVolCtrl;
-				sampleMinorDevOffset = System.Math.Max (sampleMinorDevOffset, FADE_DURATION);
+				micGain = 1.0f - sampleVolCtrl;
+				micGain = System.Math.Max (micGain, FADE_DURATION);
 
-				mainSoundBuffer[i] = Mathf.Clamp (sampleSystem + sampleMic * (float) sampleMinorDevOffset, -1.0f, 1.0f);
+				mainSoundBuffer[i] = Mathf.Clamp (sampleSystem + sampleMic * (float) micGain, -1.0f, 1.0f);
 			}
 		}
 
