@@ -23,10 +23,6 @@ namespace Obdemex.Login
 
 		#region Unity Methods
 
-		public AndroidLoginManager()
-		{
-		}
-
 		public override void Start()
 		{
 			base.Start();
