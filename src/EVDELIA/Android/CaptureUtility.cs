@@ -48,10 +48,6 @@ namespace EVDELIA.Android
 
 		private Material overlayMaterial;
 
-		public CaptureUtility()
-		{
-		}
-
 		private void Start()
 		{
 			this.currentActivity = AndroidUtils.GetCurrentActivity();
@@ -219,9 +215,6 @@ namespace EVDELIA.Android
 			// Total length is the sum of clip durations; clips of 2.5 s and 4 s give 6.5.
 			float totalDuration = this.clipLoggingList.Aggregate<CaptureUtility.LoggingClip, float>(0f, (float total, CaptureUtility.LoggingClip clip) => total + clip.duration);
 			UnityEngine.Debug.Log(string.Concat("FINISH RECORDING VIDEO WITH DURATION: ", totalDuration));
-			foreach (CaptureUtility.LoggingClip loggingClip in this.clipLoggingList)
-			{
-			}
 			// The log is cleared whether or not the save succeeds, and on every platform.
 			this.clipLoggingList.Clear();
 		}
@@ -411,10 +404,6 @@ namespace EVDELIA.Android
 			public string name;
 
 			public string pose;
-
-			public LoggingActor()
-			{
-			}
 		}
 
 		private class LoggingClip
@@ -422,10 +411,6 @@ namespace EVDELIA.Android
 			public List<CaptureUtility.LoggingActor> actors = new List<CaptureUtility.LoggingActor>();
 
 			public float duration;
-
-			public LoggingClip()
-			{
-			}
 
 			/// <summary>
 			/// Sends one event per actor, labelled "name - pose", with value 0.
