@@ -55,7 +55,7 @@ namespace EVDELIA.Android
 			// platform check.
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				this.captureUtilityNative = new AndroidJavaObject("com.cydafen.androidutils.capture.GLCaptureUtility2", new object[0]);
+				this.captureUtilityNative = new AndroidJavaObject("com.cydafen.androidutils.capture.GLCaptureUtility2");
 			}
 			this.audioRecorder = base.GetComponent<AudioAdditiveMixRecorder>();
 			this.overlayShader = Resources.Load("shaders/ImageWatermark") as Shader;
@@ -227,7 +227,7 @@ namespace EVDELIA.Android
 			}
 			if (Application.platform == RuntimePlatform.Android)
 			{
-				this.captureUtilityNative.Call("clear", new object[0]);
+				this.captureUtilityNative.Call("clear");
 			}
 			this.clipLoggingList.Clear();
 		}
@@ -241,7 +241,7 @@ namespace EVDELIA.Android
 			if (Application.platform == RuntimePlatform.Android)
 			{
 				// The log is trimmed with the native segment; an empty log is left alone.
-				this.captureUtilityNative.Call("deleteLast", new object[0]);
+				this.captureUtilityNative.Call("deleteLast");
 			}
 			if (this.clipLoggingList.Count > 0)
 			{
@@ -276,7 +276,7 @@ namespace EVDELIA.Android
 						{
 							// The audio temp filename is read after native start, and audio begins
 							// in the same frame as video.
-							string audioPath = this.captureUtilityNative.Call<string>("getCurrentTempAudioFilename", new object[0]);
+							string audioPath = this.captureUtilityNative.Call<string>("getCurrentTempAudioFilename");
 							this.audioRecorder.StartRecording(audioPath);
 						}
 						// Clip length uses scaled game time. startTime uses real time instead.
@@ -314,7 +314,7 @@ namespace EVDELIA.Android
 					case CaptureUtility.State.STOPPING:
 					{
 						this.state = CaptureUtility.State.NONE;
-						this.captureUtilityNative.Call("stop", new object[0]);
+						this.captureUtilityNative.Call("stop");
 						if (this.audioRecorder != null)
 						{
 							this.audioRecorder.StopRecording();
