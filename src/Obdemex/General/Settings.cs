@@ -62,7 +62,7 @@ namespace Obdemex.General
             // The callback clears the saved login and reloads scene 0, so the app starts over.
             GoogleSignin.Logout(MainThreadDispatcher.GetAndroidRunnable(delegate ()
             {
-                Preferences.SetString(Preferences.USER_LOGGED_IN, string.Empty);
+                Preferences.SetString("__USER_LOGGED_IN", string.Empty);
                 // Reset application to initial scene.
                 SceneManager.LoadScene(0, LoadSceneMode.Single);
             }));

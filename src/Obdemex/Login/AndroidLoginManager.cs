@@ -160,7 +160,7 @@ namespace Obdemex.Login
 		/// </summary>
 		protected void CheckObdemexInternalNotification()
 		{
-			var email = Core.Preferences.GetString(Core.Preferences.USER_LOGGED_IN);
+			var email = Core.Preferences.GetString("__USER_LOGGED_IN");
 			if(email.EndsWith("@company.example")){
 				if(Application.platform == RuntimePlatform.Android){
 					var currentActivity = AndroidUtils.GetCurrentActivity();
